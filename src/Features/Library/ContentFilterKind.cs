@@ -1,0 +1,4 @@
+namespace LorsaLio.LocalSound.Features.Library;
+
+// Picks the filter editor a toolbar cell opens.
+public enum ContentFilterKind { Text, Date, Number, MultiSelect, Duration }
