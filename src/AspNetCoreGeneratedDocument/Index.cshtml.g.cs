@@ -12,7 +12,6 @@ namespace AspNetCoreGeneratedDocument
     using Microsoft.AspNetCore.Razor.Runtime.TagHelpers;
     using LorsaLio.LocalSound;
     using LorsaLio.LocalSound.ViewModels;
-    using LorsaLio.LocalSound.Models;
     using LorsaLio.LocalSound.Features.Background;
     using LorsaLio.LocalSound.Features.Library;
     using LorsaLio.LocalSound.Features.UserSettings;

@@ -112,12 +112,12 @@ namespace AspNetCoreGeneratedDocument
                 __Microsoft_AspNetCore_Mvc_TagHelpers_OptionTagHelper = CreateTagHelper<global::Microsoft.AspNetCore.Mvc.TagHelpers.OptionTagHelper>();
                 __tagHelperExecutionContext.Add(__Microsoft_AspNetCore_Mvc_TagHelpers_OptionTagHelper);
                 BeginWriteTagHelperAttribute();
-                WriteLiteral(((int)LorsaLio.LocalSound.Features.UserSettings.LibrarySyncMode.Off).ToString());
+                WriteLiteral(((int)LorsaLio.LocalSound.Features.UserSettings.LibrarySyncMode.None).ToString());
                 __tagHelperStringValueBuffer = EndWriteTagHelperAttribute();
                 __Microsoft_AspNetCore_Mvc_TagHelpers_OptionTagHelper.Value = __tagHelperStringValueBuffer;
                 __tagHelperExecutionContext.AddTagHelperAttribute("value", __Microsoft_AspNetCore_Mvc_TagHelpers_OptionTagHelper.Value, global::Microsoft.AspNetCore.Razor.TagHelpers.HtmlAttributeValueStyle.DoubleQuotes);
                 BeginAddHtmlAttributeValues(__tagHelperExecutionContext, "selected", 1, global::Microsoft.AspNetCore.Razor.TagHelpers.HtmlAttributeValueStyle.DoubleQuotes);
-                AddHtmlAttributeValue("", 2102, (Model.LibrarySyncModeAtStartup == LorsaLio.LocalSound.Features.UserSettings.LibrarySyncMode.Off ? "selected" : null), 2102, 77, false);
+                AddHtmlAttributeValue("", 2102, (Model.LibrarySyncModeAtStartup == LorsaLio.LocalSound.Features.UserSettings.LibrarySyncMode.None ? "selected" : null), 2102, 77, false);
                 EndAddHtmlAttributeValues(__tagHelperExecutionContext);
                 await __tagHelperRunner.RunAsync(__tagHelperExecutionContext);
                 if (!__tagHelperExecutionContext.Output.IsContentModified)

@@ -46,17 +46,17 @@ using LorsaLio.LocalSound.Features.UsbImport;
         #pragma warning restore 0169
         private global::Microsoft.AspNetCore.Razor.Runtime.TagHelpers.TagHelperExecutionContext __tagHelperExecutionContext;
         private global::Microsoft.AspNetCore.Razor.Runtime.TagHelpers.TagHelperRunner __tagHelperRunner = new global::Microsoft.AspNetCore.Razor.Runtime.TagHelpers.TagHelperRunner();
-        private global::Microsoft.AspNetCore.Razor.TagHelpers.TagHelperScopeManager __backed__tagHelperScopeManager = null;
+        private global::Microsoft.AspNetCore.Razor.Runtime.TagHelpers.TagHelperScopeManager __backed__tagHelperScopeManager = null;
         /// <summary>
         /// Created on first use and then reused for the rest of this page instance.
         /// </summary>
-        private global::Microsoft.AspNetCore.Razor.TagHelpers.TagHelperScopeManager __tagHelperScopeManager
+        private global::Microsoft.AspNetCore.Razor.Runtime.TagHelpers.TagHelperScopeManager __tagHelperScopeManager
         {
             get
             {
                 if (__backed__tagHelperScopeManager == null)
                 {
-                    __backed__tagHelperScopeManager = new global::Microsoft.AspNetCore.Razor.TagHelpers.TagHelperScopeManager(StartTagHelperWritingScope, EndTagHelperWritingScope);
+                    __backed__tagHelperScopeManager = new global::Microsoft.AspNetCore.Razor.Runtime.TagHelpers.TagHelperScopeManager(StartTagHelperWritingScope, EndTagHelperWritingScope);
                 }
                 return __backed__tagHelperScopeManager;
             }

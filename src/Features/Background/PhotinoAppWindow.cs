@@ -736,7 +736,7 @@ namespace LorsaLio.LocalSound.Features.Background
             ThemeColors.GetWindowColors(_themesService.CurrentTheme?.Code, out background, out foreground);
         }
 
-        public string? ShowOpenFile(string title, string? defaultPath, (string Name, string[] Patterns)[]? filters)
+        public string? ShowOpenFile(string title, string? defaultPath, (string Name, string[] Extensions)[]? filters)
         {
             if (_photinoWindow is null)
                 return null;
@@ -763,7 +763,7 @@ namespace LorsaLio.LocalSound.Features.Background
             }
         }
 
-        public string? ShowSaveFile(string title, string? defaultPath, (string Name, string[] Patterns)[]? filters)
+        public string? ShowSaveFile(string title, string? defaultPath, (string Name, string[] Extensions)[]? filters)
         {
             if (_photinoWindow is null)
                 return null;

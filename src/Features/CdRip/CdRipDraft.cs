@@ -1,0 +1,5 @@
+namespace LorsaLio.LocalSound.Features.CdRip;
+
+public class CdRipDraft
+{
+}

@@ -1,0 +1,8 @@
+namespace LorsaLio.LocalSound.Features.Library;
+
+public class AlbumsViewSource : ViewSource
+{
+    public AlbumsViewSource() : base(ViewSourceType.Albums)
+    {
+    }
+}

@@ -1,0 +1,5 @@
+namespace LorsaLio.LocalSound.Features.Library;
+
+public class GenreCard
+{
+}

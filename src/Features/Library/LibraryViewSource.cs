@@ -1,0 +1,8 @@
+namespace LorsaLio.LocalSound.Features.Library;
+
+public class LibraryViewSource : ViewSource
+{
+    public LibraryViewSource() : base(ViewSourceType.Library)
+    {
+    }
+}

@@ -1,0 +1,5 @@
+namespace LorsaLio.LocalSound.Features.MultiLanguage;
+
+public class Language
+{
+}

@@ -1,0 +1,12 @@
+using LorsaLio.LocalSound.Features.Library;
+
+namespace LorsaLio.LocalSound.Features.MusicBrainz;
+
+public class MissingCoversService : IMissingCoversService
+{
+    public bool IsRunning => throw new NotImplementedException("[musicbrainz]");
+    public MissingCoversPlan Plan() => throw new NotImplementedException("[musicbrainz]");
+    public bool Start() => throw new NotImplementedException("[musicbrainz]");
+    public void Cancel() => throw new NotImplementedException("[musicbrainz]");
+    public void CancelAndWait(TimeSpan timeout) => throw new NotImplementedException("[musicbrainz]");
+}

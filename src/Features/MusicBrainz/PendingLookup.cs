@@ -1,0 +1,5 @@
+namespace LorsaLio.LocalSound.Features.MusicBrainz;
+
+public class PendingLookup
+{
+}

@@ -1,0 +1,5 @@
+namespace LorsaLio.LocalSound.Features.Radio;
+
+public class RadioStation
+{
+}

@@ -1,0 +1,6 @@
+namespace LorsaLio.LocalSound.Features.Themes;
+
+public class Theme
+{
+    public string Code { get; set; } = "";
+}

@@ -1,0 +1,5 @@
+namespace LorsaLio.LocalSound.Features.UsbExport;
+
+public class UsbExportRequest
+{
+}

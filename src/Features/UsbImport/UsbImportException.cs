@@ -1,0 +1,8 @@
+namespace LorsaLio.LocalSound.Features.UsbImport;
+
+public class UsbImportException : Exception
+{
+    public UsbImportException(string message) : base(message)
+    {
+    }
+}

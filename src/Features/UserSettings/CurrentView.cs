@@ -1,0 +1,5 @@
+namespace LorsaLio.LocalSound.Features.UserSettings;
+
+public class CurrentView
+{
+}
