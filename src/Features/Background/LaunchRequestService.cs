@@ -4,7 +4,8 @@ namespace LorsaLio.LocalSound.Features.Background;
 
 public class LaunchRequestService : IHostedService
 {
-    public Task StartAsync(CancellationToken cancellationToken) => throw new NotImplementedException("[playback]");
+    // [playback] gives it its work; until then it starts and stops with nothing to do.
+    public Task StartAsync(CancellationToken cancellationToken) => Task.CompletedTask;
 
-    public Task StopAsync(CancellationToken cancellationToken) => throw new NotImplementedException("[playback]");
+    public Task StopAsync(CancellationToken cancellationToken) => Task.CompletedTask;
 }

@@ -4,7 +4,8 @@ namespace LorsaLio.LocalSound.Features.Distribution;
 
 public class InstallIdentityService : IHostedService
 {
-    public Task StartAsync(CancellationToken cancellationToken) => throw new NotImplementedException("[settings]");
+    // [settings] gives it its work; until then it starts and stops with nothing to do.
+    public Task StartAsync(CancellationToken cancellationToken) => Task.CompletedTask;
 
-    public Task StopAsync(CancellationToken cancellationToken) => throw new NotImplementedException("[settings]");
+    public Task StopAsync(CancellationToken cancellationToken) => Task.CompletedTask;
 }

@@ -1,9 +1,20 @@
+using LorsaLio.LocalSound.Features.UserSettings;
 using LorsaLio.LocalSound.Features.Radio;
 
 namespace LorsaLio.LocalSound.Features.Library;
 
 public class LibraryService : ILibraryService
 {
+    private readonly IUserSettingsService _userSettingsService;
+    private int _computerDrivesChanged;
+    private bool _readingShownOpticalDrive;
+    private bool _reorganizing;
+
+    public LibraryService(IUserSettingsService userSettingsService)
+    {
+        _userSettingsService = userSettingsService;
+    }
+
     /// <summary>
     /// Paths compare by case on Linux only, as MediaFolderWatcher.PathComparison does.
     /// </summary>
@@ -36,14 +47,14 @@ public class LibraryService : ILibraryService
     }
 
     public LibraryViewSource LibraryViewSource { get => throw new NotImplementedException("[views]"); set => throw new NotImplementedException("[views]"); }
-    public PlayQueue PlayQueue { get => throw new NotImplementedException("[playback]"); set => throw new NotImplementedException("[playback]"); }
-    public ViewSource? CurrentViewSource { get => throw new NotImplementedException("[views]"); set => throw new NotImplementedException("[views]"); }
+    public PlayQueue PlayQueue { get; set; } = new();
+    public ViewSource? CurrentViewSource { get; set; }
     public ArtistsViewSource ArtistsViewSource => throw new NotImplementedException("[views]");
     public AlbumsViewSource AlbumsViewSource => throw new NotImplementedException("[views]");
     public GenresViewSource GenresViewSource => throw new NotImplementedException("[views]");
     public InternetRadioViewSource InternetRadioViewSource => throw new NotImplementedException("[radio]");
     public ComputerViewSource ComputerViewSource => throw new NotImplementedException("[computer]");
-    public bool IsLibraryTrack(Guid id) => throw new NotImplementedException("[library]");
+    public bool IsLibraryTrack(Guid id) => Library?.Tracks.Any(track => track.ID == id) == true;
     public bool IsLooseComputerTrack(Track track) => throw new NotImplementedException("[computer]");
     public bool TrySelectComputerFolder(string path) => throw new NotImplementedException("[computer]");
     public bool TrySelectOpticalDrive(string path) => throw new NotImplementedException("[computer]");
@@ -57,10 +68,10 @@ public class LibraryService : ILibraryService
     public bool TryEjectComputerDrive(string path) => throw new NotImplementedException("[computer]");
     public List<ComputerFolderEntry> ListComputerFolders(string path) => throw new NotImplementedException("[computer]");
     public void RefreshComputerDrives(bool rescanOptical) => throw new NotImplementedException("[computer]");
-    public bool ConsumeComputerDrivesChanged() => throw new NotImplementedException("[computer]");
-    public bool IsReadingShownOpticalDrive() => throw new NotImplementedException("[computer]");
-    public Track? CurrentPlayQueueTrack => throw new NotImplementedException("[playback]");
-    public int CurrentPlayQueueIndex { get => throw new NotImplementedException("[playback]"); set => throw new NotImplementedException("[playback]"); }
+    public bool ConsumeComputerDrivesChanged() => Interlocked.Exchange(ref _computerDrivesChanged, 0) == 1;
+    public bool IsReadingShownOpticalDrive() => _readingShownOpticalDrive;
+    public Track? CurrentPlayQueueTrack => CurrentPlayQueueIndex >= 0 && CurrentPlayQueueIndex < PlayQueue.Tracks.Count ? PlayQueue.Tracks[CurrentPlayQueueIndex] : null;
+    public int CurrentPlayQueueIndex { get; set; } = -1;
     public bool MovePrevious() => throw new NotImplementedException("[playback]");
     public bool MoveNext() => throw new NotImplementedException("[playback]");
     public List<Track> GetFilteredAndSortedTracks(ViewSource viewSource, int skip, int take, out int total) => throw new NotImplementedException("[views]");
@@ -112,11 +123,11 @@ public class LibraryService : ILibraryService
     public void RemoveFromPlayQueue(IEnumerable<Track> tracks) => throw new NotImplementedException("[playback]");
     public bool RemoveFromPlayQueue(IList<int> indexes) => throw new NotImplementedException("[playback]");
     public bool MovePlayQueueTracks(IList<int> indexes, int insertBefore) => throw new NotImplementedException("[playback]");
-    public Library? Library => throw new NotImplementedException("[library]");
-    public bool HasLibrary => throw new NotImplementedException("[library]");
+    public Library? Library { get; private set; }
+    public bool HasLibrary => Library != null;
     public bool TakeStartupWelcome() => throw new NotImplementedException("[library]");
-    public string? CurrentPath => throw new NotImplementedException("[library]");
-    public IReadOnlyList<string> RecentLibraryPaths => throw new NotImplementedException("[library]");
+    public string? CurrentPath { get; private set; }
+    public IReadOnlyList<string> RecentLibraryPaths => _userSettingsService.UserSettings.RecentLibraryPaths;
     public bool Open(string path) => throw new NotImplementedException("[library]");
     public void CreateNew(string path, IReadOnlyList<TracksSourceFolder> folders) => throw new NotImplementedException("[library]");
     public bool UpdateTracksSourceFolders(IReadOnlyList<TracksSourceFolder> folders) => throw new NotImplementedException("[library]");
@@ -129,7 +140,7 @@ public class LibraryService : ILibraryService
     public bool RenameAndMoveTrackByFilePathSavePattern(Track track) => throw new NotImplementedException("[edit]");
     public Track AddOrRefreshTrack(FileInfo file) => throw new NotImplementedException("[library]");
     public List<Track> DeleteTracks(IEnumerable<Track> tracks, bool alsoFromDisk) => throw new NotImplementedException("[library]");
-    public bool IsReorganizing => throw new NotImplementedException("[edit]");
+    public bool IsReorganizing => _reorganizing;
     public ReorganizePlan PlanReorganize(IEnumerable<string> selectedFolderPaths) => throw new NotImplementedException("[edit]");
     public bool QueueReorganize(IReadOnlyList<string> folderPaths) => throw new NotImplementedException("[edit]");
     public void CancelReorganize() => throw new NotImplementedException("[edit]");

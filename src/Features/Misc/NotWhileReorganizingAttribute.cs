@@ -1,3 +1,6 @@
+using LorsaLio.LocalSound.Features.Library;
+using LorsaLio.LocalSound.Features.Status;
+using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Mvc.Filters;
 
 namespace LorsaLio.LocalSound.Features.Misc;
@@ -7,5 +10,16 @@ namespace LorsaLio.LocalSound.Features.Misc;
 /// </summary>
 public class NotWhileReorganizingAttribute : ActionFilterAttribute
 {
-    public override void OnActionExecuting(ActionExecutingContext context) => throw new NotImplementedException("[start]");
+    public override void OnActionExecuting(ActionExecutingContext context)
+    {
+        IServiceProvider services = context.HttpContext.RequestServices;
+        if (!services.GetRequiredService<ILibraryService>().IsReorganizing)
+        {
+            return;
+        }
+
+        IStatusService statusService = services.GetRequiredService<IStatusService>();
+        statusService.AddMessage(MessageType.Warning, services.GetRequiredService<MultiLanguage.IMultiLanguageService>().GetValue("reorganize/busy"));
+        context.Result = new OkObjectResult(statusService.GetStatusViewModel());
+    }
 }

@@ -9,6 +9,17 @@ namespace LorsaLio.LocalSound.Features.Player;
 
 public class BassPlayerService : IPlayerService
 {
+    private readonly IUserSettingsService _userSettingsService;
+    private bool _playing;
+    private RadioStation? _radioStation;
+    private float _lengthSeconds;
+    private float _positionSeconds;
+
+    public BassPlayerService(IUserSettingsService userSettingsService)
+    {
+        _userSettingsService = userSettingsService;
+    }
+
     public bool StartOrContinue() => throw new NotImplementedException("[playback]");
     public void PlayCurrentQueueTrack() => throw new NotImplementedException("[playback]");
     public int BeginRadio(RadioStation station) => throw new NotImplementedException("[radio]");
@@ -20,24 +31,29 @@ public class BassPlayerService : IPlayerService
     public void Stop() => throw new NotImplementedException("[playback]");
     public void Previous() => throw new NotImplementedException("[playback]");
     public void Next() => throw new NotImplementedException("[playback]");
-    public void CheckOutputDevice() => throw new NotImplementedException("[playback]");
-    public List<AudioOutputDevice> GetOutputDevices() => throw new NotImplementedException("[playback]");
+    /// <summary>
+    /// With no output open there is nothing to check.
+    /// </summary>
+    public void CheckOutputDevice()
+    {
+    }
+    public List<AudioOutputDevice> GetOutputDevices() => [];
     public void SelectOutputDevice(string id) => throw new NotImplementedException("[playback]");
     public int GetLengthInSeconds(Track track) => throw new NotImplementedException("[playback]");
     public void HandleWake() => throw new NotImplementedException("[playback]");
     public bool IsOutputFallback => throw new NotImplementedException("[playback]");
-    public bool IsPlaying => throw new NotImplementedException("[playback]");
-    public bool IsRadio => throw new NotImplementedException("[radio]");
-    public string RadioCaption => throw new NotImplementedException("[radio]");
-    public string RadioNowPlaying => throw new NotImplementedException("[radio]");
-    public string RadioFaviconUrl => throw new NotImplementedException("[radio]");
-    public string RadioHomepage => throw new NotImplementedException("[radio]");
-    public PlayerBackground RadioBackground => throw new NotImplementedException("[radio]");
-    public Guid? RadioStationId => throw new NotImplementedException("[radio]");
-    public string RadioStationUuid => throw new NotImplementedException("[radio]");
-    public float LengthSeconds => throw new NotImplementedException("[playback]");
-    public float PositionPercent { get => throw new NotImplementedException("[playback]"); set => throw new NotImplementedException("[playback]"); }
-    public float PositionSeconds { get => throw new NotImplementedException("[playback]"); set => throw new NotImplementedException("[playback]"); }
-    public float VolumePercent { get => throw new NotImplementedException("[playback]"); set => throw new NotImplementedException("[playback]"); }
-    public bool Mute { get => throw new NotImplementedException("[playback]"); set => throw new NotImplementedException("[playback]"); }
+    public bool IsPlaying => _playing;
+    public bool IsRadio => _radioStation != null;
+    public string RadioCaption => "";
+    public string RadioNowPlaying => "";
+    public string RadioFaviconUrl => "";
+    public string RadioHomepage => "";
+    public PlayerBackground RadioBackground => new();
+    public Guid? RadioStationId => null;
+    public string RadioStationUuid => "";
+    public float LengthSeconds => _lengthSeconds;
+    public float PositionPercent { get => _lengthSeconds > 0 ? _positionSeconds * 100 / _lengthSeconds : 0; set => throw new NotImplementedException("[playback]"); }
+    public float PositionSeconds { get => _positionSeconds; set => throw new NotImplementedException("[playback]"); }
+    public float VolumePercent { get => _userSettingsService.UserSettings.PlayerAppVolumePercent ?? 100; set => throw new NotImplementedException("[playback]"); }
+    public bool Mute { get => _userSettingsService.UserSettings.PlayerMute; set => throw new NotImplementedException("[playback]"); }
 }

@@ -11,7 +11,7 @@ public class UsbImportService : IUsbImportService
     public void Start(UsbImportRequest request) => throw new NotImplementedException("[computer]");
     public void Stop() => throw new NotImplementedException("[computer]");
     public void StopAndWait(TimeSpan timeout) => throw new NotImplementedException("[computer]");
-    public StatusViewModel_UsbImport GetStatus() => throw new NotImplementedException("[computer]");
-    public bool IsRunning => throw new NotImplementedException("[computer]");
+    public StatusViewModel_UsbImport GetStatus() => new();
+    public bool IsRunning => false;
     public UsbImportRequest? RunningRequest => throw new NotImplementedException("[computer]");
 }
