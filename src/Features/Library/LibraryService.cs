@@ -13,6 +13,8 @@ public class LibraryService : ILibraryService
     public LibraryService(IUserSettingsService userSettingsService)
     {
         _userSettingsService = userSettingsService;
+        LibraryViewSource = userSettingsService.UserSettings.LibraryViewSource ?? new LibraryViewSource();
+        CurrentViewSource = LibraryViewSource;
     }
 
     /// <summary>
@@ -46,8 +48,11 @@ public class LibraryService : ILibraryService
         }
     }
 
-    public LibraryViewSource LibraryViewSource { get => throw new NotImplementedException("[views]"); set => throw new NotImplementedException("[views]"); }
+    public LibraryViewSource LibraryViewSource { get; set; }
     public PlayQueue PlayQueue { get; set; } = new();
+    /// <summary>
+    /// The view the content shows; the library view until another is chosen.
+    /// </summary>
     public ViewSource? CurrentViewSource { get; set; }
     public ArtistsViewSource ArtistsViewSource => throw new NotImplementedException("[views]");
     public AlbumsViewSource AlbumsViewSource => throw new NotImplementedException("[views]");

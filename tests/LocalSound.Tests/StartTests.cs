@@ -1,0 +1,81 @@
+using System.Diagnostics;
+using System.Net;
+using System.Text.Json;
+using LorsaLio.LocalSound.Features.Misc;
+using LorsaLio.LocalSound.Features.Status;
+using LorsaLio.LocalSound.Features.UserSettings;
+
+namespace LorsaLio.LocalSound.Tests;
+
+public class StartTests
+{
+    [Fact]
+    public void MainPageShowsItsAreasWithNoLibraryOpen()
+    {
+        using var app = AppHost.Start();
+        string page = app.GetString("/");
+        Assert.Contains("data-area=\"MainNav\"", page);
+        Assert.Contains("class=\"player__grid", page);
+        Assert.Contains("/sources/library", page);
+        Assert.Contains("data-area=\"Content\"", page);
+        Assert.Contains("/css/themes/dark.css", page);
+        Assert.Contains("/player/mainnavsound", app.GetString("/layout/mainnav"));
+        Assert.Contains("mainNavSub", app.GetString("/player/mainnavsound"));
+    }
+
+    [Fact]
+    public void TheGateAdmitsOnlyTheSplashCodeOrItsCookie()
+    {
+        using (var app = AppHost.Start())
+        {
+            using var stranger = new HttpClient { BaseAddress = new Uri(app.BaseUrl) };
+            Assert.Equal(HttpStatusCode.Forbidden, stranger.GetAsync("/").Result.StatusCode);
+            Assert.Equal(HttpStatusCode.Forbidden, stranger.GetAsync("/status/0123").Result.StatusCode);
+            // Static files pass before the gate.
+            Assert.Equal(HttpStatusCode.OK, stranger.GetAsync("/img/empty.png").Result.StatusCode);
+            Assert.Equal(HttpStatusCode.OK, app.Client.GetAsync("/status/startup").Result.StatusCode);
+
+            app.Get<IUserSettingsService>().UserSettings.AllowBrowserAccess = true;
+            var browser = new HttpClient(new HttpClientHandler { CookieContainer = new CookieContainer() }) { BaseAddress = new Uri(app.BaseUrl) };
+            Assert.Equal(HttpStatusCode.OK, browser.GetAsync("/").Result.StatusCode);
+            Assert.Equal(HttpStatusCode.OK, browser.GetAsync("/layout/mainnav").Result.StatusCode);
+        }
+    }
+
+    [Fact]
+    public void CalendarRendersAMonthGridAndMovesBetweenMonths()
+    {
+        using var app = AppHost.Start();
+        string march = app.GetString("/calendar?month=2026-03-01&selected=2026-03-17");
+        Assert.Contains("data-month=\"2026-03-01\"", march);
+        Assert.Equal(42, CountOf(march, "class=\"dateCalendar__day"));
+        Assert.Contains("data-month=\"2026-02-01\"", march);
+        Assert.Contains("data-month=\"2026-04-01\"", march);
+        Assert.Contains("dateCalendar__day--selected", march);
+        string april = app.GetString("/calendar?month=2026-04-01&selected=2026-03-17");
+        Assert.Contains("data-month=\"2026-05-01\"", april);
+        Assert.DoesNotContain("dateCalendar__day--selected", april);
+    }
+
+    [Fact]
+    public void StatusEventsReturnEarlyWithAnAddedMessage()
+    {
+        using var app = AppHost.Start();
+        var clock = Stopwatch.StartNew();
+        Task<string> events = app.Client.GetStringAsync("/status/events");
+        Thread.Sleep(500);
+        app.Get<IStatusService>().AddMessage(MessageType.Warning, "Disk nearly full", 0, 0);
+        using JsonDocument status = JsonDocument.Parse(events.Result);
+        Assert.True(clock.Elapsed < TimeSpan.FromSeconds(10));
+        JsonElement message = status.RootElement.GetProperty("status");
+        Assert.Equal("Warning", message.GetProperty("type").GetString());
+        Assert.Equal("Disk nearly full", message.GetProperty("caption").GetString());
+        Assert.False(status.RootElement.GetProperty("hasLibrary").GetBoolean());
+
+        long id = message.GetProperty("messageId").GetInt64();
+        using JsonDocument dismissed = JsonDocument.Parse(app.Client.PostAsync($"/status/dismiss?id={id}", null).Result.Content.ReadAsStringAsync().Result);
+        Assert.Equal("", dismissed.RootElement.GetProperty("status").GetProperty("caption").GetString());
+    }
+
+    private static int CountOf(string text, string part) => text.Split(part).Length - 1;
+}
