@@ -636,6 +636,8 @@ namespace LorsaLio.LocalSound.Features.Background
         /// </summary>
         public void StartWithoutWindow()
         {
+            // The splash address admits a browser on this machine in place of the window.
+            _logger.LogInformation("LocalSound runs without a window: open {Url} in a browser", _loopbackSession.GetSplashUrl(Program.Port));
             //On a thread of its own, like LoadMvcWhenReady: the initial library scan runs on the constructing
             //thread.
             ThreadPool.QueueUserWorkItem(_ =>
