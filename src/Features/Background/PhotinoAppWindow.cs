@@ -168,6 +168,9 @@ namespace LorsaLio.LocalSound.Features.Background
             RequestHostShutdown();
         }
 
+        /// <summary>False in the windowless start, where the dialogs can't be shown.</summary>
+        public bool HasWindow => _photinoWindow is not null;
+
         public bool IsContentReady => Volatile.Read(ref _contentReady) == 1;
 
         public void MarkContentReady()

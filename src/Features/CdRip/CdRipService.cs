@@ -7,7 +7,24 @@ namespace LorsaLio.LocalSound.Features.CdRip;
 
 public class CdRipService : ICdRipService
 {
-    public static string? FolderError(TracksSourceFolder folder, string? pattern, IMultiLanguageService multiLanguageService) => throw new NotImplementedException("[computer]");
+    /// <summary>
+    /// What keeps files from being written into a library folder by a pattern (the folder's own
+    /// when null): a missing folder, no pattern, an unknown placeholder or a character no file name
+    /// may hold; null when nothing does.
+    /// </summary>
+    public static string? FolderError(TracksSourceFolder folder, string? pattern, IMultiLanguageService multiLanguageService)
+    {
+        pattern ??= folder.FilePathSavePattern;
+        if (!Directory.Exists(folder.AbsoluteFolderPath))
+            return multiLanguageService.GetValue("librarySettings/pathNotFound", folder.AbsoluteFolderPath);
+        if (string.IsNullOrWhiteSpace(pattern))
+            return multiLanguageService.GetValue("pathPattern/missing");
+        if (PathPattern.UnknownPlaceholder(pattern, false) is { } unknown)
+            return multiLanguageService.GetValue("pathPattern/unknown", unknown);
+        return PathPattern.InvalidCharacter(pattern, false) is { } invalid
+            ? multiLanguageService.GetValue("pathPattern/invalidCharacter", invalid.ToString())
+            : null;
+    }
     public CdRipDraft CreateDraft(string drivePath, List<CdTrack> tracks) => throw new NotImplementedException("[rip]");
     public CdRipDraft? GetDraft(string key) => throw new NotImplementedException("[rip]");
     public CdRipDraft? RunningDraft => throw new NotImplementedException("[rip]");

@@ -1,20 +1,51 @@
+using System.Text.Json;
+using LorsaLio.LocalSound.Features.Background;
+using LorsaLio.LocalSound.Features.MultiLanguage;
+using LorsaLio.LocalSound.Features.Status;
 using LorsaLio.LocalSound.Features.UserSettings;
 using LorsaLio.LocalSound.Features.Radio;
+using Microsoft.Extensions.Logging;
 
 namespace LorsaLio.LocalSound.Features.Library;
 
-public class LibraryService : ILibraryService
+/// <summary>
+/// The open library and everything shown of it. The library is one JSON file; the tracks are read
+/// from the files of its source folders.
+/// </summary>
+public partial class LibraryService : ILibraryService
 {
+    private const int SaveDelayMilliseconds = 1000;
+    private static readonly JsonSerializerOptions _jsonOptions = new() { WriteIndented = false };
+
     private readonly IUserSettingsService _userSettingsService;
+    private readonly IStatusService _statusService;
+    private readonly IMultiLanguageService _multiLanguageService;
+    private readonly MediaFolderWatcher _mediaFolderWatcher;
+    private readonly IServiceProvider _serviceProvider;
+    private readonly ILogger<LibraryService> _logger;
+    /// <summary>
+    /// Held while the library's lists change and while it is written.
+    /// </summary>
+    private readonly object _libraryGate = new();
+    private readonly Timer _saveTimer;
     private int _computerDrivesChanged;
     private bool _readingShownOpticalDrive;
     private bool _reorganizing;
+    private bool _startupWelcome;
 
-    public LibraryService(IUserSettingsService userSettingsService)
+    public LibraryService(IUserSettingsService userSettingsService, IStatusService statusService, IMultiLanguageService multiLanguageService,
+        MediaFolderWatcher mediaFolderWatcher, IServiceProvider serviceProvider, ILogger<LibraryService> logger)
     {
         _userSettingsService = userSettingsService;
+        _statusService = statusService;
+        _multiLanguageService = multiLanguageService;
+        _mediaFolderWatcher = mediaFolderWatcher;
+        _serviceProvider = serviceProvider;
+        _logger = logger;
+        _saveTimer = new Timer(_ => SaveNow(), null, Timeout.Infinite, Timeout.Infinite);
         LibraryViewSource = userSettingsService.UserSettings.LibraryViewSource ?? new LibraryViewSource();
         CurrentViewSource = LibraryViewSource;
+        Load();
     }
 
     /// <summary>
@@ -130,25 +161,279 @@ public class LibraryService : ILibraryService
     public bool MovePlayQueueTracks(IList<int> indexes, int insertBefore) => throw new NotImplementedException("[playback]");
     public Library? Library { get; private set; }
     public bool HasLibrary => Library != null;
-    public bool TakeStartupWelcome() => throw new NotImplementedException("[library]");
     public string? CurrentPath { get; private set; }
     public IReadOnlyList<string> RecentLibraryPaths => _userSettingsService.UserSettings.RecentLibraryPaths;
-    public bool Open(string path) => throw new NotImplementedException("[library]");
-    public void CreateNew(string path, IReadOnlyList<TracksSourceFolder> folders) => throw new NotImplementedException("[library]");
-    public bool UpdateTracksSourceFolders(IReadOnlyList<TracksSourceFolder> folders) => throw new NotImplementedException("[library]");
-    public void MoveLibraryFile(string path) => throw new NotImplementedException("[library]");
-    public void Close() => throw new NotImplementedException("[library]");
-    public void Load() => throw new NotImplementedException("[library]");
     public void FillMissingFolderCovers(Library library, CancellationToken cancellationToken) => throw new NotImplementedException("[edit]");
-    public void Save() => throw new NotImplementedException("[library]");
-    public void SaveNow() => throw new NotImplementedException("[library]");
     public bool RenameAndMoveTrackByFilePathSavePattern(Track track) => throw new NotImplementedException("[edit]");
-    public Track AddOrRefreshTrack(FileInfo file) => throw new NotImplementedException("[library]");
-    public List<Track> DeleteTracks(IEnumerable<Track> tracks, bool alsoFromDisk) => throw new NotImplementedException("[library]");
     public bool IsReorganizing => _reorganizing;
     public ReorganizePlan PlanReorganize(IEnumerable<string> selectedFolderPaths) => throw new NotImplementedException("[edit]");
     public bool QueueReorganize(IReadOnlyList<string> folderPaths) => throw new NotImplementedException("[edit]");
     public void CancelReorganize() => throw new NotImplementedException("[edit]");
     public void ReorganizeFiles(IReadOnlyList<string> folderPaths, CancellationToken stoppingToken) => throw new NotImplementedException("[edit]");
     public void RollbackInterruptedReorganize(string journalPath, CancellationToken stoppingToken) => throw new NotImplementedException("[edit]");
+
+    #region Library
+
+    /// <summary>
+    /// True once, when the program started without a library to reopen.
+    /// </summary>
+    public bool TakeStartupWelcome()
+    {
+        bool welcome = _startupWelcome;
+        _startupWelcome = false;
+        return welcome;
+    }
+
+    /// <summary>
+    /// Reopens the last library at start and syncs it as the settings say.
+    /// </summary>
+    public void Load()
+    {
+        UserSettings.UserSettings settings = _userSettingsService.UserSettings;
+        string? path = settings.CurrentLibraryFilePath;
+        if (string.IsNullOrEmpty(path) || !File.Exists(path) || !OpenFile(path))
+        {
+            _startupWelcome = true;
+            return;
+        }
+
+        if (settings.LibrarySyncModeAtStartup != LibrarySyncMode.None)
+        {
+            QueueJob(settings.LibrarySyncModeAtStartup == LibrarySyncMode.Full ? BackgroundJobType.FullSyncLibrary : BackgroundJobType.DeltaSyncLibrary);
+        }
+    }
+
+    public bool Open(string path)
+    {
+        if (!File.Exists(path) || !OpenFile(path))
+        {
+            _statusService.AddMessage(MessageType.Error, _multiLanguageService.GetValue("library/openFailed", path));
+            return false;
+        }
+
+        QueueJob(BackgroundJobType.DeltaSyncLibrary);
+        _statusService.RefreshArea(Area.Body);
+        return true;
+    }
+
+    public void CreateNew(string path, IReadOnlyList<TracksSourceFolder> folders)
+    {
+        CloseLibrary();
+        Library = new Library { TracksSourceFolders = folders.ToList() };
+        CurrentPath = Path.GetFullPath(path);
+        SaveNow();
+        RememberCurrentPath();
+        ApplyWatch();
+        QueueJob(BackgroundJobType.FullSyncLibrary);
+        _statusService.RefreshArea(Area.Body);
+    }
+
+    /// <summary>
+    /// Takes the new folders, drops the tracks no folder holds any more and syncs the rest; false
+    /// when nothing changed.
+    /// </summary>
+    public bool UpdateTracksSourceFolders(IReadOnlyList<TracksSourceFolder> folders)
+    {
+        if (Library is not { } library)
+        {
+            return false;
+        }
+
+        if (JsonSerializer.Serialize(library.TracksSourceFolders) == JsonSerializer.Serialize(folders))
+        {
+            return false;
+        }
+
+        List<Track> outside;
+        lock (_libraryGate)
+        {
+            library.TracksSourceFolders = folders.ToList();
+            outside = library.Tracks.Where(track => MediaFolderWatcher.FindSourceFolder(library.TracksSourceFolders, track.FullFilePath) == null).ToList();
+        }
+        DeleteTracks(outside, false);
+        Save();
+        ApplyWatch();
+        QueueJob(BackgroundJobType.DeltaSyncLibrary);
+        _statusService.RefreshArea(Area.Sources);
+        return true;
+    }
+
+    public void MoveLibraryFile(string path)
+    {
+        if (CurrentPath is not { } oldPath)
+        {
+            return;
+        }
+
+        CurrentPath = Path.GetFullPath(path);
+        SaveNow();
+        if (!FolderPathComparer.Equals(oldPath, CurrentPath))
+        {
+            File.Delete(oldPath);
+        }
+        RememberCurrentPath();
+    }
+
+    public void Close()
+    {
+        CloseLibrary();
+        _userSettingsService.UserSettings.CurrentLibraryFilePath = null;
+        _userSettingsService.Save();
+        ApplyWatch();
+        _statusService.RefreshArea(Area.Body);
+    }
+
+    /// <summary>
+    /// Saves a moment later, so a run of changes is written once.
+    /// </summary>
+    public void Save()
+    {
+        _saveTimer.Change(SaveDelayMilliseconds, Timeout.Infinite);
+    }
+
+    public void SaveNow()
+    {
+        _saveTimer.Change(Timeout.Infinite, Timeout.Infinite);
+        lock (_libraryGate)
+        {
+            if (Library == null || CurrentPath == null)
+            {
+                return;
+            }
+
+            string temporary = CurrentPath + ".tmp";
+            Directory.CreateDirectory(Path.GetDirectoryName(CurrentPath)!);
+            File.WriteAllText(temporary, JsonSerializer.Serialize(Library, _jsonOptions));
+            File.Move(temporary, CurrentPath, true);
+        }
+    }
+
+    /// <summary>
+    /// Reads the file's tags into its library track, adding the track when the library has none for it.
+    /// </summary>
+    public Track AddOrRefreshTrack(FileInfo file)
+    {
+        Library library = Library ?? throw new InvalidOperationException("No library is open.");
+        string? coverFileName = MediaFolderWatcher.FindSourceFolder(library.TracksSourceFolders, file.FullName)?.AlbumCoverFileName;
+        Track? track;
+        lock (_libraryGate)
+        {
+            track = library.Tracks.FirstOrDefault(known => FolderPathComparer.Equals(known.FullFilePath, file.FullName));
+        }
+
+        if (track != null)
+        {
+            track.ReadFile(coverFileName);
+            _statusService.RefreshTrack(track);
+        }
+        else
+        {
+            track = Track.FromFile(file, coverFileName);
+            lock (_libraryGate)
+            {
+                library.Tracks.Add(track);
+            }
+        }
+        Save();
+        return track;
+    }
+
+    public List<Track> DeleteTracks(IEnumerable<Track> tracks, bool alsoFromDisk)
+    {
+        var ids = tracks.Select(track => track.ID).ToHashSet();
+        List<Track> removed;
+        lock (_libraryGate)
+        {
+            removed = Library?.Tracks.Where(track => ids.Contains(track.ID)).ToList() ?? [];
+            Library?.Tracks.RemoveAll(track => ids.Contains(track.ID));
+            foreach (PlayList playList in Library?.PlayLists ?? [])
+            {
+                playList.TrackIDs.RemoveAll(ids.Contains);
+            }
+        }
+
+        foreach (Track track in removed)
+        {
+            if (alsoFromDisk && File.Exists(track.FullFilePath))
+            {
+                MusicFileWrites.Shared.Run(() => File.Delete(track.FullFilePath));
+            }
+            _statusService.RemoveTrack(track);
+        }
+        if (removed.Count > 0)
+        {
+            Save();
+        }
+        return removed;
+    }
+
+    private bool OpenFile(string path)
+    {
+        Library? library;
+        try
+        {
+            library = JsonSerializer.Deserialize<Library>(File.ReadAllText(path), _jsonOptions);
+        }
+        catch (Exception ex) when (ex is JsonException or IOException or UnauthorizedAccessException)
+        {
+            _logger.LogWarning(ex, "Can't open the library {Path}", path);
+            return false;
+        }
+        if (library == null)
+        {
+            return false;
+        }
+
+        foreach (PlayList playList in library.PlayLists)
+        {
+            playList.AdoptLegacyTracks();
+        }
+        CloseLibrary();
+        Library = library;
+        CurrentPath = Path.GetFullPath(path);
+        RememberCurrentPath();
+        ApplyWatch();
+        return true;
+    }
+
+    private void CloseLibrary()
+    {
+        if (Library != null)
+        {
+            SaveNow();
+        }
+        lock (_libraryGate)
+        {
+            Library = null;
+            CurrentPath = null;
+        }
+    }
+
+    /// <summary>
+    /// The open library becomes the one to reopen and heads the recent ones.
+    /// </summary>
+    private void RememberCurrentPath()
+    {
+        UserSettings.UserSettings settings = _userSettingsService.UserSettings;
+        settings.CurrentLibraryFilePath = CurrentPath;
+        settings.RecentLibraryPaths.RemoveAll(recent => FolderPathComparer.Equals(recent, CurrentPath));
+        settings.RecentLibraryPaths.Insert(0, CurrentPath!);
+        settings.TrimRecentLibraries();
+        _userSettingsService.Save();
+    }
+
+    /// <summary>
+    /// Watches the open library's folders, as far as the settings allow.
+    /// </summary>
+    private void ApplyWatch()
+    {
+        _mediaFolderWatcher.Apply(Library, _userSettingsService.UserSettings.WatchMediaFolders);
+    }
+
+    private void QueueJob(BackgroundJobType type)
+    {
+        _serviceProvider.GetRequiredService<BackgroundJobsService>().AddJob(new BackgroundJob(type));
+    }
+
+    #endregion
 }
