@@ -5,7 +5,21 @@ namespace LorsaLio.LocalSound.Features.Background;
 /// </summary>
 public static class ExitGuard
 {
-    public static TimeSpan ShutdownTimeout => throw new NotImplementedException("[start]");
+    /// <summary>How long the host may take to stop, and how long the process may live on after it stopped.</summary>
+    public static TimeSpan ShutdownTimeout { get; } = TimeSpan.FromSeconds(10);
 
-    public static void Start() => throw new NotImplementedException("[start]");
+    /// <summary>
+    /// Called once the host stopped: if the process is still alive <see cref="ShutdownTimeout"/> later
+    /// (a foreground thread or a dispose that never returns), it is ended.
+    /// </summary>
+    public static void Start()
+    {
+        // A background thread doesn't itself keep the process alive.
+        new Thread(() =>
+        {
+            Thread.Sleep(ShutdownTimeout);
+            Environment.Exit(Environment.ExitCode);
+        })
+        { IsBackground = true, Name = "ExitGuard" }.Start();
+    }
 }

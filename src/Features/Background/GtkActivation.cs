@@ -5,7 +5,48 @@ namespace LorsaLio.LocalSound.Features.Background;
 /// </summary>
 public static class GtkActivation
 {
-    public static string LaunchStartupId() => throw new NotImplementedException("[start]");
+    // X11 startup notification, then Wayland's xdg-activation.
+    private static readonly string[] StartupIdVariables = ["DESKTOP_STARTUP_ID", "XDG_ACTIVATION_TOKEN"];
 
-    public static bool Present(string? startupId) => throw new NotImplementedException("[start]");
+    /// <summary>
+    /// The desktop's startup id for this launch, or "" when it gave none. Both variables are
+    /// removed, so processes started from here don't claim the launch as theirs.
+    /// </summary>
+    public static string LaunchStartupId()
+    {
+        string id = "";
+        foreach (string name in StartupIdVariables)
+        {
+            if (id.Length == 0)
+                id = Environment.GetEnvironmentVariable(name) ?? "";
+            Environment.SetEnvironmentVariable(name, null);
+        }
+        return id;
+    }
+
+    /// <summary>
+    /// Presents the app's GTK window; call it on the GTK thread. True only when it was presented with
+    /// a startup id, which lets the desktop give it the focus; without one GTK's request may be
+    /// refused, so the caller raises the window itself too. False where there's no GTK or no window.
+    /// </summary>
+    public static bool Present(string? startupId)
+    {
+        if (!OperatingSystem.IsLinux())
+            return false;
+        try
+        {
+            nint window = GtkNative.FindAppWindow();
+            if (window == 0)
+                return false;
+            bool hasId = !string.IsNullOrEmpty(startupId);
+            if (hasId)
+                GtkNative.gtk_window_set_startup_id(window, startupId!);
+            GtkNative.gtk_window_present(window);
+            return hasId;
+        }
+        catch (Exception ex) when (ex is DllNotFoundException or EntryPointNotFoundException)
+        {
+            return false;
+        }
+    }
 }

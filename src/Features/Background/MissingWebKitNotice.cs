@@ -1,3 +1,4 @@
+using LorsaLio.LocalSound.Features.ExceptionHandler;
 using LorsaLio.LocalSound.Features.MultiLanguage;
 
 namespace LorsaLio.LocalSound.Features.Background;
@@ -7,5 +8,54 @@ namespace LorsaLio.LocalSound.Features.Background;
 /// </summary>
 public static class MissingWebKitNotice
 {
-    public static bool TryHandle(Exception exception, IMultiLanguageService multiLanguageService) => throw new NotImplementedException("[start]");
+    private const int GtkDialogModal = 1;
+    private const int GtkMessageError = 3;
+    private const int GtkButtonsOk = 1;
+
+    /// <summary>
+    /// True when the exception is Photino's native library (or what it links, WebKitGTK) failing to
+    /// load, also wrapped as Photino's "Native code exception"; the user has then been told, on
+    /// stderr, in the log and in a GTK message box where a display allows. False for anything else.
+    /// </summary>
+    public static bool TryHandle(Exception exception, IMultiLanguageService multiLanguageService)
+    {
+        Exception? loadFailure = FindLoadFailure(exception);
+        if (loadFailure is null)
+            return false;
+
+        string message = multiLanguageService.GetValue("startup/missingWebKit", loadFailure.Message);
+        Console.Error.WriteLine(message);
+        ExceptionHandlerService.ExceptionLogFile.logWarning(message);
+        ShowMessageBox(message);
+        return true;
+    }
+
+    private static Exception? FindLoadFailure(Exception? exception) => exception switch
+    {
+        null => null,
+        DllNotFoundException or BadImageFormatException or EntryPointNotFoundException => exception,
+        AggregateException aggregate => aggregate.InnerExceptions.Select(FindLoadFailure).FirstOrDefault(e => e is not null),
+        _ => FindLoadFailure(exception.InnerException),
+    };
+
+    private static void ShowMessageBox(string message)
+    {
+        if (!OperatingSystem.IsLinux()
+            || string.IsNullOrEmpty(Environment.GetEnvironmentVariable("DISPLAY"))
+            && string.IsNullOrEmpty(Environment.GetEnvironmentVariable("WAYLAND_DISPLAY")))
+            return;
+        try
+        {
+            if (!GtkNative.gtk_init_check(0, 0))
+                return;
+            nint dialog = GtkNative.gtk_message_dialog_new(0, GtkDialogModal, GtkMessageError, GtkButtonsOk, "%s", message);
+            GtkNative.gtk_window_set_title(dialog, Program.GetAppTitle());
+            GtkNative.gtk_dialog_run(dialog);
+            GtkNative.gtk_widget_destroy(dialog);
+        }
+        catch (Exception ex) when (ex is DllNotFoundException or EntryPointNotFoundException)
+        {
+            // No GTK either: stderr and the log have it.
+        }
+    }
 }

@@ -127,13 +127,6 @@ namespace LorsaLio.LocalSound.Features.Background
                     // handle exists, and it's where every other piece of post-window setup starts.
                     ThreadPool.QueueUserWorkItem(_ => WatchSplash());
                 });
-            }
-            catch (Exception ex) when (MissingWebKitNotice.TryHandle(ex, _serviceProvider.GetRequiredService<IMultiLanguageService>()))
-            {
-                // The window itself needed what the system didn't have.
-                RequestHostShutdown();
-                return;
-            }
             if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
             {
                 //The WebView2 profile is kept in the user's local application data rather than the
@@ -165,6 +158,13 @@ namespace LorsaLio.LocalSound.Features.Background
             // This blocks until the window is closed. The call after it covers closes that didn't
             // go through the closing handler.
             _photinoWindow.WaitForClose();
+            }
+            catch (Exception ex) when (MissingWebKitNotice.TryHandle(ex, _serviceProvider.GetRequiredService<IMultiLanguageService>()))
+            {
+                // The window itself needed what the system didn't have: Photino loads its native
+                // library (and WebKitGTK) only in WaitForClose. There's no window to close then.
+                _photinoWindow = null;
+            }
             RequestHostShutdown();
         }
 
