@@ -1,19 +1,17 @@
 using System.Diagnostics;
 using System.Globalization;
+using System.Text.Json;
 using LorsaLio.LocalSound.Features.Background;
+using LorsaLio.LocalSound.Features.ExceptionHandler;
 using LorsaLio.LocalSound.Features.MultiLanguage;
 using Microsoft.AspNetCore.Html;
 
 namespace LorsaLio.LocalSound.Tests;
 
-[CollectionDefinition(nameof(StartNativeTests), DisableParallelization = true)]
-public class StartNativeCollection;
-
 /// <summary>
 /// The Linux start-up helpers: the missing-WebKit notice, the startup id, and the windowed start on a
-/// machine that can't load Photino's native library. They change environment variables, so they run alone.
+/// machine that can't load Photino's native library.
 /// </summary>
-[Collection(nameof(StartNativeTests))]
 public class StartNativeTests
 {
     [Fact]
@@ -26,6 +24,8 @@ public class StartNativeTests
 
         Assert.True(MissingWebKitNotice.TryHandle(wrapped, strings));
         Assert.Equal(["startup/missingWebKit"], strings.Keys);
+        string log = File.ReadAllText(Directory.GetFiles(ExceptionHandlerService.ExceptionLogFile.Folder).Single());
+        Assert.Contains("startup/missingWebKit: Unable to load shared library 'Photino.Native'", log);
 
         Assert.False(MissingWebKitNotice.TryHandle(new InvalidOperationException("x", new IOException("y")), strings));
         Assert.False(MissingWebKitNotice.TryHandle(new ApplicationException("Native code exception"), strings));
@@ -52,7 +52,8 @@ public class StartNativeTests
     [Fact]
     public async Task WindowedStartWithoutPhotinoNativeEndsWithTheNotice()
     {
-        var start = new ProcessStartInfo("dotnet", [ProgramDll()])
+        string dll = ProgramDll();
+        var start = new ProcessStartInfo("dotnet", [dll])
         {
             RedirectStandardOutput = true,
             RedirectStandardError = true,
@@ -60,6 +61,7 @@ public class StartNativeTests
         };
         start.Environment["XDG_CONFIG_HOME"] = NewTempFolder();
         start.Environment["XDG_RUNTIME_DIR"] = NewTempFolder();
+        start.Environment["LC_ALL"] = "C.UTF-8";
         start.Environment.Remove("DISPLAY");
         start.Environment.Remove("WAYLAND_DISPLAY");
         using var process = Process.Start(start)!;
@@ -78,9 +80,12 @@ public class StartNativeTests
 
         string errors = await stderr;
         Assert.True(process.ExitCode == 0, $"exit {process.ExitCode}\n{errors}\n{await stdout}");
-        // The notice carries the load failure's own message.
-        Assert.Contains("Photino.Native", errors);
         Assert.DoesNotContain("Unhandled exception", errors);
+        // The notice's English text, up to the loader's reason that it quotes.
+        string strings = Path.Combine(Path.GetDirectoryName(dll)!, "Features", "MultiLanguage", "Languages", "en.json");
+        string notice = JsonSerializer.Deserialize<Dictionary<string, string>>(File.ReadAllText(strings))!["startup/missingWebKit"];
+        Assert.Contains(notice.Split("{0}")[0], errors);
+        Assert.Matches("libwebkit2gtk|GLIBC", errors);
     }
 
     /// <summary>The program as built beside this test build (same configuration).</summary>

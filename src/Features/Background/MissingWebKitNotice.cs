@@ -23,7 +23,11 @@ public static class MissingWebKitNotice
         if (loadFailure is null)
             return false;
 
-        string message = multiLanguageService.GetValue("startup/missingWebKit", loadFailure.Message);
+        // On Linux the load failure's first line is the runtime's generic advice, the next is the
+        // loader's own reason (the first library path it tried, the one shipped with the program).
+        string[] lines = loadFailure.Message.Split('\n', StringSplitOptions.TrimEntries | StringSplitOptions.RemoveEmptyEntries);
+        string reason = lines.Length > 1 ? lines[1] : loadFailure.Message;
+        string message = multiLanguageService.GetValue("startup/missingWebKit", reason);
         Console.Error.WriteLine(message);
         ExceptionHandlerService.ExceptionLogFile.logWarning(message);
         ShowMessageBox(message);
