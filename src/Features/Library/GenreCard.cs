@@ -1,5 +1,15 @@
 namespace LorsaLio.LocalSound.Features.Library;
 
+/// <summary>
+/// A genre of the library with what its tracks add up to.
+/// </summary>
 public class GenreCard
 {
+    public string Name { get; set; } = "";
+    public bool Unknown { get; set; }
+    public int TrackCount { get; set; }
+    public int ArtistCount { get; set; }
+    public List<Guid> CoverTrackIds { get; set; } = [];
+    public double AverageRating { get; set; }
+    public DateTime Added { get; set; }
 }

@@ -85,9 +85,6 @@ public partial class LibraryService : ILibraryService
     /// The view the content shows; the library view until another is chosen.
     /// </summary>
     public ViewSource? CurrentViewSource { get; set; }
-    public ArtistsViewSource ArtistsViewSource => throw new NotImplementedException("[views]");
-    public AlbumsViewSource AlbumsViewSource => throw new NotImplementedException("[views]");
-    public GenresViewSource GenresViewSource => throw new NotImplementedException("[views]");
     public InternetRadioViewSource InternetRadioViewSource => throw new NotImplementedException("[radio]");
     public ComputerViewSource ComputerViewSource => throw new NotImplementedException("[computer]");
     public bool IsLibraryTrack(Guid id) => Library?.Tracks.Any(track => track.ID == id) == true;
@@ -110,36 +107,7 @@ public partial class LibraryService : ILibraryService
     public int CurrentPlayQueueIndex { get; set; } = -1;
     public bool MovePrevious() => throw new NotImplementedException("[playback]");
     public bool MoveNext() => throw new NotImplementedException("[playback]");
-    public List<Track> GetFilteredAndSortedTracks(ViewSource viewSource, int skip, int take, out int total) => throw new NotImplementedException("[views]");
-    public List<Track> GetFilteredAndSortedTracks(ViewSource viewSource) => throw new NotImplementedException("[views]");
-    public List<ArtistCard> GetArtistCards(ViewSource viewSource, int skip, int take, out int total, string? genre = null, bool unknownGenre = false) => throw new NotImplementedException("[views]");
-    public ArtistCard? GetArtistCard(ViewSource viewSource, string name, bool unknownArtist) => throw new NotImplementedException("[views]");
-    public List<AlbumCard> GetAlbumCards(ViewSource viewSource, int skip, int take, out int total) => throw new NotImplementedException("[views]");
-    public List<AlbumCard> GetAlbumCards(ViewSource viewSource, string? artist, bool unknownArtist, int skip, int take, out int total) => throw new NotImplementedException("[views]");
-    public AlbumCard? GetAlbumCard(string? artist, bool unknownArtist, string? album, bool unknownAlbum, bool anyArtist = false) => throw new NotImplementedException("[views]");
-    public List<Track> GetOpenAlbumTracks() => throw new NotImplementedException("[views]");
-    public List<GenreCard> GetGenreCards(ViewSource viewSource, int skip, int take, out int total) => throw new NotImplementedException("[views]");
-    public GenreCard? GetGenreCard(ViewSource viewSource, string name, bool unknownGenre) => throw new NotImplementedException("[views]");
-    public LibraryTrackFocus TrackFocus => throw new NotImplementedException("[views]");
-    public void RememberCurrentView() => throw new NotImplementedException("[views]");
-    public void OpenTrackFocus(bool byArtist, string? artist, bool unknownArtist, bool byGenre, string? genre, bool unknownGenre, bool byAlbum = false, string? album = null, bool unknownAlbum = false) => throw new NotImplementedException("[views]");
-    public void ClearTrackFocus() => throw new NotImplementedException("[views]");
-    public void ClearTrackFocus(FieldType field) => throw new NotImplementedException("[views]");
-    public bool IsColumnFilterActive(ViewSource viewSource, FieldType fieldType) => throw new NotImplementedException("[views]");
-    public ContentColumnFilter? GetDisplayedColumnFilter(ViewSource viewSource, FieldType fieldType) => throw new NotImplementedException("[views]");
-    public ContentViewFilter GetContentViewFilter(ViewSourceType type) => throw new NotImplementedException("[views]");
-    public void SetContentColumnFilter(ViewSourceType type, FieldType fieldType, ContentColumnFilter filter) => throw new NotImplementedException("[views]");
-    public void SetContentSearch(ViewSourceType type, string search) => throw new NotImplementedException("[views]");
-    public void SyncContentFilterPage(ViewSourceType type) => throw new NotImplementedException("[views]");
-    public bool SetContentColumns(ViewSourceType type, IList<FieldType> columns) => throw new NotImplementedException("[views]");
-    public bool MergeContentColumns(ViewSourceType type, IList<FieldType> selected) => throw new NotImplementedException("[views]");
-    public List<Track> GetSortedTracks(List<Track> fromTrackList, FieldType sortFieldType, SortDirection sortDirection) => throw new NotImplementedException("[views]");
     public void CopyCurrentViewSourceToPlayQueue(Guid? firstTrackID = null, int? viewIndex = null) => throw new NotImplementedException("[playback]");
-    public TrackSelection KeepSelection(IReadOnlyList<Guid> trackIDs, IReadOnlyList<int> indexes) => throw new NotImplementedException("[views]");
-    public TrackSelection KeepAllTracksInView() => throw new NotImplementedException("[views]");
-    public TrackSelection GetSelection(int number) => throw new NotImplementedException("[views]");
-    public IReadOnlyList<Guid> SelectedTrackIDs(int? selection, string? ids) => throw new NotImplementedException("[views]");
-    public List<int> SelectedIndexes(int? selection, string? indexes) => throw new NotImplementedException("[views]");
     public bool TryGetPlayListViewSort(PlayList playList, out FieldType field, out SortDirection direction) => throw new NotImplementedException("[playlists]");
     public bool IsPlayListManualOrder(PlayList playList) => throw new NotImplementedException("[playlists]");
     public void SetPlayListViewSort(string playListId, FieldType field, SortDirection direction) => throw new NotImplementedException("[playlists]");
