@@ -10,6 +10,4 @@ public class LayoutController : Controller
     public IActionResult Index() => View();
 
     public IActionResult MainNav() => PartialView();
-
-    public IActionResult Sources() => PartialView("~/Views/Sources/Index.cshtml");
 }
