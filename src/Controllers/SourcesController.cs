@@ -68,7 +68,7 @@ public class SourcesController(ILibraryService libraryService, IUserSettingsServ
     {
         Show(libraryService.GenresViewSource);
         List<GenreCard> cards = libraryService.GetGenreCards(libraryService.GenresViewSource, skip, CardPageSize, out int total);
-        CountCards(total);
+        CountCards(total, tracks => tracks.SelectMany(track => track.Genres.DefaultIfEmpty("")).Select(genre => genre.ToLowerInvariant()));
         return PartialView("Genres", new GenresContentViewModel { Genres = cards, Skipped = skip, Total = total });
     }
 
@@ -76,7 +76,7 @@ public class SourcesController(ILibraryService libraryService, IUserSettingsServ
     {
         Show(libraryService.ArtistsViewSource);
         List<ArtistCard> cards = libraryService.GetArtistCards(libraryService.ArtistsViewSource, skip, CardPageSize, out int total);
-        CountCards(total);
+        CountCards(total, tracks => tracks.Select(track => LibraryService.ArtistOf(track).ToLowerInvariant()));
         return PartialView("Artists", new ArtistsContentViewModel { Artists = cards, Skipped = skip, Total = total });
     }
 
@@ -84,7 +84,7 @@ public class SourcesController(ILibraryService libraryService, IUserSettingsServ
     {
         Show(libraryService.AlbumsViewSource);
         List<AlbumCard> cards = libraryService.GetAlbumCards(libraryService.AlbumsViewSource, skip, CardPageSize, out int total);
-        CountCards(total);
+        CountCards(total, tracks => tracks.Select(track => LibraryService.ArtistOf(track).ToLowerInvariant() + "\n" + track.Album.Trim().ToLowerInvariant()));
         return PartialView("Albums", new AlbumsContentViewModel { Albums = cards, Skipped = skip, Total = total, ShowArtist = true });
     }
 
@@ -254,9 +254,13 @@ public class SourcesController(ILibraryService libraryService, IUserSettingsServ
         statusService.RefreshArea(Area.Sources);
     }
 
-    private void CountCards(int total)
+    /// <summary>
+    /// The cards shown, and the cards of the whole library by the card's key.
+    /// </summary>
+    private void CountCards(int total, Func<IEnumerable<Track>, IEnumerable<string>> keys)
     {
         statusService.LastViewCardCount = total;
+        statusService.LastLibraryCardCount = keys(libraryService.Library?.Tracks.ToList() ?? []).Distinct().Count();
     }
 
     /// <summary>

@@ -51,6 +51,11 @@ public class ViewsTests
         Assert.Contains("Beta", app.GetString("/sources/artists"));
         Assert.Contains("Evening", app.GetString("/sources/albums"));
         Assert.Equal(ViewSourceType.Albums, app.Get<ILibraryService>().CurrentViewSource!.Type);
+        JsonElement counts = JsonDocument.Parse(Post(app, "/sources/search", ("Search", "Morning"))).RootElement.GetProperty("library");
+        Assert.Equal("cards", counts.GetProperty("countKind").GetString());
+        Assert.Equal(3, counts.GetProperty("libraryCount").GetInt32());
+        app.GetString("/sources/albums");
+        Assert.Equal(1, JsonDocument.Parse(app.GetString("/status/events")).RootElement.GetProperty("library").GetProperty("viewCount").GetInt32());
     }
 
     [Fact]

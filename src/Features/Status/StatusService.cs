@@ -173,13 +173,16 @@ public class StatusService(IServiceProvider serviceProvider) : IStatusService
     public StatusViewModel GetStatusViewModel()
     {
         var libraryService = serviceProvider.GetRequiredService<ILibraryService>();
+        // The card views count cards, the others tracks.
+        bool cards = libraryService.CurrentViewSource?.Type is ViewSourceType.Artists or ViewSourceType.Albums or ViewSourceType.Genres;
         var status = new StatusViewModel
         {
             Player = GetPlayer(libraryService.CurrentPlayQueueTrack),
             Library = new StatusViewModel_Library
             {
-                ViewCount = LastViewTrackCount,
-                LibraryCount = libraryService.Library?.Tracks.Count ?? 0,
+                CountKind = !libraryService.HasLibrary ? "" : cards ? "cards" : "tracks",
+                ViewCount = cards ? LastViewCardCount : LastViewTrackCount,
+                LibraryCount = cards ? LastLibraryCardCount : libraryService.Library?.Tracks.Count ?? 0,
                 CurrentPlayQueueTrack = libraryService.CurrentPlayQueueTrack,
                 CurrentPlayQueueTrackEditable = libraryService.CurrentPlayQueueTrack is { } current && libraryService.IsLibraryTrack(current.ID),
                 CurrentPlayQueueIndex = libraryService.CurrentPlayQueueTrack == null ? -1 : libraryService.CurrentPlayQueueIndex,
