@@ -13,7 +13,7 @@ namespace LorsaLio.LocalSound.Controllers;
 /// The Sources rail and the content views behind its links: track tables, card grids and their
 /// detail pages, with their search, filters, sort and columns.
 /// </summary>
-public class SourcesController(ILibraryService libraryService, IUserSettingsService userSettingsService, IStatusService statusService,
+public partial class SourcesController(ILibraryService libraryService, IUserSettingsService userSettingsService, IStatusService statusService,
     IMultiLanguageService multiLanguageService, IPlayerService playerService) : Controller
 {
     public const int PageSize = 200;
