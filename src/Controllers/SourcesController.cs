@@ -133,7 +133,14 @@ public partial class SourcesController(ILibraryService libraryService, IUserSett
     [HttpPost]
     public IActionResult Sort(FieldType field)
     {
-        ViewSourceType type = (libraryService.CurrentViewSource ?? libraryService.LibraryViewSource).Type;
+        ViewSource view = libraryService.CurrentViewSource ?? libraryService.LibraryViewSource;
+        if (view is PlayList playList)
+        {
+            bool sorted = libraryService.TryGetPlayListViewSort(playList, out FieldType listField, out SortDirection listDirection);
+            libraryService.SetPlayListViewSort(playList.ID, field, sorted && listField == field && listDirection == SortDirection.Ascending ? SortDirection.Descending : SortDirection.Ascending);
+            return Ok(statusService.GetStatusViewModel());
+        }
+        ViewSourceType type = view.Type;
         ContentViewFilter filter = libraryService.GetContentViewFilter(type);
         filter.SortDirection = filter.SortField == field && filter.SortDirection == SortDirection.Ascending ? SortDirection.Descending : SortDirection.Ascending;
         filter.SortField = field;

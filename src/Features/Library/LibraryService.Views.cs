@@ -47,7 +47,11 @@ public partial class LibraryService
         string search = filter.Search.Trim();
         tracks = tracks.Where(track => (search.Length == 0 || MatchesSearch(track, search))
             && filter.ColumnFilters.All(column => column.Matches(track, positions[track.ID]))).ToList();
-        return filter.SortField == 0 ? tracks : GetSortedTracks(tracks, filter.SortField, filter.SortDirection);
+        // A playlist keeps a sort of its own, else its order.
+        (FieldType field, SortDirection direction) = viewSource is PlayList playList
+            ? TryGetPlayListViewSort(playList, out FieldType listField, out SortDirection listDirection) ? (listField, listDirection) : (0, SortDirection.Ascending)
+            : (filter.SortField, filter.SortDirection);
+        return field == 0 ? tracks : GetSortedTracks(tracks, field, direction);
     }
 
     public List<Track> GetSortedTracks(List<Track> fromTrackList, FieldType sortFieldType, SortDirection sortDirection)

@@ -42,7 +42,8 @@ public partial class LibraryService : ILibraryService
         _mediaFolderWatcher = mediaFolderWatcher;
         _serviceProvider = serviceProvider;
         _logger = logger;
-        _saveTimer = new Timer(_ => SaveNow(), null, Timeout.Infinite, Timeout.Infinite);
+        // A change to the library may change what the dynamic playlists hold.
+        _saveTimer = new Timer(_ => { RecalculateDynamicPlayLists(); SaveNow(); }, null, Timeout.Infinite, Timeout.Infinite);
         LibraryViewSource = userSettingsService.UserSettings.LibraryViewSource ?? new LibraryViewSource();
         CurrentViewSource = LibraryViewSource;
         Load();
@@ -108,20 +109,6 @@ public partial class LibraryService : ILibraryService
     public bool MovePrevious() => throw new NotImplementedException("[playback]");
     public bool MoveNext() => throw new NotImplementedException("[playback]");
     public void CopyCurrentViewSourceToPlayQueue(Guid? firstTrackID = null, int? viewIndex = null) => throw new NotImplementedException("[playback]");
-    public bool TryGetPlayListViewSort(PlayList playList, out FieldType field, out SortDirection direction) => throw new NotImplementedException("[playlists]");
-    public bool IsPlayListManualOrder(PlayList playList) => throw new NotImplementedException("[playlists]");
-    public void SetPlayListViewSort(string playListId, FieldType field, SortDirection direction) => throw new NotImplementedException("[playlists]");
-    public void ClearPlayListViewSort(string playListId) => throw new NotImplementedException("[playlists]");
-    public PlayList CreatePlayList(string name, IEnumerable<Guid> trackIds) => throw new NotImplementedException("[playlists]");
-    public PlayList ImportM3uPlayList(string filePath, out int imported, out int skipped) => throw new NotImplementedException("[playlists]");
-    public bool TryGetPlayListExportTracks(string id, out IReadOnlyList<Track> tracks, out int skipped) => throw new NotImplementedException("[playlists]");
-    public PlayList SaveDynamicPlayList(string? id, string name, IReadOnlyList<ContentColumnFilter> rules, bool limitEnabled, int limitQuantity, PlayListLimitUnit limitUnit, PlayListPickMethod pickMethod) => throw new NotImplementedException("[playlists]");
-    public bool RecalculateDynamicPlayList(string id) => throw new NotImplementedException("[playlists]");
-    public bool RenamePlayList(string id, string name) => throw new NotImplementedException("[playlists]");
-    public bool DeletePlayList(string id) => throw new NotImplementedException("[playlists]");
-    public bool AddTracksToPlayList(string id, IEnumerable<Guid> trackIds) => throw new NotImplementedException("[playlists]");
-    public bool RemovePlayListTracks(IList<int> indexes) => throw new NotImplementedException("[playlists]");
-    public bool MovePlayListTracks(IList<int> indexes, int insertBefore) => throw new NotImplementedException("[playlists]");
     public void ReShufflePlayQueue() => throw new NotImplementedException("[playback]");
     public void SavePlayQueue() => throw new NotImplementedException("[playback]");
     public void RemoveFromPlayQueue(IEnumerable<Track> tracks) => throw new NotImplementedException("[playback]");
