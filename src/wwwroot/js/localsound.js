@@ -146,8 +146,8 @@
         }
         lastStatus = status;
         const areas = [...new Set(status.status?.areasToRefresh || [])];
-        if (status.player && !areas.includes(Area.Player)) {
-            applyPlayer(status.player, status.library);
+        if (status.player) {
+            applyPlayer(status.player, status.library, areas.includes(Area.Player));
         }
         if (status.status) {
             applyMessage(status.status);
@@ -172,7 +172,7 @@
         }
     }
 
-    function applyPlayer(player, library) {
+    function applyPlayer(player, library, refreshing) {
         const root = areaElement(Area.Player);
         if (!root) {
             return;
@@ -181,7 +181,7 @@
         const trackId = String(library?.currentPlayQueueTrack?.id ?? '');
         const widgets = root.querySelector('.playerWidgets');
         // Another track (or radio on/off) needs the whole player bar.
-        if (track && widgets && library && !playerRefreshing
+        if (track && widgets && library && !refreshing && !playerRefreshing
             && (widgets.classList.contains('isRadio') !== player.isRadio || (!player.isRadio && track.dataset.trackid !== trackId))) {
             playerRefreshing = true;
             refreshArea(Area.Player).finally(() => playerRefreshing = false);
@@ -278,6 +278,7 @@
         if (status.caption && status.messageId) {
             message.append(iconButton('message__close', 'fa-times', 'Close', async () => {
                 message.remove();
+                shownMessage = '';
                 await post(withQuery('/status/dismiss', 'id', status.messageId));
             }));
         }
@@ -564,17 +565,17 @@
 
     /** Opens or closes a sublist; a computer folder loads its children on opening. */
     async function setSublist(item, open) {
+        const list = item.querySelector(':scope > ul');
+        if (list && open && isComputerItem(item) && !await loadComputerFolders(item, list)) {
+            return;
+        }
         item.classList.toggle('sublist--open', open);
         item.classList.toggle('sublist--closed', !open);
         for (const button of item.querySelectorAll(':scope > .sublist__caption, :scope > .computerFolder__row > [aria-expanded]')) {
             button.setAttribute('aria-expanded', String(open));
         }
-        const list = item.querySelector(':scope > ul');
         if (item.classList.contains('sublist--computer')) {
             devicesOpen = open;
-        }
-        if (list && open && isComputerItem(item)) {
-            await loadComputerFolders(item, list);
         }
         if (list) {
             list.hidden = !open;
@@ -590,6 +591,7 @@
         if (html !== null) {
             setHtml(list, html);
         }
+        return html !== null;
     }
 
     /** Reloads the Devices tree when drives come or go. */
@@ -703,6 +705,18 @@
             const on = !button.classList.contains('on');
             button.classList.toggle('on', on);
             button.setAttribute('aria-pressed', String(on));
+        }
+    }
+
+    /** Posts a star of the player's rating and marks the stars up to it. */
+    async function rate(star) {
+        const answer = await post(withQuery('/player/rating', 'value', star.value));
+        const rating = star.closest('.playerTrack__rating');
+        if (answer?.ok && rating) {
+            rating.dataset.rating = star.value;
+            for (const other of rating.querySelectorAll('button[value]')) {
+                other.classList.toggle('rating__star--on', Number(other.value) <= Number(star.value));
+            }
         }
     }
 
@@ -875,7 +889,7 @@
                 event.preventDefault();
                 window.open(external.href, '_blank', 'noopener');
             } else if (ratingButton) {
-                post(withQuery('/player/rating', 'value', ratingButton.value));
+                rate(ratingButton);
             } else if (button && !button.disabled) {
                 playerButton(button);
             }
