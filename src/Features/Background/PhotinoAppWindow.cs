@@ -127,13 +127,6 @@ namespace LorsaLio.LocalSound.Features.Background
                     // handle exists, and it's where every other piece of post-window setup starts.
                     ThreadPool.QueueUserWorkItem(_ => WatchSplash());
                 });
-            }
-            catch (Exception ex) when (MissingWebKitNotice.TryHandle(ex, _serviceProvider.GetRequiredService<IMultiLanguageService>()))
-            {
-                // The window itself needed what the system didn't have.
-                RequestHostShutdown();
-                return;
-            }
             if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
             {
                 //The WebView2 profile is kept in the user's local application data rather than the
@@ -165,8 +158,18 @@ namespace LorsaLio.LocalSound.Features.Background
             // This blocks until the window is closed. The call after it covers closes that didn't
             // go through the closing handler.
             _photinoWindow.WaitForClose();
+            }
+            catch (Exception ex) when (MissingWebKitNotice.TryHandle(ex, _serviceProvider.GetRequiredService<IMultiLanguageService>()))
+            {
+                // The window itself needed what the system didn't have: Photino loads its native
+                // library (and WebKitGTK) only in WaitForClose. There's no window to close then.
+                _photinoWindow = null;
+            }
             RequestHostShutdown();
         }
+
+        /// <summary>False in the windowless start, where the dialogs can't be shown.</summary>
+        public bool HasWindow => _photinoWindow is not null;
 
         public bool IsContentReady => Volatile.Read(ref _contentReady) == 1;
 
@@ -636,6 +639,8 @@ namespace LorsaLio.LocalSound.Features.Background
         /// </summary>
         public void StartWithoutWindow()
         {
+            // The splash address admits a browser on this machine in place of the window.
+            _logger.LogInformation("LocalSound runs without a window: open {Url} in a browser", _loopbackSession.GetSplashUrl(Program.Port));
             //On a thread of its own, like LoadMvcWhenReady: the initial library scan runs on the constructing
             //thread.
             ThreadPool.QueueUserWorkItem(_ =>
