@@ -457,7 +457,7 @@
         }
     }
 
-    /** Posts a popup's form with fetch; JSON closes the popup (unless "save"), HTML replaces it. */
+    /** Posts a popup's form with fetch; a JSON answer closes the popup, HTML replaces its content. */
     async function submitPopupForm(form, submitter) {
         const popup = form.closest('.popup');
         const data = new FormData(form);
@@ -478,9 +478,7 @@
                     showError(answer.json.message || answer.status + ' ' + url);
                     return;
                 }
-                if (String(submitter?.value).toLowerCase() !== 'save') {
-                    closePopup(popup);
-                }
+                closePopup(popup);
                 applyStatus(answer.json);
             } else if (popup && answer.html) {
                 setPopupContent(popup, answer.html);
@@ -847,6 +845,15 @@
         const browse = target.closest('.button--browseFolder');
         if (browse) {
             browseFolder(browse);
+            return;
+        }
+        const insert = target.closest('.pathPatternHelp__insert[data-input]');
+        if (insert) {
+            const input = document.getElementById(insert.dataset.input);
+            if (input) {
+                input.setRangeText(insert.dataset.insert, input.selectionStart ?? input.value.length, input.selectionEnd ?? input.value.length, 'end');
+                input.focus();
+            }
             return;
         }
         const remove = target.closest('.button--removeFolder');
