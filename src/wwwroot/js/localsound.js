@@ -575,6 +575,9 @@
         if (item.classList.contains('sublist--computer')) {
             devicesOpen = open;
         }
+        if (item.classList.contains('sublist--playLists')) {
+            send(withQuery('/playlist/toggle', 'open', String(open)));
+        }
         if (list) {
             list.hidden = !open;
         }
@@ -886,6 +889,21 @@
             return;
         }
 
+        // Buttons and links that post and apply the status.
+        const poster = target.closest('[data-post]');
+        if (poster && !poster.closest('.contextNav, .mainNavSub')) {
+            event.preventDefault();
+            post(poster.dataset.post === 'true' ? poster.getAttribute('href') : poster.dataset.post);
+            return;
+        }
+
+        // Track rows: click selects, ctrl adds, shift takes the range.
+        const row = target.closest('tbody[data-play-url] > tr[data-trackid]');
+        if (row && !target.closest('a, button, input')) {
+            selectRow(row, event.ctrlKey || event.metaKey, event.shiftKey);
+            return;
+        }
+
         // The player bar.
         const player = target.closest('[data-area="Player"]');
         if (player) {
@@ -930,7 +948,17 @@
         }
         const holder = target.closest('[data-contextnav]');
         const folder = target.closest('.sublist--computerFolder[data-path]');
+        const playList = target.closest('a[data-playlistid]');
+        const row = target.closest('tbody[data-contextnav] > tr[data-trackid]');
         let url = holder?.dataset.contextnav;
+        if (row) {
+            if (!row.classList.contains('selected')) {
+                selectRow(row, false, false);
+            }
+            url = rowsQuery(url, row.parentElement) + '&viewIndex=' + row.dataset.index;
+        } else if (playList) {
+            url = withQuery('/playlist/contextnav', 'id', playList.dataset.playlistid);
+        }
         if (!url && folder) {
             url = withQuery('/sources/computercontextnav', 'path', folder.dataset.path);
         }
@@ -945,9 +973,36 @@
 
     document.addEventListener('submit', event => {
         const form = event.target;
+        if (form.matches('form[data-status-form]')) {
+            event.preventDefault();
+            post(form.getAttribute('action'), new FormData(form));
+            return;
+        }
         if (form.matches('form[data-popup-id]') || form.closest('.popup')) {
             event.preventDefault();
             submitPopupForm(form, event.submitter);
+        }
+    });
+
+    document.addEventListener('dblclick', event => {
+        const row = event.target.closest?.('tbody[data-play-url] > tr[data-trackid]');
+        if (row && !event.target.closest('a, button, input')) {
+            post(row.parentElement.dataset.playUrl + '?id=' + row.dataset.trackid + '&index=' + row.dataset.index);
+        }
+    });
+
+    // A select that reshapes its form posts it with its button value.
+    document.addEventListener('change', event => {
+        const select = event.target.closest?.('select[data-submit-button]');
+        if (select && select.form) {
+            const button = document.createElement('button');
+            button.type = 'submit';
+            button.name = 'Button';
+            button.value = select.dataset.submitButton;
+            button.hidden = true;
+            select.form.append(button);
+            select.form.requestSubmit(button);
+            button.remove();
         }
     });
 
@@ -1063,6 +1118,32 @@
     });
 
     addEventListener('resize', closeContextNav);
+
+    // ---- track rows ----
+
+    /** Selects a row: alone, added to the others (toggle), or with the range from the last one. */
+    function selectRow(row, add, range) {
+        const body = row.parentElement;
+        const rows = [...body.querySelectorAll(':scope > tr[data-trackid]')];
+        const anchor = body.querySelector(':scope > tr.selectAnchor');
+        if (range && anchor) {
+            const [from, to] = [rows.indexOf(anchor), rows.indexOf(row)].sort((first, second) => first - second);
+            rows.forEach((other, index) => other.classList.toggle('selected', index >= from && index <= to));
+            return;
+        }
+        if (!add) {
+            rows.forEach(other => other.classList.remove('selected'));
+        }
+        row.classList.toggle('selected', add ? !row.classList.contains('selected') : true);
+        rows.forEach(other => other.classList.toggle('selectAnchor', other === row));
+    }
+
+    /** A URL with the selected rows: their ids as hex one after another, and their indexes. */
+    function rowsQuery(url, body) {
+        const selected = [...body.querySelectorAll(':scope > tr.selected[data-trackid]')];
+        return url + (url.includes('?') ? '&' : '?') + 'ids=' + selected.map(row => row.dataset.trackid).join('')
+            + '&indexes=' + selected.map(row => row.dataset.index).join(',');
+    }
 
     // ---- what the views call ----
 
