@@ -44,6 +44,10 @@ public class LibraryController(ILibraryService libraryService, IUserSettingsServ
         menu.Items.Add(new PlayerMenuItem { Text = multiLanguageService.GetValue("mainNav/library/settings"), Icon = "fa-cog", Href = "/library/settings", OpenInPopup = true, Disabled = !libraryService.HasLibrary });
         menu.Items.Add(new PlayerMenuItem { Text = multiLanguageService.GetValue("mainNav/library/move"), Icon = "fa-file-export", Href = "/library/move", Disabled = !libraryService.HasLibrary });
         menu.Items.Add(new PlayerMenuItem { Text = multiLanguageService.GetValue("mainNav/library/close"), Icon = "fa-times", Href = "/library/close", Disabled = !libraryService.HasLibrary });
+        menu.Items.Add(PlayerMenuItem.NewSeparator());
+        menu.Items.Add(new PlayerMenuItem { Text = multiLanguageService.GetValue("playList/newDynamic"), Icon = "fa-magic", Href = "/playlist/dynamic", OpenInPopup = true, Disabled = !libraryService.HasLibrary });
+        menu.Items.Add(new PlayerMenuItem { Text = multiLanguageService.GetValue("playList/import"), Icon = "fa-file-import", Href = "/playlist/import", Disabled = !libraryService.HasLibrary });
+        menu.Items.Add(new PlayerMenuItem { Text = multiLanguageService.GetValue("playList/export"), Icon = "fa-file-export", Href = "/playlist/export", Disabled = libraryService.CurrentViewSource is not PlayList });
         return PartialView("~/Views/Player/MainNavSound.cshtml", menu);
     }
 

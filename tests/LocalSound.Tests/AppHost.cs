@@ -24,6 +24,9 @@ public sealed class AppHost : IDisposable
     {
         ConfigHome = configHome;
         Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", configHome);
+        // One program runs here after another: the tag writes closed by the last one's shutdown open again.
+        typeof(Features.Library.MusicFileWrites).GetField("_closed", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)!
+            .SetValue(Features.Library.MusicFileWrites.Shared, false);
         Host = Program.CreateHostBuilder(["nophotino"]).Build();
         Host.Services.GetRequiredService<IMultiLanguageService>();
         var window = Host.Services.GetRequiredService<PhotinoAppWindow>();

@@ -9,7 +9,7 @@ public class ViewsTests
     /// <summary>
     /// A library of five tracks over two artists, three albums and two genres.
     /// </summary>
-    private static ILibraryService Library(AppHost app)
+    public static ILibraryService Library(AppHost app)
     {
         string music = Path.Combine(app.ConfigHome, "Music");
         Media.Make(Path.Combine(music, "a1.mp3"), "Anthem", "Alpha", "Morning", 1, "Rock", picture: Media.Png());
@@ -28,7 +28,7 @@ public class ViewsTests
         return library;
     }
 
-    private static string Post(AppHost app, string url, params (string, string)[] fields)
+    public static string Post(AppHost app, string url, params (string, string)[] fields)
     {
         HttpResponseMessage answer = app.Client.PostAsync(url, new FormUrlEncodedContent(fields.Select(field => KeyValuePair.Create(field.Item1, field.Item2)))).Result;
         string body = answer.Content.ReadAsStringAsync().Result;
@@ -36,7 +36,7 @@ public class ViewsTests
         return body;
     }
 
-    private static List<string> Titles(string table) =>
+    public static List<string> Titles(string table) =>
         System.Text.RegularExpressions.Regex.Matches(table, "trackTable__cell--Title\">\\s*([^<\\s][^<]*?)\\s*</td>").Select(match => match.Groups[1].Value).ToList();
 
     [Fact]
