@@ -46,6 +46,7 @@ public partial class LibraryService : ILibraryService
         LibraryViewSource = userSettingsService.UserSettings.LibraryViewSource ?? new LibraryViewSource();
         CurrentViewSource = LibraryViewSource;
         Load();
+        RestorePlayQueue();
     }
 
     /// <summary>
@@ -80,7 +81,6 @@ public partial class LibraryService : ILibraryService
     }
 
     public LibraryViewSource LibraryViewSource { get; set; }
-    public PlayQueue PlayQueue { get; set; } = new();
     /// <summary>
     /// The view the content shows; the library view until another is chosen.
     /// </summary>
@@ -106,10 +106,6 @@ public partial class LibraryService : ILibraryService
     public void RefreshComputerDrives(bool rescanOptical) => throw new NotImplementedException("[computer]");
     public bool ConsumeComputerDrivesChanged() => Interlocked.Exchange(ref _computerDrivesChanged, 0) == 1;
     public bool IsReadingShownOpticalDrive() => _readingShownOpticalDrive;
-    public Track? CurrentPlayQueueTrack => CurrentPlayQueueIndex >= 0 && CurrentPlayQueueIndex < PlayQueue.Tracks.Count ? PlayQueue.Tracks[CurrentPlayQueueIndex] : null;
-    public int CurrentPlayQueueIndex { get; set; } = -1;
-    public bool MovePrevious() => throw new NotImplementedException("[playback]");
-    public bool MoveNext() => throw new NotImplementedException("[playback]");
     public List<Track> GetFilteredAndSortedTracks(ViewSource viewSource, int skip, int take, out int total) => throw new NotImplementedException("[views]");
     public List<Track> GetFilteredAndSortedTracks(ViewSource viewSource) => throw new NotImplementedException("[views]");
     public List<ArtistCard> GetArtistCards(ViewSource viewSource, int skip, int take, out int total, string? genre = null, bool unknownGenre = false) => throw new NotImplementedException("[views]");
@@ -134,7 +130,6 @@ public partial class LibraryService : ILibraryService
     public bool SetContentColumns(ViewSourceType type, IList<FieldType> columns) => throw new NotImplementedException("[views]");
     public bool MergeContentColumns(ViewSourceType type, IList<FieldType> selected) => throw new NotImplementedException("[views]");
     public List<Track> GetSortedTracks(List<Track> fromTrackList, FieldType sortFieldType, SortDirection sortDirection) => throw new NotImplementedException("[views]");
-    public void CopyCurrentViewSourceToPlayQueue(Guid? firstTrackID = null, int? viewIndex = null) => throw new NotImplementedException("[playback]");
     public TrackSelection KeepSelection(IReadOnlyList<Guid> trackIDs, IReadOnlyList<int> indexes) => throw new NotImplementedException("[views]");
     public TrackSelection KeepAllTracksInView() => throw new NotImplementedException("[views]");
     public TrackSelection GetSelection(int number) => throw new NotImplementedException("[views]");
@@ -154,11 +149,6 @@ public partial class LibraryService : ILibraryService
     public bool AddTracksToPlayList(string id, IEnumerable<Guid> trackIds) => throw new NotImplementedException("[playlists]");
     public bool RemovePlayListTracks(IList<int> indexes) => throw new NotImplementedException("[playlists]");
     public bool MovePlayListTracks(IList<int> indexes, int insertBefore) => throw new NotImplementedException("[playlists]");
-    public void ReShufflePlayQueue() => throw new NotImplementedException("[playback]");
-    public void SavePlayQueue() => throw new NotImplementedException("[playback]");
-    public void RemoveFromPlayQueue(IEnumerable<Track> tracks) => throw new NotImplementedException("[playback]");
-    public bool RemoveFromPlayQueue(IList<int> indexes) => throw new NotImplementedException("[playback]");
-    public bool MovePlayQueueTracks(IList<int> indexes, int insertBefore) => throw new NotImplementedException("[playback]");
     public Library? Library { get; private set; }
     public bool HasLibrary => Library != null;
     public string? CurrentPath { get; private set; }
@@ -362,6 +352,7 @@ public partial class LibraryService : ILibraryService
         }
         if (removed.Count > 0)
         {
+            RemoveFromPlayQueue(removed);
             Save();
         }
         return removed;
