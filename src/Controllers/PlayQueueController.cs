@@ -1,6 +1,4 @@
 using LorsaLio.LocalSound.Features.Library;
-using LorsaLio.LocalSound.Features.Misc;
-using LorsaLio.LocalSound.Features.Player;
 using LorsaLio.LocalSound.Features.Status;
 using LorsaLio.LocalSound.Forms;
 using Microsoft.AspNetCore.Mvc;
@@ -8,36 +6,37 @@ using Microsoft.AspNetCore.Mvc;
 namespace LorsaLio.LocalSound.Controllers;
 
 /// <summary>
-/// Playing a row of a track table, and the play queue table's reorder and remove; each answers the
-/// status.
+/// The play queue table's reorder and remove. The rows are those of the table as shown, which its
+/// search, filters and sort may set apart from the queue's order; each answers the status.
 /// </summary>
-public class PlayQueueController(ILibraryService libraryService, IPlayerService playerService, IStatusService statusService) : Controller
+public class PlayQueueController(ILibraryService libraryService, IStatusService statusService) : Controller
 {
-    /// <summary>
-    /// Plays the shown table from the row: the track id and its index in the table.
-    /// </summary>
-    [HttpPost]
-    [NotWhileReorganizing]
-    public IActionResult Play(Guid? id, int? viewIndex)
-    {
-        libraryService.CopyCurrentViewSourceToPlayQueue(id, viewIndex);
-        playerService.PlayCurrentQueueTrack();
-        return Ok(statusService.GetStatusViewModel());
-    }
-
     [HttpPost]
     public IActionResult Move(PlayQueueOrderForm form)
     {
         // The page posts the dragged rows as one comma-separated value.
-        List<int> indexes = form.Indexes is { Count: > 0 } ? form.Indexes : TrackSelection.ParseIndexes(Request.Form["Indexes"]);
-        libraryService.MovePlayQueueTracks(indexes, form.InsertBefore);
+        List<int> rows = form.Indexes is { Count: > 0 } ? form.Indexes : TrackSelection.ParseIndexes(Request.Form["Indexes"]);
+        List<int> before = QueueIndexes([form.InsertBefore]);
+        libraryService.MovePlayQueueTracks(QueueIndexes(rows), before.Count > 0 ? before[0] : libraryService.PlayQueue.Tracks.Count);
         return Ok(statusService.GetStatusViewModel());
     }
 
+    /// <summary>
+    /// The rows of a kept selection, else the posted ones.
+    /// </summary>
     [HttpPost]
-    public IActionResult Remove(TrackSelectionForm form)
+    public IActionResult Remove(int? selection, string? indexes)
     {
-        libraryService.RemoveFromPlayQueue(TrackSelection.ParseIndexes(form.Indexes));
+        libraryService.RemoveFromPlayQueue(QueueIndexes(libraryService.SelectedIndexes(selection, indexes)));
         return Ok(statusService.GetStatusViewModel());
+    }
+
+    /// <summary>
+    /// Where the shown rows stand in the queue.
+    /// </summary>
+    private List<int> QueueIndexes(IEnumerable<int> rows)
+    {
+        List<Track> shown = libraryService.GetFilteredAndSortedTracks(libraryService.PlayQueue);
+        return rows.Where(row => row >= 0 && row < shown.Count).Select(row => libraryService.PlayQueue.Tracks.IndexOf(shown[row])).ToList();
     }
 }

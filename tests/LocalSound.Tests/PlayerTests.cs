@@ -49,7 +49,7 @@ public class PlayerTests
     {
         var library = app.Get<ILibraryService>();
         Track track = library.GetFilteredAndSortedTracks(library.LibraryViewSource)[row];
-        return Post(app, $"/playqueue/play?id={track.ID}&viewIndex={row}");
+        return Post(app, $"/sources/play?id={track.ID}&index={row}");
     }
 
     private static string[] QueueTitles(ILibraryService library) => library.PlayQueue.Tracks.Select(track => track.Title).ToArray();
@@ -193,17 +193,20 @@ public class PlayerTests
             rows = QueueTitles(library);
 
             // The last two rows dragged before the first, as the page posts a drag.
+            Assert.Contains("data-reorder-url=\"/playqueue/move\"", app.GetString("/sources/playqueue"));
             Post(app, "/playqueue/move", new() { ["Indexes"] = "2,3", ["InsertBefore"] = "0" });
             Assert.Equal([rows[2], rows[3], rows[0], rows[1]], QueueTitles(library));
             Assert.Equal(rows[0], library.CurrentPlayQueueTrack?.Title);
 
-            Post(app, "/playqueue/remove", new() { ["Indexes"] = "0,3" });
+            // Two rows removed through their context menu.
+            string menu = app.GetString("/sources/contextnav?Indexes=0,3");
+            Post(app, Regex.Match(menu, @"/playqueue/remove\?selection=\d+").Value);
             Assert.Equal([rows[3], rows[0]], QueueTitles(library));
             Assert.Equal(1, library.CurrentPlayQueueIndex);
             Assert.True(app.Get<IPlayerService>().IsPlaying);
 
             // Never all of it; a track deleted from the library leaves the queue too.
-            Post(app, "/playqueue/remove", new() { ["Indexes"] = "0,1" });
+            Post(app, "/playqueue/remove?indexes=0,1");
             Assert.Equal(2, library.PlayQueue.Tracks.Count);
             library.DeleteTracks([library.PlayQueue.Tracks[0]], false);
             Assert.Equal([rows[0]], QueueTitles(library));
