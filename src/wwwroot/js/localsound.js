@@ -931,6 +931,11 @@
         const holder = target.closest('[data-contextnav]');
         const folder = target.closest('.sublist--computerFolder[data-path]');
         let url = holder?.dataset.contextnav;
+        // A track row's menu acts on that row.
+        const row = target.closest('tbody[data-contextnav] > tr[data-index]');
+        if (row) {
+            url = withQuery(withQuery(withQuery(url, 'ids', row.dataset.trackid), 'indexes', row.dataset.index), 'viewindex', row.dataset.index);
+        }
         if (!url && folder) {
             url = withQuery('/sources/computercontextnav', 'path', folder.dataset.path);
         }
@@ -940,6 +945,14 @@
         if (url) {
             event.preventDefault();
             openContextNav(url, event.clientX, event.clientY);
+        }
+    });
+
+    // A double-clicked track row plays its table from there.
+    document.addEventListener('dblclick', event => {
+        const row = event.target.closest?.('tbody[data-play-url] > tr[data-index]');
+        if (row) {
+            post(withQuery(withQuery(row.parentElement.dataset.playUrl, 'id', row.dataset.trackid), 'index', row.dataset.index));
         }
     });
 
