@@ -47,6 +47,7 @@ public partial class LibraryService : ILibraryService
         LibraryViewSource = userSettingsService.UserSettings.LibraryViewSource ?? new LibraryViewSource();
         CurrentViewSource = LibraryViewSource;
         Load();
+        RestorePlayQueue();
     }
 
     /// <summary>
@@ -81,7 +82,6 @@ public partial class LibraryService : ILibraryService
     }
 
     public LibraryViewSource LibraryViewSource { get; set; }
-    public PlayQueue PlayQueue { get; set; } = new();
     /// <summary>
     /// The view the content shows; the library view until another is chosen.
     /// </summary>
@@ -104,16 +104,6 @@ public partial class LibraryService : ILibraryService
     public void RefreshComputerDrives(bool rescanOptical) => throw new NotImplementedException("[computer]");
     public bool ConsumeComputerDrivesChanged() => Interlocked.Exchange(ref _computerDrivesChanged, 0) == 1;
     public bool IsReadingShownOpticalDrive() => _readingShownOpticalDrive;
-    public Track? CurrentPlayQueueTrack => CurrentPlayQueueIndex >= 0 && CurrentPlayQueueIndex < PlayQueue.Tracks.Count ? PlayQueue.Tracks[CurrentPlayQueueIndex] : null;
-    public int CurrentPlayQueueIndex { get; set; } = -1;
-    public bool MovePrevious() => throw new NotImplementedException("[playback]");
-    public bool MoveNext() => throw new NotImplementedException("[playback]");
-    public void CopyCurrentViewSourceToPlayQueue(Guid? firstTrackID = null, int? viewIndex = null) => throw new NotImplementedException("[playback]");
-    public void ReShufflePlayQueue() => throw new NotImplementedException("[playback]");
-    public void SavePlayQueue() => throw new NotImplementedException("[playback]");
-    public void RemoveFromPlayQueue(IEnumerable<Track> tracks) => throw new NotImplementedException("[playback]");
-    public bool RemoveFromPlayQueue(IList<int> indexes) => throw new NotImplementedException("[playback]");
-    public bool MovePlayQueueTracks(IList<int> indexes, int insertBefore) => throw new NotImplementedException("[playback]");
     public Library? Library { get; private set; }
     public bool HasLibrary => Library != null;
     public string? CurrentPath { get; private set; }
@@ -317,6 +307,7 @@ public partial class LibraryService : ILibraryService
         }
         if (removed.Count > 0)
         {
+            RemoveFromPlayQueue(removed);
             Save();
         }
         return removed;
