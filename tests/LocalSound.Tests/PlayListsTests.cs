@@ -37,6 +37,23 @@ public class PlayListsTests
     }
 
     [Fact]
+    public void DeletingThePlayingPlayListLeavesTheQueuePlaying()
+    {
+        using var app = AppHost.Start();
+        ILibraryService library = Library(app);
+        PlayList playList = library.CreatePlayList("Now", library.Library!.Tracks.Take(3).Select(track => track.ID));
+        app.GetString($"/sources/playlist?id={playList.ID}");
+        Post(app, "/sources/play?index=1");
+        Assert.Equal(playList.ID, library.PlayQueue.ID);
+        Post(app, "/playlist/delete", ("Id", playList.ID), ("Button", "delete"));
+        Assert.Empty(library.Library.PlayLists);
+        Assert.Equal("", library.PlayQueue.ID);
+        Assert.Equal(3, library.PlayQueue.Tracks.Count);
+        Assert.True(app.Get<Features.Player.IPlayerService>().IsPlaying);
+        Assert.Equal(playList.TrackIDs[1], library.CurrentPlayQueueTrack?.ID);
+    }
+
+    [Fact]
     public void ADynamicPlayListPicksItsTracksAndFollowsATagChange()
     {
         using var app = AppHost.Start();

@@ -316,13 +316,19 @@ public partial class LibraryService
             return;
         }
         Track? current = CurrentPlayQueueTrack;
-        PlayQueue.Tracks = GetFilteredAndSortedTracks(playList);
-        CurrentPlayQueueIndex = current == null ? -1 : PlayQueue.Tracks.FindIndex(track => track.ID == current.ID);
-        if (current != null && CurrentPlayQueueIndex < 0)
+        List<Track> tracks = GetFilteredAndSortedTracks(playList);
+        lock (_playQueueGate)
         {
-            PlayQueue.Tracks.Insert(0, current);
-            CurrentPlayQueueIndex = 0;
+            PlayQueue.Tracks = tracks;
+            CurrentPlayQueueIndex = current == null ? -1 : tracks.FindIndex(track => track.ID == current.ID);
+            if (current != null && CurrentPlayQueueIndex < 0)
+            {
+                tracks.Insert(0, current);
+                CurrentPlayQueueIndex = 0;
+            }
         }
+        ReShufflePlayQueue();
+        SavePlayQueue();
     }
 
     private void PlayListsChanged()
