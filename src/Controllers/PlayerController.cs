@@ -1,3 +1,4 @@
+using LorsaLio.LocalSound.Features.Background;
 using LorsaLio.LocalSound.Features.Library;
 using LorsaLio.LocalSound.Features.Misc;
 using LorsaLio.LocalSound.Features.MultiLanguage;
@@ -13,7 +14,7 @@ namespace LorsaLio.LocalSound.Controllers;
 /// <summary>
 /// Each action returns the full status view model so the client can redraw after any change.
 /// </summary>
-public class PlayerController(IPlayerService playerService, IUserSettingsService userSettingsService, ILibraryService libraryService, IStatusService statusService, IMultiLanguageService language) : Controller
+public class PlayerController(IPlayerService playerService, IUserSettingsService userSettingsService, ILibraryService libraryService, IStatusService statusService, IMultiLanguageService language, IAppWindow appWindow) : Controller
 {
   #region Fields
 
@@ -138,6 +139,21 @@ public class PlayerController(IPlayerService playerService, IUserSettingsService
   public IActionResult OutputDevice(string id)
   {
     _playerService.SelectOutputDevice(id);
+
+    return Ok(_statusService.GetStatusViewModel());
+  }
+
+  public IActionResult Pin(bool value)
+  {
+    appWindow.SetMiniPlayerPinned(value);
+
+    return Ok(_statusService.GetStatusViewModel());
+  }
+
+  public IActionResult EndMini()
+  {
+    appWindow.SetMiniPlayer(false);
+    _statusService.RefreshArea(Area.Html);
 
     return Ok(_statusService.GetStatusViewModel());
   }

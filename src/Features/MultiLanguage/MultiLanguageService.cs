@@ -97,6 +97,17 @@ public class MultiLanguageService : IMultiLanguageService
         }
     }
 
+    /// <summary>
+    /// What the "Automatic" regional format means.
+    /// </summary>
+    public static CultureInfo SystemCulture => _systemCulture;
+
+    /// <summary>
+    /// The regional formats the app ships, for the Settings popup.
+    /// </summary>
+    public static IReadOnlyList<CultureInfo> RegionalFormats { get; } =
+        new[] { "en-US", "en-GB", "de-DE", "de-CH", "fr-FR", "it-IT", "es-ES", "nl-NL", "sv-SE", "ja-JP" }.Select(CultureInfo.GetCultureInfo).ToList();
+
     public void ApplyCulture()
     {
         CultureInfo culture = CurrentCulture;

@@ -1,4 +1,5 @@
 using LorsaLio.LocalSound.Features.CdRip;
+using LorsaLio.LocalSound.Features.Distribution;
 using LorsaLio.LocalSound.Features.Library;
 using LorsaLio.LocalSound.Features.Player;
 using LorsaLio.LocalSound.Features.Themes;
@@ -194,6 +195,7 @@ public class StatusService(IServiceProvider serviceProvider) : IStatusService
             UsbImport = serviceProvider.GetRequiredService<IUsbImportService>().GetStatus(),
             UsbExport = serviceProvider.GetRequiredService<IUsbExportService>().GetStatus(),
             HasLibrary = libraryService.HasLibrary,
+            PendingNotice = serviceProvider.GetRequiredService<NoticeService>().HasPendingNotice,
         };
 
         lock (_gate)
