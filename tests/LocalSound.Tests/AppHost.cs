@@ -24,6 +24,8 @@ public sealed class AppHost : IDisposable
     {
         ConfigHome = configHome;
         Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", configHome);
+        // A news address no test set stays on this machine: a closed loopback port.
+        Environment.SetEnvironmentVariable("LocalSound__NewsUrl", Environment.GetEnvironmentVariable("LocalSound__NewsUrl") ?? "http://127.0.0.1:9/");
         Host = Program.CreateHostBuilder(["nophotino"]).Build();
         Host.Services.GetRequiredService<IMultiLanguageService>();
         var window = Host.Services.GetRequiredService<PhotinoAppWindow>();
