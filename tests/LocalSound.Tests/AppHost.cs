@@ -27,6 +27,9 @@ public sealed class AppHost : IDisposable
         // One program runs here after another: the tag writes closed by the last one's shutdown open again.
         typeof(Features.Library.MusicFileWrites).GetField("_closed", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)!
             .SetValue(Features.Library.MusicFileWrites.Shared, false);
+        // An outside address no test set stays on this machine: a closed loopback port.
+        foreach (string name in new[] { "NewsUrl", "UpdateUrl", "MusicBrainzUrl", "CoverArtArchiveUrl", "RadioBrowserUrl" })
+            Environment.SetEnvironmentVariable("LocalSound__" + name, Environment.GetEnvironmentVariable("LocalSound__" + name) ?? "http://127.0.0.1:9/");
         Host = Program.CreateHostBuilder(["nophotino"]).Build();
         Host.Services.GetRequiredService<IMultiLanguageService>();
         var window = Host.Services.GetRequiredService<PhotinoAppWindow>();
