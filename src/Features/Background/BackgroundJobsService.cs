@@ -98,8 +98,20 @@ public class BackgroundJobsService(IServiceProvider serviceProvider, IStatusServ
             case BackgroundJobType.CleanupOldLogFiles:
                 CleanupOldLogFiles();
                 break;
+            case BackgroundJobType.ReorganizeFiles:
+                serviceProvider.GetRequiredService<ILibraryService>().ReorganizeFiles((IReadOnlyList<string>)job.Data!, cancellationToken);
+                break;
+            case BackgroundJobType.ReorganizeRollback:
+                serviceProvider.GetRequiredService<ILibraryService>().RollbackInterruptedReorganize((string)job.Data!, cancellationToken);
+                break;
+            case BackgroundJobType.FillMissingFolderCovers:
+                if (serviceProvider.GetRequiredService<ILibraryService>().Library is { } library)
+                {
+                    serviceProvider.GetRequiredService<ILibraryService>().FillMissingFolderCovers(library, cancellationToken);
+                }
+                break;
             default:
-                throw new NotImplementedException($"[edit] [musicbrainz] {job.Type}");
+                throw new NotImplementedException($"[musicbrainz] {job.Type}");
         }
     }
 

@@ -30,7 +30,6 @@ public partial class LibraryService : ILibraryService
     private readonly Timer _saveTimer;
     private int _computerDrivesChanged;
     private bool _readingShownOpticalDrive;
-    private bool _reorganizing;
     private bool _startupWelcome;
 
     public LibraryService(IUserSettingsService userSettingsService, IStatusService statusService, IMultiLanguageService multiLanguageService,
@@ -131,14 +130,6 @@ public partial class LibraryService : ILibraryService
     public bool HasLibrary => Library != null;
     public string? CurrentPath { get; private set; }
     public IReadOnlyList<string> RecentLibraryPaths => _userSettingsService.UserSettings.RecentLibraryPaths;
-    public void FillMissingFolderCovers(Library library, CancellationToken cancellationToken) => throw new NotImplementedException("[edit]");
-    public bool RenameAndMoveTrackByFilePathSavePattern(Track track) => throw new NotImplementedException("[edit]");
-    public bool IsReorganizing => _reorganizing;
-    public ReorganizePlan PlanReorganize(IEnumerable<string> selectedFolderPaths) => throw new NotImplementedException("[edit]");
-    public bool QueueReorganize(IReadOnlyList<string> folderPaths) => throw new NotImplementedException("[edit]");
-    public void CancelReorganize() => throw new NotImplementedException("[edit]");
-    public void ReorganizeFiles(IReadOnlyList<string> folderPaths, CancellationToken stoppingToken) => throw new NotImplementedException("[edit]");
-    public void RollbackInterruptedReorganize(string journalPath, CancellationToken stoppingToken) => throw new NotImplementedException("[edit]");
 
     #region Library
 
@@ -157,6 +148,7 @@ public partial class LibraryService : ILibraryService
     /// </summary>
     public void Load()
     {
+        QueueInterruptedReorganizeRollback();
         UserSettings.UserSettings settings = _userSettingsService.UserSettings;
         string? path = settings.CurrentLibraryFilePath;
         if (string.IsNullOrEmpty(path) || !File.Exists(path) || !OpenFile(path))
@@ -301,6 +293,7 @@ public partial class LibraryService : ILibraryService
             {
                 library.Tracks.Add(track);
             }
+            OrganizeNewTrack(track);
         }
         Save();
         return track;
