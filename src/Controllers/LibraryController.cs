@@ -17,7 +17,7 @@ namespace LorsaLio.LocalSound.Controllers;
 /// <summary>
 /// The library's main nav entries and its settings popup.
 /// </summary>
-public class LibraryController(ILibraryService libraryService, IUserSettingsService userSettingsService, IStatusService statusService,
+public partial class LibraryController(ILibraryService libraryService, IUserSettingsService userSettingsService, IStatusService statusService,
     IMultiLanguageService multiLanguageService, INativeDialogService nativeDialogService, PhotinoAppWindow appWindow,
     BackgroundJobsService backgroundJobsService) : Controller
 {
@@ -42,6 +42,8 @@ public class LibraryController(ILibraryService libraryService, IUserSettingsServ
         menu.Items.Add(new PlayerMenuItem { Text = multiLanguageService.GetValue("mainNav/library/recent"), Icon = "fa-history", Children = recent, Disabled = recent.Count == 0 });
         menu.Items.Add(PlayerMenuItem.NewSeparator());
         menu.Items.Add(new PlayerMenuItem { Text = multiLanguageService.GetValue("mainNav/library/settings"), Icon = "fa-cog", Href = "/library/settings", OpenInPopup = true, Disabled = !libraryService.HasLibrary });
+        menu.Items.Add(new PlayerMenuItem { Text = multiLanguageService.GetValue("mainNav/library/reorganize"), Icon = "fa-sitemap", Href = "/library/reorganize", OpenInPopup = true, Disabled = !libraryService.HasLibrary });
+        menu.Items.Add(new PlayerMenuItem { Text = multiLanguageService.GetValue("mainNav/library/fillFolderCovers"), Icon = "fa-image", Href = "/library/fillfoldercovers", Disabled = !libraryService.HasLibrary });
         menu.Items.Add(new PlayerMenuItem { Text = multiLanguageService.GetValue("mainNav/library/move"), Icon = "fa-file-export", Href = "/library/move", Disabled = !libraryService.HasLibrary });
         menu.Items.Add(new PlayerMenuItem { Text = multiLanguageService.GetValue("mainNav/library/close"), Icon = "fa-times", Href = "/library/close", Disabled = !libraryService.HasLibrary });
         return PartialView("~/Views/Player/MainNavSound.cshtml", menu);
