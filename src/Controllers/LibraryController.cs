@@ -46,6 +46,10 @@ public partial class LibraryController(ILibraryService libraryService, IUserSett
         menu.Items.Add(new PlayerMenuItem { Text = multiLanguageService.GetValue("mainNav/library/fillFolderCovers"), Icon = "fa-image", Href = "/library/fillfoldercovers", Disabled = !libraryService.HasLibrary });
         menu.Items.Add(new PlayerMenuItem { Text = multiLanguageService.GetValue("mainNav/library/move"), Icon = "fa-file-export", Href = "/library/move", Disabled = !libraryService.HasLibrary });
         menu.Items.Add(new PlayerMenuItem { Text = multiLanguageService.GetValue("mainNav/library/close"), Icon = "fa-times", Href = "/library/close", Disabled = !libraryService.HasLibrary });
+        menu.Items.Add(PlayerMenuItem.NewSeparator());
+        menu.Items.Add(new PlayerMenuItem { Text = multiLanguageService.GetValue("playList/newDynamic"), Icon = "fa-magic", Href = "/playlist/dynamic", OpenInPopup = true, Disabled = !libraryService.HasLibrary });
+        menu.Items.Add(new PlayerMenuItem { Text = multiLanguageService.GetValue("playList/import"), Icon = "fa-file-import", Href = "/playlist/import", Disabled = !libraryService.HasLibrary });
+        menu.Items.Add(new PlayerMenuItem { Text = multiLanguageService.GetValue("playList/export"), Icon = "fa-file-export", Href = "/playlist/export", Disabled = libraryService.CurrentViewSource is not PlayList });
         return PartialView("~/Views/Player/MainNavSound.cshtml", menu);
     }
 
