@@ -13,6 +13,12 @@ namespace LorsaLio.LocalSound.Features.Library;
 /// </summary>
 public partial class LibraryService
 {
+    /// <summary>
+    /// The cancel address of the run's progress, which the lock's cancel button posts to.
+    /// </summary>
+    public const string CancelReorganizeUrl = "/library/cancelreorganize";
+
+    private readonly Guid _reorganizeProgressId = Guid.NewGuid();
     private volatile bool _reorganizing;
     private CancellationTokenSource? _reorganizeCancel;
 
@@ -294,6 +300,7 @@ public partial class LibraryService
             _reorganizeCancel = new CancellationTokenSource();
         }
         _statusService.SetLock(_multiLanguageService.GetValue("reorganize/title"), _multiLanguageService.GetValue("reorganize/running"), 0, true);
+        _statusService.AddProgress(_reorganizeProgressId, _multiLanguageService.GetValue("reorganize/running"), 0, CancelReorganizeUrl);
         _serviceProvider.GetRequiredService<BackgroundJobsService>().AddJob(new BackgroundJob(BackgroundJobType.ReorganizeFiles, folderPaths.ToList()));
         return true;
     }
@@ -349,6 +356,7 @@ public partial class LibraryService
                 moved.Add((move.Track, move.From));
                 _statusService.RefreshTrack(move.Track);
                 _statusService.SetLock(title, caption, (index + 1) * 100f / plan.Moves.Count, true);
+                _statusService.UpdateProgress(_reorganizeProgressId, (index + 1) * 100f / plan.Moves.Count);
             }
             CarryCovers(library, moved, journal);
             SaveNow();
@@ -372,6 +380,7 @@ public partial class LibraryService
             _reorganizeCancel = null;
             cancel.Dispose();
             _reorganizing = false;
+            _statusService.RemoveProgress(_reorganizeProgressId);
             _statusService.RemoveLock();
             _statusService.RefreshArea(Area.Content);
         }
