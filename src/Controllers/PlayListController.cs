@@ -296,30 +296,10 @@ public class PlayListController(ILibraryService libraryService, IUserSettingsSer
     /// </summary>
     private ContentColumnFilterViewModel RuleViewModel(ContentColumnFilter rule, int index)
     {
-        ContentFilterKind kind = ContentColumnFilter.KindOf(rule.FieldType);
-        bool Invalid(string value) => kind is not (ContentFilterKind.Text or ContentFilterKind.MultiSelect) && value.Length > 0 && ContentColumnFilter.Parse(kind, value) == null;
-        var model = new ContentColumnFilterViewModel
-        {
-            FieldType = rule.FieldType,
-            Kind = kind,
-            Text = rule.Text,
-            Exact = rule.Exact,
-            From = rule.From,
-            To = rule.To,
-            ExactInvalid = Invalid(rule.Exact),
-            FromInvalid = Invalid(rule.From),
-            ToInvalid = Invalid(rule.To),
-            IsActive = rule.IsActive,
-            InputNamePrefix = $"Rules[{index}].",
-            InputIdPrefix = $"rule{index}",
-            HideTextLabel = true,
-            Options = kind != ContentFilterKind.MultiSelect ? null : (libraryService.Library?.Tracks.ToList() ?? [])
-                .SelectMany(track => ContentColumnFilter.TextsOf(track, rule.FieldType)).Where(value => value.Length > 0).Concat(rule.Selected)
-                .Distinct(StringComparer.CurrentCultureIgnoreCase).Order(StringComparer.CurrentCultureIgnoreCase)
-                .Select(value => new ContentFilterOptionViewModel { Value = value, Label = value, Checked = rule.Selected.Contains(value, StringComparer.CurrentCultureIgnoreCase) }).ToList(),
-        };
-        if (model.ExactInvalid || model.FromInvalid || model.ToInvalid)
-            model.ErrorKey = "content/filter/invalid" + kind;
+        ContentColumnFilterViewModel model = SourcesController.FilterEditor(rule, libraryService.Library?.Tracks ?? [], multiLanguageService);
+        model.InputNamePrefix = $"Rules[{index}].";
+        model.InputIdPrefix = $"rule{index}";
+        model.HideTextLabel = true;
         return model;
     }
 }

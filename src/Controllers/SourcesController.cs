@@ -275,7 +275,26 @@ public partial class SourcesController(ILibraryService libraryService, IUserSett
     /// </summary>
     private ContentColumnFilterViewModel FilterViewModel(ViewSource view, ContentColumnFilter filter, string? button)
     {
+        IEnumerable<Track> tracks = view switch
+        {
+            PlayQueue queue => queue.Tracks,
+            ComputerViewSource computer => computer.Tracks,
+            PlayList playList => libraryService.Library?.Tracks.Where(track => playList.TrackIDs.Contains(track.ID)) ?? [],
+            _ => libraryService.Library?.Tracks ?? [],
+        };
+        ContentColumnFilterViewModel model = FilterEditor(filter, tracks, multiLanguageService);
+        model.IsActive = libraryService.IsColumnFilterActive(view, filter.FieldType);
+        return model;
+    }
+
+    /// <summary>
+    /// A column filter's editor: its values as typed, those that don't parse flagged, and for a
+    /// pick column the values the tracks have.
+    /// </summary>
+    public static ContentColumnFilterViewModel FilterEditor(ContentColumnFilter filter, IEnumerable<Track> tracks, IMultiLanguageService language)
+    {
         ContentFilterKind kind = ContentColumnFilter.KindOf(filter.FieldType);
+        bool Invalid(string value) => kind is not (ContentFilterKind.Text or ContentFilterKind.MultiSelect) && value.Length > 0 && ContentColumnFilter.Parse(kind, value) == null;
         var model = new ContentColumnFilterViewModel
         {
             FieldType = filter.FieldType,
@@ -284,35 +303,25 @@ public partial class SourcesController(ILibraryService libraryService, IUserSett
             Exact = filter.Exact,
             From = filter.From,
             To = filter.To,
-            IsActive = libraryService.IsColumnFilterActive(view, filter.FieldType),
+            ExactInvalid = Invalid(filter.Exact),
+            FromInvalid = Invalid(filter.From),
+            ToInvalid = Invalid(filter.To),
+            IsActive = filter.IsActive,
         };
+        if (model.ExactInvalid || model.FromInvalid || model.ToInvalid)
+            model.ErrorKey = "content/filter/invalid" + kind;
         if (kind == ContentFilterKind.MultiSelect)
         {
-            IEnumerable<Track> tracks = view switch
-            {
-                PlayQueue queue => queue.Tracks,
-                ComputerViewSource computer => computer.Tracks,
-                PlayList playList => libraryService.Library?.Tracks.Where(track => playList.TrackIDs.Contains(track.ID)) ?? [],
-                _ => libraryService.Library?.Tracks ?? [],
-            };
             model.Options = tracks.ToList()
                 .SelectMany(track => ContentColumnFilter.TextsOf(track, filter.FieldType)).Concat(filter.Selected)
                 .Distinct(StringComparer.CurrentCultureIgnoreCase).Order(StringComparer.CurrentCultureIgnoreCase)
                 .Select(value => new ContentFilterOptionViewModel
                 {
                     Value = value,
-                    Label = value.Length == 0 ? multiLanguageService.GetValue("content/unknown") : value,
+                    Label = value.Length == 0 ? language.GetValue("content/unknown") : value,
                     Rating = filter.FieldType == FieldType.Rating && int.TryParse(value, out int stars) ? stars : null,
                     Checked = filter.Selected.Contains(value, StringComparer.CurrentCultureIgnoreCase),
                 }).ToList();
-        }
-        else if (kind != ContentFilterKind.Text)
-        {
-            model.ExactInvalid = filter.Exact.Length > 0 && ContentColumnFilter.Parse(kind, filter.Exact) == null;
-            model.FromInvalid = filter.From.Length > 0 && ContentColumnFilter.Parse(kind, filter.From) == null;
-            model.ToInvalid = filter.To.Length > 0 && ContentColumnFilter.Parse(kind, filter.To) == null;
-            if (model.ExactInvalid || model.FromInvalid || model.ToInvalid)
-                model.ErrorKey = "content/filter/invalid" + kind;
         }
         return model;
     }

@@ -7,14 +7,6 @@ namespace LorsaLio.LocalSound.Tests;
 
 public class EditTests
 {
-    public EditTests() => ReopenFileWrites();
-
-    /// <summary>
-    /// A host closes the process's shared file writes when it stops; the next host here needs them open.
-    /// </summary>
-    private static void ReopenFileWrites() =>
-        typeof(MusicFileWrites).GetField("_closed", BindingFlags.NonPublic | BindingFlags.Instance)!.SetValue(MusicFileWrites.Shared, false);
-
     private static ILibraryService Library(AppHost app, string music, string pattern, int count, bool organize = false)
     {
         Post(app, "/library/settings", ("Intent", "create"), ("Button", "save"), ("Folders[0].AbsoluteFolderPath", music),
@@ -163,7 +155,6 @@ public class EditTests
             ReorganizeJournal.Append(journal, new() { Type = Entry.Move, TrackID = Titled(library, "Three").ID, From = three, To = Path.Combine(music, "Alpha", "Three.mp3") });
         }
 
-        ReopenFileWrites();
         using (var again = AppHost.Start(configHome))
         {
             ILibraryService library = again.Get<ILibraryService>();

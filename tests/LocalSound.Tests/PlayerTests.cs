@@ -167,8 +167,6 @@ public class PlayerTests
     [Fact]
     public void RatingThePlayingTrackWritesItsTag()
     {
-        // An earlier host of this test process closed the shared file writer on its way out.
-        typeof(MusicFileWrites).GetField("_closed", BindingFlags.NonPublic | BindingFlags.Instance)!.SetValue(MusicFileWrites.Shared, false);
         using var app = AppHost.Start();
         ILibraryService library = CreateLibrary(app, 2, 3);
         PlayRow(app, 1);
