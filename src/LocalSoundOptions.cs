@@ -15,4 +15,9 @@ public class LocalSoundOptions
     public string NewsUrl { get; set; } = "https://www.lorsalio.example/localsound/news";
 
     public string UpdateUrl { get; set; } = "https://www.lorsalio.example/localsound/releases";
+
+    /// <summary>
+    /// A folder standing in for a CD drive (stubs/CdDrive) on a machine without one; empty for none.
+    /// </summary>
+    public string CdDriveStandInFolder { get; set; } = "";
 }

@@ -217,7 +217,12 @@ public partial class SourcesController(ILibraryService libraryService, IUserSett
         TrackSelection selection = form.All
             ? libraryService.KeepAllTracksInView()
             : libraryService.KeepSelection(libraryService.SelectedTrackIDs(null, form.Ids), libraryService.SelectedIndexes(null, form.Indexes));
-        return PartialView("TracksContextNav", new TracksContextNavViewModel { Selection = selection, ViewIndex = form.ViewIndex });
+        return PartialView("TracksContextNav", new TracksContextNavViewModel
+        {
+            Selection = selection,
+            ViewIndex = form.ViewIndex,
+            CopyToLibraryFolders = libraryService.CurrentViewSource is ComputerViewSource { IsAudioCd: false } ? CopyToLibraryFolders() : [],
+        });
     }
 
     /// <summary>

@@ -13,4 +13,5 @@ public static class Popup
     public const string ReleaseCandidates = "releaseCandidates";
     public const string RadioAdd = "radioAdd";
     public const string UsbExport = "usbExport";
+    public const string UsbImport = "usbImport";
 }

@@ -12,4 +12,9 @@ public class ComputerViewSource : ViewSource
     public string FolderPath { get; set; } = "";
 
     public List<Track> Tracks { get; set; } = [];
+
+    /// <summary>
+    /// An optical drive's audio CD, shown in the CD columns.
+    /// </summary>
+    public bool IsAudioCd { get; set; }
 }

@@ -86,21 +86,7 @@ public partial class LibraryService : ILibraryService
     /// </summary>
     public ViewSource? CurrentViewSource { get; set; }
     public InternetRadioViewSource InternetRadioViewSource => throw new NotImplementedException("[radio]");
-    public ComputerViewSource ComputerViewSource => throw new NotImplementedException("[computer]");
     public bool IsLibraryTrack(Guid id) => Library?.Tracks.Any(track => track.ID == id) == true;
-    public bool IsLooseComputerTrack(Track track) => throw new NotImplementedException("[computer]");
-    public bool TrySelectComputerFolder(string path) => throw new NotImplementedException("[computer]");
-    public bool TrySelectOpticalDrive(string path) => throw new NotImplementedException("[computer]");
-    public void ReadSelectedOpticalDrive() => throw new NotImplementedException("[computer]");
-    public void BeginReadSelectedOpticalDrive() => throw new NotImplementedException("[computer]");
-    public bool ComputerFolderExists(string path) => throw new NotImplementedException("[computer]");
-    public bool ComputerFolderCanAddToLibrary(string path) => throw new NotImplementedException("[computer]");
-    public bool ComputerFolderCanCopyToLibrary(string path) => throw new NotImplementedException("[computer]");
-    public bool ComputerFolderHasAudioCd(string path) => throw new NotImplementedException("[computer]");
-    public bool CanEjectComputerDrive(string path) => throw new NotImplementedException("[computer]");
-    public bool TryEjectComputerDrive(string path) => throw new NotImplementedException("[computer]");
-    public List<ComputerFolderEntry> ListComputerFolders(string path) => throw new NotImplementedException("[computer]");
-    public void RefreshComputerDrives(bool rescanOptical) => throw new NotImplementedException("[computer]");
     public bool ConsumeComputerDrivesChanged() => Interlocked.Exchange(ref _computerDrivesChanged, 0) == 1;
     public bool IsReadingShownOpticalDrive() => _readingShownOpticalDrive;
     public Track? CurrentPlayQueueTrack => CurrentPlayQueueIndex >= 0 && CurrentPlayQueueIndex < PlayQueue.Tracks.Count ? PlayQueue.Tracks[CurrentPlayQueueIndex] : null;

@@ -15,5 +15,19 @@ public class UsbImportFormatCount
 
     public int Failed { get; set; }
 
-    public static UsbImportFormatCount Sum(IEnumerable<UsbImportFormatCount> formats) => throw new NotImplementedException("[computer]");
+    /// <summary>
+    /// The counts of all formats together.
+    /// </summary>
+    public static UsbImportFormatCount Sum(IEnumerable<UsbImportFormatCount> formats)
+    {
+        var total = new UsbImportFormatCount();
+        foreach (UsbImportFormatCount format in formats)
+        {
+            total.Files += format.Files;
+            total.Imported += format.Imported;
+            total.Skipped += format.Skipped;
+            total.Failed += format.Failed;
+        }
+        return total;
+    }
 }
