@@ -42,10 +42,12 @@ public partial class LibraryService : ILibraryService
         _mediaFolderWatcher = mediaFolderWatcher;
         _serviceProvider = serviceProvider;
         _logger = logger;
-        _saveTimer = new Timer(_ => SaveNow(), null, Timeout.Infinite, Timeout.Infinite);
+        // A change to the library may change what the dynamic playlists hold.
+        _saveTimer = new Timer(_ => { RecalculateDynamicPlayLists(); SaveNow(); }, null, Timeout.Infinite, Timeout.Infinite);
         LibraryViewSource = userSettingsService.UserSettings.LibraryViewSource ?? new LibraryViewSource();
         CurrentViewSource = LibraryViewSource;
         Load();
+        RestorePlayQueue();
     }
 
     /// <summary>
@@ -80,7 +82,6 @@ public partial class LibraryService : ILibraryService
     }
 
     public LibraryViewSource LibraryViewSource { get; set; }
-    public PlayQueue PlayQueue { get; set; } = new();
     /// <summary>
     /// The view the content shows; the library view until another is chosen.
     /// </summary>
@@ -89,30 +90,6 @@ public partial class LibraryService : ILibraryService
     public bool IsLibraryTrack(Guid id) => Library?.Tracks.Any(track => track.ID == id) == true;
     public bool ConsumeComputerDrivesChanged() => Interlocked.Exchange(ref _computerDrivesChanged, 0) == 1;
     public bool IsReadingShownOpticalDrive() => _readingShownOpticalDrive;
-    public Track? CurrentPlayQueueTrack => CurrentPlayQueueIndex >= 0 && CurrentPlayQueueIndex < PlayQueue.Tracks.Count ? PlayQueue.Tracks[CurrentPlayQueueIndex] : null;
-    public int CurrentPlayQueueIndex { get; set; } = -1;
-    public bool MovePrevious() => throw new NotImplementedException("[playback]");
-    public bool MoveNext() => throw new NotImplementedException("[playback]");
-    public void CopyCurrentViewSourceToPlayQueue(Guid? firstTrackID = null, int? viewIndex = null) => throw new NotImplementedException("[playback]");
-    public bool TryGetPlayListViewSort(PlayList playList, out FieldType field, out SortDirection direction) => throw new NotImplementedException("[playlists]");
-    public bool IsPlayListManualOrder(PlayList playList) => throw new NotImplementedException("[playlists]");
-    public void SetPlayListViewSort(string playListId, FieldType field, SortDirection direction) => throw new NotImplementedException("[playlists]");
-    public void ClearPlayListViewSort(string playListId) => throw new NotImplementedException("[playlists]");
-    public PlayList CreatePlayList(string name, IEnumerable<Guid> trackIds) => throw new NotImplementedException("[playlists]");
-    public PlayList ImportM3uPlayList(string filePath, out int imported, out int skipped) => throw new NotImplementedException("[playlists]");
-    public bool TryGetPlayListExportTracks(string id, out IReadOnlyList<Track> tracks, out int skipped) => throw new NotImplementedException("[playlists]");
-    public PlayList SaveDynamicPlayList(string? id, string name, IReadOnlyList<ContentColumnFilter> rules, bool limitEnabled, int limitQuantity, PlayListLimitUnit limitUnit, PlayListPickMethod pickMethod) => throw new NotImplementedException("[playlists]");
-    public bool RecalculateDynamicPlayList(string id) => throw new NotImplementedException("[playlists]");
-    public bool RenamePlayList(string id, string name) => throw new NotImplementedException("[playlists]");
-    public bool DeletePlayList(string id) => throw new NotImplementedException("[playlists]");
-    public bool AddTracksToPlayList(string id, IEnumerable<Guid> trackIds) => throw new NotImplementedException("[playlists]");
-    public bool RemovePlayListTracks(IList<int> indexes) => throw new NotImplementedException("[playlists]");
-    public bool MovePlayListTracks(IList<int> indexes, int insertBefore) => throw new NotImplementedException("[playlists]");
-    public void ReShufflePlayQueue() => throw new NotImplementedException("[playback]");
-    public void SavePlayQueue() => throw new NotImplementedException("[playback]");
-    public void RemoveFromPlayQueue(IEnumerable<Track> tracks) => throw new NotImplementedException("[playback]");
-    public bool RemoveFromPlayQueue(IList<int> indexes) => throw new NotImplementedException("[playback]");
-    public bool MovePlayQueueTracks(IList<int> indexes, int insertBefore) => throw new NotImplementedException("[playback]");
     public Library? Library { get; private set; }
     public bool HasLibrary => Library != null;
     public string? CurrentPath { get; private set; }
@@ -316,6 +293,7 @@ public partial class LibraryService : ILibraryService
         }
         if (removed.Count > 0)
         {
+            RemoveFromPlayQueue(removed);
             Save();
         }
         return removed;
