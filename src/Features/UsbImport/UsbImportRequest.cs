@@ -9,7 +9,10 @@ public class UsbImportRequest
 
     public string SourcePath { get; set; } = "";
 
-    public List<string> Files { get; set; } = [];
+    /// <summary>
+    /// The chosen files; null for the source folder's files.
+    /// </summary>
+    public List<string>? Files { get; set; }
 
     public string LibraryFolder { get; set; } = "";
 

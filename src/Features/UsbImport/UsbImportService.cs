@@ -55,11 +55,11 @@ public class UsbImportService(ILibraryService libraryService, IStatusService sta
             string pattern = string.IsNullOrWhiteSpace(request.FilePathSavePattern) ? folder.FilePathSavePattern : request.FilePathSavePattern;
             if (CdRipService.FolderError(folder, pattern, multiLanguageService) is { } error)
                 throw new UsbImportException(error);
-            List<FileInfo> files = request.Files.Count > 0
+            List<FileInfo> files = request.Files != null
                 ? request.Files.Select(file => new FileInfo(file)).Where(file => file.Exists).ToList()
                 : SourceFiles(request.SourcePath, folder, request.Recursive);
             if (files.Count == 0)
-                throw new UsbImportException(SourceError(request.SourcePath, folder, request.Recursive) ?? multiLanguageService.GetValue("usbImport/noFiles"));
+                throw new UsbImportException((request.Files == null ? SourceError(request.SourcePath, folder, request.Recursive) : null) ?? multiLanguageService.GetValue("usbImport/noFiles"));
 
             request.LibraryFolder = folder.AbsoluteFolderPath;
             request.FilePathSavePattern = pattern;
