@@ -14,6 +14,7 @@ public static class Popup
     public const string RadioAdd = "radioAdd";
     public const string UsbExport = "usbExport";
     public const string UsbImport = "usbImport";
+    public const string CdRip = "cdRip";
     public const string About = "about";
     public const string Notice = "notice";
 }

@@ -42,11 +42,10 @@ public static class Media
     }
 
     /// <summary>
-    /// 16-bit mono PCM at 8 kHz: a quiet tone.
+    /// 16-bit mono PCM, at 8 kHz unless told: a quiet tone.
     /// </summary>
-    public static void WriteWav(string path, double seconds)
+    public static void WriteWav(string path, double seconds, int rate = 8000)
     {
-        const int rate = 8000;
         int samples = (int)(rate * seconds);
         using var writer = new BinaryWriter(File.Create(path));
         writer.Write("RIFF"u8); writer.Write(36 + samples * 2); writer.Write("WAVE"u8);

@@ -170,6 +170,8 @@
         if (status.pendingNotice) {
             openNotice();
         }
+        // Views follow their own parts of the status (the rip popup its tracks).
+        document.dispatchEvent(new CustomEvent('localsound:status', { detail: status }));
     }
 
     function applyPlayer(player, library, refreshing) {
