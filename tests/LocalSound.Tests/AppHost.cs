@@ -27,6 +27,8 @@ public sealed class AppHost : IDisposable
         // One program runs here after another: the tag writes closed by the last one's shutdown open again.
         typeof(Features.Library.MusicFileWrites).GetField("_closed", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)!
             .SetValue(Features.Library.MusicFileWrites.Shared, false);
+        // A news address no test set stays on this machine: a closed loopback port.
+        Environment.SetEnvironmentVariable("LocalSound__NewsUrl", Environment.GetEnvironmentVariable("LocalSound__NewsUrl") ?? "http://127.0.0.1:9/");
         Host = Program.CreateHostBuilder(["nophotino"]).Build();
         Host.Services.GetRequiredService<IMultiLanguageService>();
         var window = Host.Services.GetRequiredService<PhotinoAppWindow>();
