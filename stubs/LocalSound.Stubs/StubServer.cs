@@ -14,6 +14,7 @@ public static class StubServer
         builder.WebHost.UseUrls(builder.Configuration["urls"] ?? DefaultUrl);
         WebApplication app = builder.Build();
         News.Map(app);
+        RadioBrowser.Map(app);
         return app;
     }
 

@@ -3,7 +3,7 @@
 // Only the members BassPlayerService calls, with their real shapes and error codes. A file's length,
 // rate and channels are read with TagLibSharp; play, pause and position run on a clock and nothing
 // is heard; reaching the end fires the End syncs; the devices are "No sound", "Default" and the
-// machine's sound cards from /proc/asound/cards.
+// machine's sound cards from /proc/asound/cards. URL streams are in Bass.Url.cs.
 using System.Diagnostics;
 using System.Text.RegularExpressions;
 
@@ -61,7 +61,7 @@ public static partial class Bass
             }
             foreach (var (handle, channel) in _channels.Where(entry => entry.Value.Device == CurrentDevice).ToList())
             {
-                channel.EndTimer?.Dispose();
+                channel.Release();
                 _channels.Remove(handle);
             }
             return Succeed();
@@ -145,7 +145,7 @@ public static partial class Bass
             {
                 return Fail(Errors.Handle);
             }
-            channel.EndTimer?.Dispose();
+            channel.Release();
             return Succeed();
         }
     }
@@ -214,11 +214,22 @@ public static partial class Bass
         }
     }
 
+    /// <summary>
+    /// A live stream has no length.
+    /// </summary>
     public static long ChannelGetLength(int Handle, PositionFlags Mode = PositionFlags.Bytes)
     {
         lock (_gate)
         {
-            return Find(Handle)?.Length ?? -1;
+            if (Find(Handle) is not { } channel)
+            {
+                return -1;
+            }
+            if (channel.Length < 0)
+            {
+                Fail(Errors.NotAvailable);
+            }
+            return channel.Length;
         }
     }
 
@@ -237,6 +248,10 @@ public static partial class Bass
             if (Find(Handle) is not { } channel)
             {
                 return false;
+            }
+            if (channel.Length < 0)
+            {
+                return Fail(Errors.NotFile);
             }
             if (Position < 0 || Position > channel.Length)
             {
@@ -307,7 +322,8 @@ public static partial class Bass
     }
 
     /// <summary>
-    /// Only End syncs; the procedure is called on a pool thread, as BASS calls it on its own.
+    /// Only End and MetadataReceived syncs; the procedure is called on a pool thread, as BASS calls
+    /// it on its own.
     /// </summary>
     public static int ChannelSetSync(int Handle, SyncFlags Type, long Parameter, SyncProcedure Procedure, IntPtr User = default)
     {
@@ -317,13 +333,13 @@ public static partial class Bass
             {
                 return 0;
             }
-            if (Type != SyncFlags.End)
+            if (Type is not (SyncFlags.End or SyncFlags.MetadataReceived))
             {
                 Fail(Errors.IllegalType);
                 return 0;
             }
             int sync = ++_lastHandle;
-            channel.EndSyncs.Add((sync, Procedure, User));
+            (Type == SyncFlags.End ? channel.EndSyncs : channel.MetaSyncs).Add((sync, Procedure, User));
             Succeed();
             return sync;
         }
@@ -354,6 +370,11 @@ public static partial class Bass
     private static void ScheduleEnd(int handle, Channel channel)
     {
         channel.EndTimer?.Dispose();
+        if (channel.Length < 0)
+        {
+            // A live stream ends when its download does.
+            return;
+        }
         double remaining = (double)(channel.Length - channel.Position) / channel.BytesPerSecond;
         channel.EndTimer = new Timer(_ => Ended(handle, channel), null, TimeSpan.FromSeconds(Math.Max(0, remaining)), Timeout.InfiniteTimeSpan);
     }
@@ -375,6 +396,11 @@ public static partial class Bass
             Halt(channel, PlaybackState.Stopped);
             syncs = [.. channel.EndSyncs];
         }
+        Call(handle, syncs);
+    }
+
+    private static void Call(int handle, List<(int Sync, SyncProcedure Procedure, IntPtr User)> syncs)
+    {
         foreach (var (sync, procedure, user) in syncs)
         {
             procedure(sync, handle, 0, user);
@@ -431,6 +457,9 @@ public static partial class Bass
         public bool Decode { get; init; }
         public int Block { get; init; }
         public long BytesPerSecond { get; init; }
+        /// <summary>
+        /// -1 for a live stream.
+        /// </summary>
         public long Length { get; init; }
         public PlaybackState State { get; set; }
         /// <summary>
@@ -441,6 +470,12 @@ public static partial class Bass
         public double Volume { get; set; } = 1;
         public Timer? EndTimer { get; set; }
         public List<(int Sync, SyncProcedure Procedure, IntPtr User)> EndSyncs { get; } = [];
+        public List<(int Sync, SyncProcedure Procedure, IntPtr User)> MetaSyncs { get; } = [];
+        /// <summary>
+        /// A URL stream's tags, in memory BASS owns until they change or the stream is freed.
+        /// </summary>
+        public Dictionary<TagType, IntPtr> Tags { get; } = [];
+        public CancellationTokenSource? Download { get; init; }
 
         public long PositionNow()
         {
@@ -449,7 +484,19 @@ public static partial class Bass
                 return Position;
             }
             long played = (long)(Clock.Elapsed.TotalSeconds * BytesPerSecond);
-            return Math.Min(Length, Position + played - played % Block);
+            long position = Position + played - played % Block;
+            return Length < 0 ? position : Math.Min(Length, position);
+        }
+
+        public void Release()
+        {
+            EndTimer?.Dispose();
+            Download?.Cancel();
+            foreach (IntPtr tag in Tags.Values)
+            {
+                System.Runtime.InteropServices.Marshal.FreeHGlobal(tag);
+            }
+            Tags.Clear();
         }
     }
 }

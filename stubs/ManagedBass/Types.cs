@@ -14,7 +14,10 @@ public enum Errors
     IllegalType = 19,
     Device = 23,
     NotPlaying = 24,
+    NotFile = 27,
+    NotAvailable = 37,
     Decode = 38,
+    Timeout = 40,
     FileFormat = 41,
 }
 
@@ -40,6 +43,14 @@ public enum PositionFlags
 public enum SyncFlags
 {
     End = 2,
+    MetadataReceived = 4,
+}
+
+public enum TagType
+{
+    HTTP = 3,
+    ICY = 4,
+    META = 5,
 }
 
 public enum ChannelAttribute
@@ -56,6 +67,8 @@ public enum PlaybackState
 }
 
 public delegate void SyncProcedure(int Handle, int Channel, int Data, IntPtr User);
+
+public delegate void DownloadProcedure(IntPtr Buffer, int Length, IntPtr User);
 
 public struct DeviceInfo
 {
