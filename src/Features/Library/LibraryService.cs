@@ -85,7 +85,6 @@ public partial class LibraryService : ILibraryService
     /// The view the content shows; the library view until another is chosen.
     /// </summary>
     public ViewSource? CurrentViewSource { get; set; }
-    public InternetRadioViewSource InternetRadioViewSource => throw new NotImplementedException("[radio]");
     public ComputerViewSource ComputerViewSource => throw new NotImplementedException("[computer]");
     public bool IsLibraryTrack(Guid id) => Library?.Tracks.Any(track => track.ID == id) == true;
     public bool IsLooseComputerTrack(Track track) => throw new NotImplementedException("[computer]");

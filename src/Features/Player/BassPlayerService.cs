@@ -5,14 +5,18 @@ using LorsaLio.LocalSound.Features.Status;
 using LorsaLio.LocalSound.Features.Themes;
 using LorsaLio.LocalSound.Features.UserSettings;
 using ManagedBass;
+using System.Runtime.InteropServices;
+using System.Text.RegularExpressions;
 
 namespace LorsaLio.LocalSound.Features.Player;
 
 /// <summary>
 /// Plays the play queue's current track through BASS, one stream at a time. Volume, mute, the
-/// output device and where the last track stood are kept in the user settings.
+/// output device and where the last track stood are kept in the user settings. A radio station
+/// takes the queue's place until a track plays again: its stream's ICY name and StreamTitle
+/// metadata are read as they come, its icon colours the player, and it is kept for the next start.
 /// </summary>
-public class BassPlayerService : IPlayerService, IDisposable
+public partial class BassPlayerService : IPlayerService, IDisposable
 {
     /// <summary>
     /// BASS on Linux lists the system default as a device of its own; the menu offers it already.
@@ -23,13 +27,24 @@ public class BassPlayerService : IPlayerService, IDisposable
     private readonly ILibraryService _libraryService;
     private readonly IStatusService _statusService;
     private readonly IMultiLanguageService _multiLanguageService;
+    private readonly IThemesService _themesService;
     private readonly ILogger<BassPlayerService> _logger;
     private readonly object _gate = new();
     /// <summary>
     /// Held here so the delegate lives as long as BASS may call it.
     /// </summary>
     private readonly SyncProcedure _endSync;
+    private readonly SyncProcedure _metadataSync;
+    private static readonly HttpClient _iconClient = new() { Timeout = TimeSpan.FromSeconds(10) };
     private RadioStation? _radioStation;
+    /// <summary>
+    /// Counts BeginRadio calls; a track or a stop moves it on too, so a late stream is dropped.
+    /// </summary>
+    private int _radioGeneration;
+    private string? _radioStreamUrl;
+    private string _radioIcyName = "";
+    private string _radioNowPlaying = "";
+    private byte[] _radioIcon = [];
     private int _stream;
     private Track? _streamTrack;
     /// <summary>
@@ -39,33 +54,60 @@ public class BassPlayerService : IPlayerService, IDisposable
     private bool _isOutputFallback;
 
     public BassPlayerService(IUserSettingsService userSettingsService, ILibraryService libraryService, IStatusService statusService,
-        IMultiLanguageService multiLanguageService, ILogger<BassPlayerService> logger)
+        IMultiLanguageService multiLanguageService, IThemesService themesService, ILogger<BassPlayerService> logger)
     {
         _userSettingsService = userSettingsService;
         _libraryService = libraryService;
         _statusService = statusService;
         _multiLanguageService = multiLanguageService;
+        _themesService = themesService;
         _logger = logger;
         _endSync = (_, channel, _, _) => ThreadPool.QueueUserWorkItem(_ => TrackEnded(channel));
+        _metadataSync = (_, channel, _, _) => ThreadPool.QueueUserWorkItem(_ => RadioMetadata(channel));
+
+        // The station of the last session waits for Play.
+        if (Settings.PlayerRadioStation is { } station)
+        {
+            _radioStation = station;
+            _radioStreamUrl = Settings.PlayerRadioStreamUrl;
+            LoadRadioIcon(_radioGeneration, station);
+        }
     }
 
     private UserSettings.UserSettings Settings => _userSettingsService.UserSettings;
 
     /// <summary>
-    /// Continues the paused track, else starts the current queue track where it was left, else the
-    /// queue's first.
+    /// Continues the paused track or station, else starts the station or the current queue track
+    /// where it was left, else the queue's first.
     /// </summary>
     public bool StartOrContinue()
     {
         bool playing;
+        RadioStation? reopen = null;
+        string? streamUrl = null;
         lock (_gate)
         {
-            if (_libraryService.CurrentPlayQueueTrack == null)
+            // A paused stream goes on; a closed one opens again at the address it had.
+            if (_radioStation != null && _stream == 0)
+            {
+                (reopen, streamUrl) = (_radioStation, _radioStreamUrl ?? _radioStation.Url);
+            }
+        }
+        if (reopen != null)
+        {
+            int generation = BeginRadio(reopen);
+            Task.Run(() => OpenRadio(generation, streamUrl!));
+            return true;
+        }
+        lock (_gate)
+        {
+            if (_radioStation == null && _libraryService.CurrentPlayQueueTrack == null)
             {
                 _libraryService.MoveNext();
             }
             Track? track = _libraryService.CurrentPlayQueueTrack;
-            playing = track != null && (_stream != 0 && _streamTrack?.ID == track.ID ? Bass.ChannelPlay(_stream) : Open(track, true));
+            playing = _radioStation != null ? Bass.ChannelPlay(_stream)
+                : track != null && (_stream != 0 && _streamTrack?.ID == track.ID ? Bass.ChannelPlay(_stream) : Open(track, true));
         }
         _statusService.NotifyChanged();
         return playing;
@@ -87,10 +129,112 @@ public class BassPlayerService : IPlayerService, IDisposable
         _statusService.NotifyChanged();
     }
 
-    public int BeginRadio(RadioStation station) => throw new NotImplementedException("[radio]");
-    public void OpenRadio(int generation, string streamUrl) => throw new NotImplementedException("[radio]");
-    public void FailRadio(int generation, string message) => throw new NotImplementedException("[radio]");
-    public void RememberRadio() => throw new NotImplementedException("[radio]");
+    /// <summary>
+    /// Closes what plays and shows the station at once; its icon is fetched meanwhile.
+    /// </summary>
+    public int BeginRadio(RadioStation station)
+    {
+        int generation;
+        lock (_gate)
+        {
+            RememberPosition();
+            FreeStream();
+            generation = ++_radioGeneration;
+            _radioStation = station;
+            _radioStreamUrl = null;
+            _radioIcyName = "";
+            _radioNowPlaying = "";
+            _radioIcon = [];
+        }
+        LoadRadioIcon(generation, station);
+        _statusService.RefreshArea(Area.Player);
+        return generation;
+    }
+
+    /// <summary>
+    /// Connects to the stream away from the lock, as BASS waits for the station's answer.
+    /// </summary>
+    public void OpenRadio(int generation, string streamUrl)
+    {
+        lock (_gate)
+        {
+            if (generation != _radioGeneration || !OpenOutput())
+            {
+                return;
+            }
+        }
+        int stream = Bass.CreateStream(streamUrl, 0, BassFlags.Default, null);
+        Errors error = Bass.LastError;
+        string name;
+        lock (_gate)
+        {
+            if (generation != _radioGeneration)
+            {
+                if (stream != 0)
+                {
+                    Bass.StreamFree(stream);
+                }
+                return;
+            }
+            if (stream != 0)
+            {
+                FreeStream();
+                _stream = stream;
+                _radioStreamUrl = streamUrl;
+                _radioIcyName = ReadTag(stream, TagType.ICY, "icy-name:") ?? ReadTag(stream, TagType.HTTP, "icy-name:") ?? "";
+                // Set before the title is read, so that no title in between is missed.
+                Bass.ChannelSetSync(stream, SyncFlags.MetadataReceived, 0, _metadataSync);
+                _radioNowPlaying = ReadStreamTitle(stream);
+                ApplyVolume();
+                Bass.ChannelPlay(stream);
+                RememberRadio();
+            }
+            name = RadioCaption.Length > 0 ? RadioCaption : streamUrl;
+        }
+        if (stream != 0)
+        {
+            _statusService.RefreshArea(Area.Player);
+            return;
+        }
+        _logger.LogWarning("BASS can't open the stream {Url}: {Error}", streamUrl, error);
+        FailRadio(generation, _multiLanguageService.GetValue(error switch
+        {
+            Errors.FileOpen => "radio/cantOpen/FileOpen",
+            Errors.Timeout => "radio/cantOpen/Timeout",
+            Errors.FileFormat => "radio/cantOpen/FileFormat",
+            _ => "radio/cantOpen",
+        }, name));
+    }
+
+    /// <summary>
+    /// The station that could not be opened is left, and not kept for the next start.
+    /// </summary>
+    public void FailRadio(int generation, string message)
+    {
+        lock (_gate)
+        {
+            if (generation != _radioGeneration)
+            {
+                return;
+            }
+            FreeStream();
+            _radioStation = null;
+            _radioStreamUrl = null;
+            RememberRadio();
+        }
+        _statusService.AddMessage(MessageType.Error, message);
+        _statusService.RefreshArea(Area.Player);
+    }
+
+    public void RememberRadio()
+    {
+        lock (_gate)
+        {
+            Settings.PlayerRadioStation = _radioStation;
+            Settings.PlayerRadioStreamUrl = _radioStreamUrl;
+            _userSettingsService.Save();
+        }
+    }
 
     /// <summary>
     /// Saves the playing track and its position, from where StartOrContinue resumes after a restart.
@@ -128,6 +272,7 @@ public class BassPlayerService : IPlayerService, IDisposable
     {
         lock (_gate)
         {
+            _radioGeneration++;
             FreeStream();
             Settings.PlayerTrackID = null;
             Settings.PlayerTrackPositionSeconds = null;
@@ -256,13 +401,22 @@ public class BassPlayerService : IPlayerService, IDisposable
     }
 
     public bool IsRadio => _radioStation != null;
-    public string RadioCaption => "";
-    public string RadioNowPlaying => "";
-    public string RadioFaviconUrl => "";
-    public string RadioHomepage => "";
-    public PlayerBackground RadioBackground => new();
-    public Guid? RadioStationId => null;
-    public string RadioStationUuid => "";
+    /// <summary>
+    /// The station's name, else the name its stream gives.
+    /// </summary>
+    public string RadioCaption => _radioStation is { Name.Length: > 0 } station ? station.Name : _radioIcyName;
+    public string RadioNowPlaying => _radioNowPlaying;
+    /// <summary>
+    /// Null when the station has no icon.
+    /// </summary>
+    public string RadioFaviconUrl => _radioStation is { Favicon.Length: > 0 } station ? station.Favicon : null;
+    public string RadioHomepage => _radioStation?.Homepage ?? "";
+    public PlayerBackground RadioBackground => _themesService.GetPlayerBackground(_radioIcon);
+    /// <summary>
+    /// Null for a directory station the listener has not added.
+    /// </summary>
+    public Guid? RadioStationId => _radioStation is { } station && station.Id != Guid.Empty ? station.Id : null;
+    public string RadioStationUuid => _radioStation?.StationUuid ?? "";
 
     /// <summary>
     /// The open stream's length; with none open, the current queue track's.
@@ -273,6 +427,10 @@ public class BassPlayerService : IPlayerService, IDisposable
         {
             lock (_gate)
             {
+                if (IsRadio)
+                {
+                    return 0;
+                }
                 return _stream != 0
                     ? (float)Bass.ChannelBytes2Seconds(_stream, Bass.ChannelGetLength(_stream))
                     : (float)(_libraryService.CurrentPlayQueueTrack?.LengthSeconds ?? 0);
@@ -311,6 +469,10 @@ public class BassPlayerService : IPlayerService, IDisposable
         {
             lock (_gate)
             {
+                if (IsRadio)
+                {
+                    return;
+                }
                 float seconds = Math.Clamp(value, 0, LengthSeconds);
                 if (_stream != 0)
                 {
@@ -377,6 +539,13 @@ public class BassPlayerService : IPlayerService, IDisposable
     private bool Open(Track track, bool resume)
     {
         float start = resume && Settings.PlayerTrackID == track.ID ? Settings.PlayerTrackPositionSeconds ?? 0 : 0;
+        if (_radioStation != null)
+        {
+            _radioGeneration++;
+            _radioStation = null;
+            _radioStreamUrl = null;
+            RememberRadio();
+        }
         FreeStream();
         int stream = OpenOutput() ? Bass.CreateStream(track.FullFilePath) : 0;
         if (stream == 0)
@@ -422,6 +591,72 @@ public class BassPlayerService : IPlayerService, IDisposable
         }
         _statusService.NotifyChanged();
     }
+
+    /// <summary>
+    /// A new StreamTitle of the playing station.
+    /// </summary>
+    private void RadioMetadata(int channel)
+    {
+        lock (_gate)
+        {
+            if (channel != _stream || !IsRadio)
+            {
+                return;
+            }
+            _radioNowPlaying = ReadStreamTitle(channel);
+        }
+        _statusService.RefreshArea(Area.Player);
+    }
+
+    /// <summary>
+    /// The station's icon, for the player's backdrop, unless another station came meanwhile.
+    /// </summary>
+    private void LoadRadioIcon(int generation, RadioStation station)
+    {
+        if (!Uri.TryCreate(station.Favicon, UriKind.Absolute, out Uri? icon) || icon.Scheme is not ("http" or "https"))
+        {
+            return;
+        }
+        Task.Run(async () =>
+        {
+            try
+            {
+                byte[] image = await _iconClient.GetByteArrayAsync(icon);
+                lock (_gate)
+                {
+                    if (generation != _radioGeneration)
+                    {
+                        return;
+                    }
+                    _radioIcon = image;
+                }
+                _statusService.NotifyChanged();
+            }
+            catch (Exception ex) when (ex is HttpRequestException or TaskCanceledException)
+            {
+                _logger.LogInformation("The icon of {Station} could not be read: {Message}", station.Name, ex.Message);
+            }
+        });
+    }
+
+    /// <summary>
+    /// The value of the first "name: value" line of a tag list that starts with the name.
+    /// </summary>
+    private static string? ReadTag(int stream, TagType type, string name) =>
+        Extensions.ExtractMultiStringUtf8(Bass.ChannelGetTags(stream, type))
+            .FirstOrDefault(line => line.StartsWith(name, StringComparison.OrdinalIgnoreCase))?[name.Length..].Trim();
+
+    /// <summary>
+    /// The title in the stream's "StreamTitle='...';" metadata; empty without one.
+    /// </summary>
+    private static string ReadStreamTitle(int stream)
+    {
+        IntPtr meta = Bass.ChannelGetTags(stream, TagType.META);
+        return meta == IntPtr.Zero ? "" : StreamTitle().Match(Marshal.PtrToStringUTF8(meta) ?? "").Groups[1].Value.Trim();
+    }
+
+    [GeneratedRegex("StreamTitle='(.*?)';", RegexOptions.Singleline)]
+    private static partial Regex StreamTitle();
 
     private void FreeStream()
     {

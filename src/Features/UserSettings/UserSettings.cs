@@ -73,6 +73,10 @@ namespace LorsaLio.LocalSound.Features.UserSettings
 		[JsonIgnore(Condition=JsonIgnoreCondition.WhenWritingNull)]
 		public Dictionary<Guid,string> CurrentPlayQueuePaths { get; set; }
 
+		/// <summary>
+		/// The listener's stations in their order, shipped ones included; null while the shipped list stands.
+		/// </summary>
+		public List<RadioStation> RadioStations { get; set; }
 		public RadioStation PlayerRadioStation { get; set; }
 		public string PlayerRadioStreamUrl { get; set; }
 		public Guid? PlayerTrackID { get; set; }

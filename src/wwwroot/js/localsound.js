@@ -548,7 +548,7 @@
         } else if (!url) {
             return false;
         } else if (control.dataset.openradiowebsite === 'true') {
-            window.open(url, '_blank', 'noopener');
+            post(withQuery('/sources/radiowebsite', 'url', url));
         } else if (control.dataset.openinpopup === 'true') {
             openPopup(url, control.dataset.modal === 'true');
         } else {
@@ -912,7 +912,7 @@
             const button = target.closest('button[value]');
             if (external) {
                 event.preventDefault();
-                window.open(external.href, '_blank', 'noopener');
+                post(withQuery('/sources/radiowebsite', 'url', external.getAttribute('href')));
             } else if (ratingButton) {
                 rate(ratingButton);
             } else if (button && !button.disabled) {
