@@ -85,21 +85,7 @@ public partial class LibraryService : ILibraryService
     /// The view the content shows; the library view until another is chosen.
     /// </summary>
     public ViewSource? CurrentViewSource { get; set; }
-    public ComputerViewSource ComputerViewSource => throw new NotImplementedException("[computer]");
     public bool IsLibraryTrack(Guid id) => Library?.Tracks.Any(track => track.ID == id) == true;
-    public bool IsLooseComputerTrack(Track track) => throw new NotImplementedException("[computer]");
-    public bool TrySelectComputerFolder(string path) => throw new NotImplementedException("[computer]");
-    public bool TrySelectOpticalDrive(string path) => throw new NotImplementedException("[computer]");
-    public void ReadSelectedOpticalDrive() => throw new NotImplementedException("[computer]");
-    public void BeginReadSelectedOpticalDrive() => throw new NotImplementedException("[computer]");
-    public bool ComputerFolderExists(string path) => throw new NotImplementedException("[computer]");
-    public bool ComputerFolderCanAddToLibrary(string path) => throw new NotImplementedException("[computer]");
-    public bool ComputerFolderCanCopyToLibrary(string path) => throw new NotImplementedException("[computer]");
-    public bool ComputerFolderHasAudioCd(string path) => throw new NotImplementedException("[computer]");
-    public bool CanEjectComputerDrive(string path) => throw new NotImplementedException("[computer]");
-    public bool TryEjectComputerDrive(string path) => throw new NotImplementedException("[computer]");
-    public List<ComputerFolderEntry> ListComputerFolders(string path) => throw new NotImplementedException("[computer]");
-    public void RefreshComputerDrives(bool rescanOptical) => throw new NotImplementedException("[computer]");
     public bool ConsumeComputerDrivesChanged() => Interlocked.Exchange(ref _computerDrivesChanged, 0) == 1;
     public bool IsReadingShownOpticalDrive() => _readingShownOpticalDrive;
     public Library? Library { get; private set; }
