@@ -184,7 +184,8 @@ public class CdRipService(ILibraryService libraryService, IStatusService statusS
                     }
                     catch (Exception ex) when (ex is not OperationCanceledException || stop.IsCancellationRequested)
                     {
-                        File.Delete(target);
+                        if (File.Exists(target))
+                            File.Delete(target);
                         if (ex is OperationCanceledException)
                             break;
                         logger.LogWarning(ex, "Couldn't rip track {Number}", track.Number);
