@@ -1,4 +1,4 @@
 // Stand-in for the outside web services LocalSound calls, as one small web app on 127.0.0.1:
-// the news feed (LocalSoundOptions.NewsUrl) now; MusicBrainz, the Cover Art Archive and Radio
-// Browser join as routes of this same app. Start it with --urls http://127.0.0.1:PORT.
+// the news feed (LocalSoundOptions.NewsUrl), MusicBrainz and the Cover Art Archive now; Radio
+// Browser joins as routes of this same app. Start it with --urls http://127.0.0.1:PORT.
 LocalSound.Stubs.StubServer.Build(args).Run();

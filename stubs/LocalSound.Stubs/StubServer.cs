@@ -14,6 +14,8 @@ public static class StubServer
         builder.WebHost.UseUrls(builder.Configuration["urls"] ?? DefaultUrl);
         WebApplication app = builder.Build();
         News.Map(app);
+        MusicBrainz.Map(app);
+        CoverArtArchive.Map(app);
         return app;
     }
 

@@ -2,6 +2,7 @@ using System.Threading.Channels;
 using LorsaLio.LocalSound.Features.ExceptionHandler;
 using LorsaLio.LocalSound.Features.Library;
 using LorsaLio.LocalSound.Features.MultiLanguage;
+using LorsaLio.LocalSound.Features.MusicBrainz;
 using LorsaLio.LocalSound.Features.Status;
 using LorsaLio.LocalSound.Features.UserSettings;
 using Microsoft.Extensions.Hosting;
@@ -110,8 +111,36 @@ public class BackgroundJobsService(IServiceProvider serviceProvider, IStatusServ
                     serviceProvider.GetRequiredService<ILibraryService>().FillMissingFolderCovers(library, cancellationToken);
                 }
                 break;
-            default:
-                throw new NotImplementedException($"[musicbrainz] {job.Type}");
+            case BackgroundJobType.FetchAlbumCover:
+                FetchAlbumCover((Track)job.Data!, cancellationToken);
+                break;
+        }
+    }
+
+    /// <summary>
+    /// A new track's album cover from MusicBrainz, as the settings allow, written as its folder's
+    /// cover file; a server out of reach only leaves a line in the log.
+    /// </summary>
+    private void FetchAlbumCover(Track track, CancellationToken cancellationToken)
+    {
+        var libraryService = serviceProvider.GetRequiredService<ILibraryService>();
+        UserSettings.UserSettings settings = userSettingsService.UserSettings;
+        if (track.CoverImageFileName.Length > 0 || !libraryService.IsLibraryTrack(track.ID))
+        {
+            return;
+        }
+        try
+        {
+            byte[] image = serviceProvider.GetRequiredService<IMusicBrainzService>().TryAutoCoverAsync(track.MusicBrainzReleaseID, track.Album, ReleaseQuery.AlbumArtistOf(track),
+                settings.AutoFetchAlbumCoversByID, settings.AutoFetchAlbumCoversByTitleAndArtist, cancellationToken).GetAwaiter().GetResult();
+            if (image.Length > 0)
+            {
+                libraryService.WriteFolderCover(track, image, false);
+            }
+        }
+        catch (HttpRequestException ex)
+        {
+            logger.LogInformation("No cover for {Folder}: {Error}", track.AbsolutePath, ex.Message);
         }
     }
 

@@ -205,6 +205,8 @@ public interface ILibraryService
     // Only ever assigns a cover its album folder's reorganize pattern agrees corresponds to the album, writes nothing when the folder
     // cannot be reaffirmed, deletes an emptied search folder the same way, and covers just the tracks already in the library.
     void FillMissingFolderCovers(Library library, CancellationToken cancellationToken);
+    // The found cover as the track's folder's cover file; without replace only into an album folder without one. Null when not written.
+    CoverWriteResult? WriteFolderCover(Track track, byte[] image, bool replace);
     void Save();
     void SaveNow();
     // Moves the track's file to its natural disk place by the source folder pattern, writing the new

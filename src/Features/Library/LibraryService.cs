@@ -257,6 +257,7 @@ public partial class LibraryService : ILibraryService
                 library.Tracks.Add(track);
             }
             OrganizeNewTrack(track);
+            QueueCoverFetch(track);
         }
         Save();
         return track;
