@@ -164,7 +164,7 @@ public class MusicBrainzController(ILibraryService libraryService, IMusicBrainzS
         }
 
         TagSnapshot snapshot = pending.Snapshot;
-        List<Track> tracks = album ? AlbumTracks(snapshot.Album, snapshot.AlbumArtist).Append(track).Distinct().ToList() : [track];
+        List<Track> tracks = album && snapshot.Album.Length > 0 ? AlbumTracks(snapshot.Album, snapshot.AlbumArtist).Append(track).Distinct().ToList() : [track];
         int unmatched = 0;
         foreach (Track each in tracks)
         {

@@ -43,11 +43,19 @@ public partial class LibraryService
 
         // Written beside it under a hidden name of the same extension, then put in its place.
         string written = Path.Combine(track.AbsolutePath, "." + Guid.NewGuid().ToString("N") + source.AlbumCoverFileName);
-        if (!WriteCover(image, written))
+        try
         {
+            if (!WriteCover(image, written))
+            {
+                return null;
+            }
+            File.Move(written, cover, true);
+        }
+        catch (Exception ex) when (ex is IOException or UnauthorizedAccessException)
+        {
+            File.Delete(written);
             return null;
         }
-        File.Move(written, cover, true);
         foreach (Track inFolder in tracks)
         {
             inFolder.CoverImageFileName = source.AlbumCoverFileName;

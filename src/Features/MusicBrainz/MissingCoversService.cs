@@ -69,7 +69,7 @@ public class MissingCoversService(ILibraryService libraryService, IMusicBrainzSe
     public void CancelAndWait(TimeSpan timeout)
     {
         Cancel();
-        _run.Wait(timeout);
+        Task.WhenAny(_run, Task.Delay(timeout)).Wait();
     }
 
     /// <summary>
