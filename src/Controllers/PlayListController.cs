@@ -270,9 +270,10 @@ public class PlayListController(ILibraryService libraryService, IUserSettingsSer
     }
 
     /// <summary>
-    /// An extended M3U of the playlist's files, relative to the file's folder where they can be.
+    /// An extended M3U of the playlist's files, relative to the file's folder where they can be;
+    /// location gives a copy's path instead, or null to leave the track out.
     /// </summary>
-    public static bool WriteM3u(ILibraryService libraryService, string id, string path, out int skipped)
+    public static bool WriteM3u(ILibraryService libraryService, string id, string path, out int skipped, Func<Track, string?>? location = null)
     {
         if (!libraryService.TryGetPlayListExportTracks(id, out IReadOnlyList<Track> tracks, out skipped))
         {
@@ -282,8 +283,10 @@ public class PlayListController(ILibraryService libraryService, IUserSettingsSer
         var text = new StringBuilder("#EXTM3U\n");
         foreach (Track track in tracks)
         {
-            string relative = Path.GetRelativePath(folder, track.FullFilePath);
-            text.Append($"#EXTINF:{(int)track.LengthSeconds},{track.Caption}\n{(Path.IsPathRooted(relative) ? track.FullFilePath : relative)}\n");
+            if ((location == null ? track.FullFilePath : location(track)) is not { } file)
+                continue;
+            string relative = Path.GetRelativePath(folder, file);
+            text.Append($"#EXTINF:{(int)track.LengthSeconds},{track.Caption}\n{(Path.IsPathRooted(relative) ? file : relative)}\n");
         }
         System.IO.File.WriteAllText(path, text.ToString(), new UTF8Encoding(false));
         return true;

@@ -52,6 +52,8 @@ public interface ILibraryService
     bool TryEjectComputerDrive(string path);
     // The folders and media drives in a path's folder — the rail's chevron submenu.
     List<ComputerFolderEntry> ListComputerFolders(string path);
+    // The mounted removable drives with what they call themselves and their space.
+    List<RemovableDeviceInfo> RemovableDevices();
     // Rebuilds the Computer rail's drive list; only a real CD read spins the tray up.
     void RefreshComputerDrives(bool rescanOptical);
     // Whether the drive list changed since it was last asked — feeds the polled Computer state.

@@ -316,17 +316,20 @@ public partial class LibraryService
     /// <summary>
     /// The removable flag of the device's disk (a partition's parent).
     /// </summary>
-    private static bool IsRemovableDevice(string device)
+    private static bool IsRemovableDevice(string device) =>
+        DiskOf(device) is { } disk && File.Exists(Path.Combine(disk, "removable")) && File.ReadAllText(Path.Combine(disk, "removable")).Trim() == "1";
+
+    /// <summary>
+    /// The device's disk folder under /sys/devices (a partition's parent); null when it has none.
+    /// </summary>
+    private static string? DiskOf(string device)
     {
         string name = Path.GetFileName(new FileInfo(device).ResolveLinkTarget(true)?.FullName ?? device);
         var block = new DirectoryInfo("/sys/class/block/" + name);
         if (!block.Exists)
-            return false;
+            return null;
         string disk = block.ResolveLinkTarget(true)?.FullName ?? block.FullName;
-        if (File.Exists(Path.Combine(disk, "partition")))
-            disk = Path.GetDirectoryName(disk)!;
-        string flag = Path.Combine(disk, "removable");
-        return File.Exists(flag) && File.ReadAllText(flag).Trim() == "1";
+        return File.Exists(Path.Combine(disk, "partition")) ? Path.GetDirectoryName(disk)! : disk;
     }
 
     /// <summary>

@@ -1,7 +1,6 @@
 using LorsaLio.LocalSound.Controllers;
 using LorsaLio.LocalSound.Features.CdRip;
 using LorsaLio.LocalSound.Features.Library;
-using LorsaLio.LocalSound.Features.Misc;
 using LorsaLio.LocalSound.Features.MultiLanguage;
 using LorsaLio.LocalSound.Features.Status;
 using LorsaLio.LocalSound.Features.UserSettings;
@@ -182,32 +181,10 @@ public class UsbImportService(ILibraryService libraryService, IStatusService sta
     }
 
     /// <summary>
-    /// The file's path in the library folder: the pattern filled with its tags, names made safe,
-    /// blank folders dropped, and its own extension.
+    /// The file's path in the library folder: the pattern filled with its tags, and its own extension.
     /// </summary>
-    private string TargetPath(string libraryFolder, string pattern, FileInfo file)
-    {
-        Track track = Track.FromFile(file, null);
-        char[] invalid = [.. PathHelper.InvalidFileNameChars(false), '/', '\\'];
-        string Name(string? value, string unknownKey = "") => value?.Trim() is { Length: > 0 } text
-            ? string.Concat(text.Select(c => invalid.Contains(c) ? '_' : c))
-            : unknownKey.Length > 0 ? multiLanguageService.GetValue(unknownKey) : "";
-        var values = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase)
-        {
-            [PathPattern.Performer] = Name(track.Performers.FirstOrDefault(), "content/unknownArtist"),
-            [PathPattern.Artist] = Name(LibraryService.ArtistOf(track), "content/unknownArtist"),
-            [PathPattern.Album] = Name(track.Album, "content/unknownAlbum"),
-            [PathPattern.NbrOnAlbum] = track.NbrOnAlbum > 0 ? track.NbrOnAlbum.ToString("00") : "",
-            [PathPattern.Disc] = track.DiscNumber > 0 ? track.DiscNumber.ToString() : "",
-            [PathPattern.Title] = Name(track.Title.Length > 0 ? track.Title : Path.GetFileNameWithoutExtension(file.Name)),
-            [PathPattern.Genre] = Name(track.Genres.FirstOrDefault()),
-            [PathPattern.Year] = track.Year > 0 ? track.Year.ToString() : "",
-            [PathPattern.Composer] = Name(track.Composers.FirstOrDefault()),
-            [PathPattern.Format] = FormatOf(file).ToLowerInvariant(),
-        };
-        string[] parts = PathPattern.Fill(pattern, values).Split('/', '\\').Select(part => part.Trim().TrimEnd('.')).Where(part => part.Length > 0).ToArray();
-        return Path.Combine([libraryFolder, .. parts]) + file.Extension.ToLowerInvariant();
-    }
+    private string TargetPath(string libraryFolder, string pattern, FileInfo file) =>
+        UsbExport.UsbExportService.TargetPath(libraryFolder, pattern, Track.FromFile(file, null), file.Extension.ToLowerInvariant(), null, false, multiLanguageService);
 
     /// <summary>
     /// The source's files of the types the library folder takes in (the usual audio types when
