@@ -43,6 +43,7 @@ public partial class LibraryController(ILibraryService libraryService, IUserSett
         menu.Items.Add(PlayerMenuItem.NewSeparator());
         menu.Items.Add(new PlayerMenuItem { Text = multiLanguageService.GetValue("mainNav/library/settings"), Icon = "fa-cog", Href = "/library/settings", OpenInPopup = true, Disabled = !libraryService.HasLibrary });
         menu.Items.Add(new PlayerMenuItem { Text = multiLanguageService.GetValue("mainNav/library/reorganize"), Icon = "fa-sitemap", Href = "/library/reorganize", OpenInPopup = true, Disabled = !libraryService.HasLibrary });
+        menu.Items.Add(new PlayerMenuItem { Text = multiLanguageService.GetValue("mainNav/library/usbExport"), Icon = "fa-sd-card", Href = "/usbexport", OpenInPopup = true, Disabled = !libraryService.HasLibrary });
         menu.Items.Add(new PlayerMenuItem { Text = multiLanguageService.GetValue("mainNav/library/fillFolderCovers"), Icon = "fa-image", Href = "/library/fillfoldercovers", Disabled = !libraryService.HasLibrary });
         menu.Items.Add(new PlayerMenuItem { Text = multiLanguageService.GetValue("mainNav/library/move"), Icon = "fa-file-export", Href = "/library/move", Disabled = !libraryService.HasLibrary });
         menu.Items.Add(new PlayerMenuItem { Text = multiLanguageService.GetValue("mainNav/library/close"), Icon = "fa-times", Href = "/library/close", Disabled = !libraryService.HasLibrary });

@@ -39,13 +39,21 @@ public partial class SourcesController
         Folders = libraryService.ListComputerFolders(path ?? ""),
     });
 
-    public IActionResult ComputerContextNav(string path) => PartialView(new ComputerContextNavViewModel
+    /// <summary>
+    /// The folder's context menu; a removable drive's also offers the export (through its
+    /// CopyToLibraryNav partial, which reads UsbExportPath).
+    /// </summary>
+    public IActionResult ComputerContextNav(string path)
     {
-        Path = path,
-        CanAddToLibrary = libraryService.ComputerFolderCanAddToLibrary(path),
-        CanRip = libraryService.ComputerFolderHasAudioCd(path),
-        CopyToLibraryFolders = libraryService.ComputerFolderCanCopyToLibrary(path) ? CopyToLibraryFolders() : [],
-    });
+        ViewData["UsbExportPath"] = libraryService.HasLibrary && libraryService.RemovableDevices().Any(device => LibraryService.FolderPathComparer.Equals(device.Root, path)) ? path : null;
+        return PartialView(new ComputerContextNavViewModel
+        {
+            Path = path,
+            CanAddToLibrary = libraryService.ComputerFolderCanAddToLibrary(path),
+            CanRip = libraryService.ComputerFolderHasAudioCd(path),
+            CopyToLibraryFolders = libraryService.ComputerFolderCanCopyToLibrary(path) ? CopyToLibraryFolders() : [],
+        });
+    }
 
     /// <summary>
     /// Reads the drives again, and the shown folder.

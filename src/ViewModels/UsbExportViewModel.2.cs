@@ -24,6 +24,10 @@ namespace LorsaLio.LocalSound.ViewModels
 	{
 		public string PopupID { get; set; }
 		public string Message { get; set; }
+		/// <summary>
+		/// The export's choices, posted again with the answer.
+		/// </summary>
+		public LorsaLio.LocalSound.Forms.UsbExportForm Form { get; set; }
 	}
 
 	/// <summary>
