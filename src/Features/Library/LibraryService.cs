@@ -85,7 +85,6 @@ public partial class LibraryService : ILibraryService
     /// The view the content shows; the library view until another is chosen.
     /// </summary>
     public ViewSource? CurrentViewSource { get; set; }
-    public InternetRadioViewSource InternetRadioViewSource => throw new NotImplementedException("[radio]");
     public bool IsLibraryTrack(Guid id) => Library?.Tracks.Any(track => track.ID == id) == true;
     public bool ConsumeComputerDrivesChanged() => Interlocked.Exchange(ref _computerDrivesChanged, 0) == 1;
     public bool IsReadingShownOpticalDrive() => _readingShownOpticalDrive;
