@@ -15,6 +15,8 @@ public static class StubServer
         WebApplication app = builder.Build();
         News.Map(app);
         RadioBrowser.Map(app);
+        MusicBrainz.Map(app);
+        CoverArtArchive.Map(app);
         return app;
     }
 

@@ -52,6 +52,8 @@ public interface ILibraryService
     bool TryEjectComputerDrive(string path);
     // The folders and media drives in a path's folder — the rail's chevron submenu.
     List<ComputerFolderEntry> ListComputerFolders(string path);
+    // The mounted removable drives with what they call themselves and their space.
+    List<RemovableDeviceInfo> RemovableDevices();
     // Rebuilds the Computer rail's drive list; only a real CD read spins the tray up.
     void RefreshComputerDrives(bool rescanOptical);
     // Whether the drive list changed since it was last asked — feeds the polled Computer state.
@@ -205,6 +207,8 @@ public interface ILibraryService
     // Only ever assigns a cover its album folder's reorganize pattern agrees corresponds to the album, writes nothing when the folder
     // cannot be reaffirmed, deletes an emptied search folder the same way, and covers just the tracks already in the library.
     void FillMissingFolderCovers(Library library, CancellationToken cancellationToken);
+    // The found cover as the track's folder's cover file; without replace only into an album folder without one. Null when not written.
+    CoverWriteResult? WriteFolderCover(Track track, byte[] image, bool replace);
     void Save();
     void SaveNow();
     // Moves the track's file to its natural disk place by the source folder pattern, writing the new
