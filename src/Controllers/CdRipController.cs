@@ -86,6 +86,8 @@ public class CdRipController(ICdRipService cdRipService, ILibraryService library
                     List<ReleaseDetail> releases = await cdRipService.LookupAsync(draft.Key, cancellationToken);
                     if (releases.Count == 0)
                         error = multiLanguageService.GetValue("cdRip/notFound");
+                    else if (releases.Count == 1)
+                        await cdRipService.ApplyReleaseAsync(draft.Key, releases[0].Id, cancellationToken);
                     break;
                 case "release":
                     await cdRipService.ApplyReleaseAsync(draft.Key, form.MusicBrainzReleaseId ?? "", cancellationToken);

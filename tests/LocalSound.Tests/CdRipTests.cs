@@ -1,5 +1,6 @@
 using System.Net;
 using System.Text.RegularExpressions;
+using LocalSound.Stubs;
 using LorsaLio.LocalSound.Features.CdRip;
 using LorsaLio.LocalSound.Features.Library;
 using LorsaLio.LocalSound.Features.UserSettings;
@@ -7,11 +8,14 @@ using LorsaLio.LocalSound.Features.UserSettings;
 namespace LorsaLio.LocalSound.Tests;
 
 /// <summary>
-/// Rips a disc of the CD drive stand-in: three WAV tracks (CD rate) made here.
+/// Rips a disc of the CD drive stand-in, three WAV tracks (CD rate) made here, named from the
+/// MusicBrainz stand-in.
 /// </summary>
 public sealed class CdRipTests : IDisposable
 {
     private const string Pattern = "{Artist}/{Album}/{NbrOnAlbum} {Title}";
+    private static readonly string[] _stubNames = ["CdDriveStandInFolder", "MusicBrainzUrl", "CoverArtArchiveUrl"];
+    private readonly Microsoft.AspNetCore.Builder.WebApplication _stub = StubServer.Build(["--urls", "http://127.0.0.1:0"]);
     private readonly string _drive = Directory.CreateTempSubdirectory("localsound-cd-").FullName;
     private readonly AppHost _app;
     private readonly string _library;
@@ -21,7 +25,10 @@ public sealed class CdRipTests : IDisposable
         Directory.CreateDirectory(Path.Combine(_drive, "Disc"));
         foreach ((string name, double seconds) in new[] { ("01.wav", 20.0), ("02.wav", 20.0), ("03.wav", 21.0) })
             Media.WriteWav(Path.Combine(_drive, "Disc", name), seconds, 44100);
+        _stub.StartAsync().Wait();
         Environment.SetEnvironmentVariable("LocalSound__CdDriveStandInFolder", _drive);
+        Environment.SetEnvironmentVariable("LocalSound__MusicBrainzUrl", _stub.Urls.Single());
+        Environment.SetEnvironmentVariable("LocalSound__CoverArtArchiveUrl", _stub.Urls.Single());
         _app = AppHost.Start();
         _library = Path.Combine(_app.ConfigHome, "Library");
         Directory.CreateDirectory(_library);
@@ -32,7 +39,9 @@ public sealed class CdRipTests : IDisposable
     public void Dispose()
     {
         _app.Dispose();
-        Environment.SetEnvironmentVariable("LocalSound__CdDriveStandInFolder", null);
+        _stub.DisposeAsync().AsTask().Wait();
+        foreach (string name in _stubNames)
+            Environment.SetEnvironmentVariable("LocalSound__" + name, null);
     }
 
     private string Popup() => _app.GetString("/cdrip?path=" + Uri.EscapeDataString(_drive));
@@ -71,6 +80,18 @@ public sealed class CdRipTests : IDisposable
         Assert.Equal(3, Regex.Matches(popup, "TrackIndex\" value=").Count);
         foreach (string cell in new[] { "value=\"Track 1\"", "value=\"Track 3\"", "<td>0:20</td>", "<td>0:21</td>" })
             Assert.Contains(cell, popup);
+    }
+
+    [Fact]
+    public void TheLookupNamesTheDiscAndItsTracksFromMusicBrainz()
+    {
+        // The stand-in's "Paper Boats" has the disc id of tracks of 2, 3 and 4 seconds.
+        foreach ((string name, double seconds) in new[] { ("01.wav", 2.0), ("02.wav", 3.0), ("03.wav", 4.0) })
+            Media.WriteWav(Path.Combine(_drive, "Disc", name), seconds, 44100);
+        string popup = Post("lookup", []);
+        foreach (string value in new[] { "Paper Boats", "Mira Vale", "2019", "Folk", "Harbour", "Lantern Light", "Mira Vale feat. Tom Reed" })
+            Assert.Contains($"value=\"{value}\"", popup);
+        Assert.Contains("/cdrip/cover?key=", popup);
     }
 
     [Fact]

@@ -62,9 +62,43 @@ public class CdRipService(ILibraryService libraryService, IStatusService statusS
 
     public bool IsRipping => _running != null;
 
-    public Task<List<ReleaseDetail>> LookupAsync(string key, CancellationToken cancellationToken) => throw new NotImplementedException("[rip]");
+    /// <summary>
+    /// The releases MusicBrainz knows the draft's disc by, by its disc id and table of contents;
+    /// none for a disc that can't be read.
+    /// </summary>
+    public async Task<List<ReleaseDetail>> LookupAsync(string key, CancellationToken cancellationToken)
+    {
+        CdRipDraft draft = GetDraft(key) ?? throw new KeyNotFoundException(key);
+        if (_cdDrives.ReadToc(draft.DrivePath) is not { } toc)
+            return [];
+        string tocText = string.Join('+', new[] { toc.FirstTrack, toc.LastTrack, toc.LeadOut }.Concat(toc.TrackOffsets));
+        draft.Releases = await musicBrainzService.LookupDiscAsync(toc.MusicBrainzDiscId, tocText, toc.TrackOffsets.Count, cancellationToken);
+        return draft.Releases;
+    }
 
-    public Task<ReleaseDetail> ApplyReleaseAsync(string key, string releaseId, CancellationToken cancellationToken) => throw new NotImplementedException("[rip]");
+    /// <summary>
+    /// Names the draft after the release (one the lookup found, else looked up by its id): album,
+    /// artist, year, genre, disc, the titles and performers of the disc's tracks, and the cover
+    /// when the release has one.
+    /// </summary>
+    public async Task<ReleaseDetail> ApplyReleaseAsync(string key, string releaseId, CancellationToken cancellationToken)
+    {
+        CdRipDraft draft = GetDraft(key) ?? throw new KeyNotFoundException(key);
+        ReleaseDetail release = draft.Releases.FirstOrDefault(release => release.Id == releaseId) ?? await musicBrainzService.LookupAsync(releaseId, cancellationToken);
+        (draft.Album, draft.AlbumArtist, draft.Genre, draft.MusicBrainzReleaseId) = (release.Title, release.Artist, release.Genre, release.Id);
+        (draft.Year, draft.DiscNumber, draft.DiscCount) = (release.Year > 0 ? release.Year.ToString() : "", release.DiscNumber.ToString(), release.DiscCount.ToString());
+        foreach (CdTrack track in draft.Tracks)
+        {
+            if (release.DiscTracks.FirstOrDefault(named => named.Number == track.Number) is { } named)
+                (track.Title, track.Performer) = (named.Title, named.Artist);
+        }
+        if (await musicBrainzService.DownloadCoverAsync(release.Id, release.ReleaseGroupId, cancellationToken) is { Length: > 0 } cover)
+        {
+            using var image = new ImageMagick.MagickImage(cover);
+            SetCover(key, image.ToByteArray(ImageMagick.MagickFormat.Jpeg));
+        }
+        return release;
+    }
 
     public void SetCover(string key, byte[] jpeg)
     {
@@ -157,12 +191,10 @@ public class CdRipService(ILibraryService libraryService, IStatusService statusS
             for (int index = 0; index < tracks.Count && !stop.IsCancellationRequested; index++)
             {
                 CdTrack track = tracks[index];
-                string? target = TargetPath(draft, track, request);
-                if (target == null)
-                {
-                    SetTrack(track.Number, CdRipTrackState.Failed, 0, multiLanguageService.GetValue("cdRip/patternUnfilled"));
-                }
-                else if (File.Exists(target) && !request.OverwriteExisting)
+                string extension = CdRipEncoder.Extension(request.Format);
+                string target = UsbExport.UsbExportService.TargetPath(request.LibraryFolder, request.FilePathSavePattern, TrackOf(draft, track, "track" + extension),
+                    extension, null, false, multiLanguageService);
+                if (File.Exists(target) && !request.OverwriteExisting)
                 {
                     SetTrack(track.Number, CdRipTrackState.Exists, 0);
                 }
@@ -231,20 +263,6 @@ public class CdRipService(ILibraryService libraryService, IStatusService statusS
 
     private string StateText(CdRipTrackState state, int percent, string detail) =>
         multiLanguageService.GetValue("cdRip/state/" + state, percent.ToString(), detail);
-
-    /// <summary>
-    /// Where the request's pattern puts the track in its library folder, an unknown artist or
-    /// album named so; null when the track's data leaves a placeholder empty.
-    /// </summary>
-    private string? TargetPath(CdRipDraft draft, CdTrack track, CdRipRequest request)
-    {
-        Track named = TrackOf(draft, track, "track" + CdRipEncoder.Extension(request.Format));
-        if (named.Album.Length == 0)
-            named.Album = multiLanguageService.GetValue("content/unknownAlbum");
-        if (named.AlbumArtists.Length == 0)
-            named.AlbumArtists = named.Performers = [multiLanguageService.GetValue("content/unknownArtist")];
-        return LibraryService.PatternPath(named, new TracksSourceFolder { AbsoluteFolderPath = request.LibraryFolder, FilePathSavePattern = request.FilePathSavePattern });
-    }
 
     /// <summary>
     /// The track's tags from the draft: without its own performer the album artist's.
