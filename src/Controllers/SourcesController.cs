@@ -163,7 +163,7 @@ public partial class SourcesController(ILibraryService libraryService, IUserSett
     {
         ViewSource view = libraryService.CurrentViewSource ?? libraryService.LibraryViewSource;
         ContentColumnFilter stored = libraryService.GetContentViewFilter(view.Type).ColumnFilters.FirstOrDefault(filter => filter.FieldType == field) ?? new ContentColumnFilter { FieldType = field };
-        return PartialView(FilterViewModel(view, stored, null));
+        return PartialView(FilterViewModel(view, stored));
     }
 
     [HttpPost]
@@ -185,7 +185,7 @@ public partial class SourcesController(ILibraryService libraryService, IUserSett
             filter = new ContentColumnFilter { FieldType = field };
         }
 
-        ContentColumnFilterViewModel model = FilterViewModel(view, filter, form.Button);
+        ContentColumnFilterViewModel model = FilterViewModel(view, filter);
         if (model.ErrorKey != null)
         {
             return PartialView(model);
@@ -278,7 +278,7 @@ public partial class SourcesController(ILibraryService libraryService, IUserSett
     /// <summary>
     /// The popup's model, with the column's options and the values that don't parse flagged.
     /// </summary>
-    private ContentColumnFilterViewModel FilterViewModel(ViewSource view, ContentColumnFilter filter, string? button)
+    private ContentColumnFilterViewModel FilterViewModel(ViewSource view, ContentColumnFilter filter)
     {
         IEnumerable<Track> tracks = view switch
         {

@@ -92,7 +92,7 @@
 
     /** Makes rows of reorderable tables draggable. */
     function prepare(root) {
-        for (const row of root.querySelectorAll('tbody[data-reorder-url]:not([data-reorder-url=""]) > tr[data-index]')) {
+        for (const row of root.querySelectorAll('tbody[data-reorder-url] > tr[data-index]')) {
             row.draggable = true;
         }
     }
@@ -764,7 +764,7 @@
     // ---- row reorder ----
 
     function dropTarget(event) {
-        const row = event.target.closest?.('tbody[data-reorder-url]:not([data-reorder-url=""]) > tr[data-index]');
+        const row = event.target.closest?.('tbody[data-reorder-url] > tr[data-index]');
         return row && dragRows && row.parentElement === dragRows.body ? row : null;
     }
 
@@ -1061,7 +1061,7 @@
     });
 
     document.addEventListener('dragstart', event => {
-        const row = event.target.closest?.('tbody[data-reorder-url]:not([data-reorder-url=""]) > tr[data-index]');
+        const row = event.target.closest?.('tbody[data-reorder-url] > tr[data-index]');
         if (!row) {
             return;
         }
