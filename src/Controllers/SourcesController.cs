@@ -56,12 +56,12 @@ public partial class SourcesController(ILibraryService libraryService, IUserSett
     }
 
     /// <summary>
-    /// The rows of the shown table, from skip on.
+    /// The rows of the shown table, from skip on; the albums' view shows the open album's.
     /// </summary>
     public IActionResult Rows(int skip = 0)
     {
         ViewSource view = libraryService.CurrentViewSource ?? libraryService.LibraryViewSource;
-        return PartialView("TrackRows", TrackTable(view, skip));
+        return PartialView("TrackRows", view is AlbumsViewSource ? AlbumTable() : TrackTable(view, skip));
     }
 
     public IActionResult Genres(int skip = 0)
@@ -116,14 +116,13 @@ public partial class SourcesController(ILibraryService libraryService, IUserSett
             return NotFound();
         (view.OpenArtist, view.OpenUnknownArtist, view.OpenAlbum, view.OpenUnknownAlbum, view.OpenAnyArtist) = (artist, unknownArtist, album, unknownAlbum, any);
         Show(view);
-        List<Track> tracks = libraryService.GetOpenAlbumTracks();
         return PartialView("Album", new AlbumDetailViewModel
         {
             ArtistName = artist ?? "",
             ArtistUnknown = unknownArtist,
             AnyArtist = any,
             Album = card,
-            Tracks = new ContentViewModel { Tracks = tracks, Skipped = 0, Total = tracks.Count },
+            Tracks = AlbumTable(),
         });
     }
 
@@ -254,6 +253,12 @@ public partial class SourcesController(ILibraryService libraryService, IUserSett
         List<Track> tracks = libraryService.GetFilteredAndSortedTracks(view, skip, PageSize, out int total);
         statusService.LastViewTrackCount = total;
         return new ContentViewModel { Tracks = tracks, Skipped = skip, Total = total };
+    }
+
+    private ContentViewModel AlbumTable()
+    {
+        List<Track> tracks = libraryService.GetOpenAlbumTracks();
+        return new ContentViewModel { Tracks = tracks, Skipped = 0, Total = tracks.Count };
     }
 
     /// <summary>

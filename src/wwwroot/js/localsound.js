@@ -315,18 +315,19 @@
         return button;
     }
 
+    /** The rows of tracks gone or changed; rows name a track by its id without hyphens. */
     function applyTracks(status) {
         const rows = areaElement(Area.TrackRows);
         if (!rows) {
             return;
         }
+        const selector = track => ':scope > tr[data-trackid="' + CSS.escape(String(track.id).replaceAll('-', '')) + '"]';
         for (const track of status.tracksToRemove || []) {
-            for (const row of rows.querySelectorAll('[data-trackid="' + CSS.escape(String(track.id)) + '"]')) {
+            for (const row of rows.querySelectorAll(selector(track))) {
                 row.remove();
             }
         }
-        const shown = (status.tracksToRefresh || []).some(track =>
-            rows.querySelector('[data-trackid="' + CSS.escape(String(track.id)) + '"]'));
+        const shown = (status.tracksToRefresh || []).some(track => rows.querySelector(selector(track)));
         if (shown && !(status.areasToRefresh || []).includes(Area.TrackRows)) {
             refreshArea(Area.TrackRows);
         }
