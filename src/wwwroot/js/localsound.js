@@ -151,7 +151,7 @@
         }
         if (status.status) {
             applyMessage(status.status);
-            applyTracks(status.status);
+            applyTracks(status.status, status.library);
         }
         applyLock(status.lock, status.status);
         if (status.source?.computerDrivesChanged) {
@@ -315,8 +315,8 @@
         return button;
     }
 
-    /** The rows of tracks gone or changed; rows name a track by its id without hyphens. */
-    function applyTracks(status) {
+    /** The rows of tracks gone or changed, and the playing row's mark; rows name a track by its id without hyphens. */
+    function applyTracks(status, library) {
         const rows = areaElement(Area.TrackRows);
         if (!rows) {
             return;
@@ -330,6 +330,10 @@
         const shown = (status.tracksToRefresh || []).some(track => rows.querySelector(selector(track)));
         if (shown && !(status.areasToRefresh || []).includes(Area.TrackRows)) {
             refreshArea(Area.TrackRows);
+        }
+        const playing = String(library?.currentPlayQueueTrack?.id ?? '').replaceAll('-', '');
+        for (const row of library ? rows.querySelectorAll(':scope > tr[data-trackid]') : []) {
+            row.classList.toggle('isPlaying', row.dataset.trackid === playing);
         }
     }
 
