@@ -70,6 +70,10 @@ public partial class LibraryService
             return false;
         }
         playList.Name = name.Trim();
+        if (CurrentViewSource is PlayList shown && shown.ID == id)
+        {
+            _statusService.RefreshArea(Area.Content);
+        }
         PlayListsChanged();
         return true;
     }
