@@ -160,7 +160,7 @@ public class PlayListController(ILibraryService libraryService, IUserSettingsSer
         : NotFound();
 
     /// <summary>
-    /// Shows the playlist and plays it from its start.
+    /// Plays the playlist from its start and shows it: the answer is its view, at its own address.
     /// </summary>
     [HttpPost]
     public IActionResult Play(string id, [FromServices] Features.Player.IPlayerService playerService)
@@ -170,7 +170,7 @@ public class PlayListController(ILibraryService libraryService, IUserSettingsSer
             libraryService.CurrentViewSource = playList;
             libraryService.CopyCurrentViewSourceToPlayQueue();
             playerService.PlayCurrentQueueTrack();
-            statusService.RefreshArea(Area.Content);
+            return Redirect("/sources/playlist?id=" + Uri.EscapeDataString(id));
         }
         return Ok(statusService.GetStatusViewModel());
     }

@@ -24,6 +24,7 @@ public class PlayListsTests
             app.GetString($"/sources/playlist?id={playList.ID}");
             string renamed = Post(app, "/playlist/name", ("Id", playList.ID), ("Name", "Trip"), ("Button", "saveAndClose"));
             Assert.Contains((int)Features.Status.Area.Content, System.Text.Json.JsonDocument.Parse(renamed).RootElement.GetProperty("status").GetProperty("areasToRefresh").EnumerateArray().Select(area => area.GetInt32()));
+            Assert.Equal(["Anthem", "Breeze", "Canyon"], Titles(Post(app, $"/playlist/play?id={playList.ID}")));
             Post(app, $"/playlist/add?id={playList.ID}&ids={Hex(library, "Delta", "Echo")}");
             Assert.Equal(["Anthem", "Breeze", "Canyon", "Delta", "Echo"], Titles(app.GetString($"/sources/playlist?id={playList.ID}")));
             Post(app, "/playlist/remove", ("Indexes", "1"));

@@ -31,10 +31,10 @@
         if (type.includes('json') && text) {
             return { ok: response.ok, json: JSON.parse(text) };
         }
-        return { ok: response.ok, html: text, status: response.status };
+        return { ok: response.ok, html: text, status: response.status, url: response.url };
     }
 
-    /** Posts to a URL and applies the status answer; an HTML answer is shown in Content. */
+    /** Posts to a URL and applies the status answer; an HTML answer is shown in Content, at the address it came from. */
     async function post(url, body) {
         try {
             const answer = await send(url, 'POST', body);
@@ -44,7 +44,7 @@
                 applyStatus(answer.json);
             } else if (answer.html) {
                 const content = areaElement(Area.Content);
-                content.dataset.url = url;
+                content.dataset.url = answer.url;
                 setHtml(content, answer.html);
             }
             return answer;
