@@ -272,12 +272,16 @@ public class PlayerTests
 
         using var program = RunningProgram.Start(folder, null, first);
         Media.WaitFor(() => program.Playing() == "First");
+        program.Get("/sources/playqueue");
         using (Process secondLaunch = Process.Start(RunningProgram.Launch(folder, null, second, third))!)
         {
             Assert.True(secondLaunch.WaitForExit(30_000));
             Assert.Equal(0, secondLaunch.ExitCode);
         }
 
+        // The Play queue page shown is asked to redraw its rows, which now end with the files.
+        Media.WaitFor(() => program.Status().GetProperty("status").GetProperty("areasToRefresh").EnumerateArray().Any(area => area.GetInt32() == (int)Features.Status.Area.TrackRows));
+        Assert.Equal(["First", "Second", "Third"], ViewsTests.Titles(program.Get("/sources/rows")));
         Media.WaitFor(() => program.Playing() == "Second");
         var saved = JsonSerializer.Deserialize<SavedPlayQueue>(File.ReadAllText(Path.Combine(folder, "LocalSound", "playqueue.json")))!;
         Assert.Equal([first, second, third], saved.TrackIDs.Select(id => saved.Paths[id]));
@@ -322,7 +326,9 @@ public class PlayerTests
             return new RunningProgram(process, client);
         }
 
-        public JsonElement Status() => JsonDocument.Parse(_client.GetStringAsync("/status/wake").Result).RootElement;
+        public string Get(string url) => _client.GetStringAsync(url).Result;
+
+        public JsonElement Status() => JsonDocument.Parse(Get("/status/wake")).RootElement;
 
         public JsonElement Player() => Status().GetProperty("player");
 

@@ -45,11 +45,13 @@ public class LaunchRequestService(IAppWindow appWindow, ILibraryService libraryS
             return;
         }
 
+        // The queue stays the same object, as the Play queue page shows it.
         PlayQueue queue = libraryService.PlayQueue;
-        libraryService.PlayQueue = new PlayQueue { ID = queue.ID, Tracks = [.. queue.Tracks, .. tracks] };
-        libraryService.CurrentPlayQueueIndex = queue.Tracks.Count;
+        queue.Tracks = [.. queue.Tracks, .. tracks];
+        libraryService.CurrentPlayQueueIndex = queue.Tracks.Count - tracks.Count;
         libraryService.ReShufflePlayQueue();
         libraryService.SavePlayQueue();
+        libraryService.RefreshPlayQueueView();
         playerService.PlayCurrentQueueTrack();
     }
 }

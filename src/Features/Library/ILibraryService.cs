@@ -178,6 +178,8 @@ public interface ILibraryService
     void ReShufflePlayQueue();
     // Persists it; for saves without a queue change below the length rule.
     void SavePlayQueue();
+    // Asks the page to redraw the rows of a shown play queue.
+    void RefreshPlayQueueView();
     /// <summary>
     /// The Track overload; the index overload below reports whether anything was removed.
     /// </summary>

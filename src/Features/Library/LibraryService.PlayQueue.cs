@@ -256,7 +256,7 @@ public partial class LibraryService
     /// <summary>
     /// The rows of a shown play queue are redrawn.
     /// </summary>
-    private void RefreshPlayQueueView()
+    public void RefreshPlayQueueView()
     {
         if (CurrentViewSource?.Type == ViewSourceType.PlayQueue)
         {
