@@ -42,7 +42,8 @@ public partial class SourcesController(ILibraryService libraryService, IUserSett
     }
 
     /// <summary>
-    /// Drops the focus, or one column of it.
+    /// Drops the focus, or one column of it; the answer is the library's table at its own address,
+    /// as the card's address would open the focus again.
     /// </summary>
     [HttpPost]
     public IActionResult ClearFocus(FieldType? field)
@@ -51,8 +52,7 @@ public partial class SourcesController(ILibraryService libraryService, IUserSett
             libraryService.ClearTrackFocus(column);
         else
             libraryService.ClearTrackFocus();
-        statusService.RefreshArea(Area.Content);
-        return Ok(statusService.GetStatusViewModel());
+        return Redirect("/sources/library");
     }
 
     /// <summary>

@@ -160,8 +160,7 @@ public class ViewsTests
 
         string focused = app.GetString("/sources/tracks?byGenre=true&genre=Rock&unknownGenre=false");
         Assert.Equal(["Anthem", "Breeze", "Echo"], Titles(focused).Order().ToList());
-        Post(app, "/sources/clearfocus");
-        Assert.Equal(5, Titles(app.GetString("/sources/library")).Count);
+        Assert.Equal(5, Titles(Post(app, "/sources/clearfocus")).Count);
     }
 
     [Fact]
