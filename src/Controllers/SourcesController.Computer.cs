@@ -67,11 +67,18 @@ public partial class SourcesController
         return Ok(statusService.GetStatusViewModel());
     }
 
+    /// <summary>
+    /// Ejects the drive; where Content shows a folder of it, the answer is the library's table at its
+    /// own address.
+    /// </summary>
     [HttpPost]
     public IActionResult ComputerEject(string path)
     {
+        bool shown = libraryService.CurrentViewSource is ComputerViewSource view && MediaFolderWatcher.IsUnder(view.FolderPath, path);
         if (!libraryService.TryEjectComputerDrive(path))
             statusService.AddMessage(MessageType.Warning, multiLanguageService.GetValue("sources/computer/ejectFailed"));
+        else if (shown)
+            return Redirect("/sources/library");
         return Ok(statusService.GetStatusViewModel());
     }
 
