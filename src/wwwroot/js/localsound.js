@@ -464,7 +464,7 @@
         }
     }
 
-    /** Posts a popup's form with fetch; a JSON answer closes the popup, HTML replaces its content. */
+    /** Posts a popup's form with fetch; a JSON answer closes the popup and reloads the one it was opened from, HTML replaces its content. */
     async function submitPopupForm(form, submitter) {
         const popup = form.closest('.popup');
         const data = new FormData(form);
@@ -487,6 +487,12 @@
                 }
                 closePopup(popup);
                 applyStatus(answer.json);
+                // The popup it was opened from shows what it changed (the Edit popup after tagging).
+                const opener = popup?.returnFocus?.closest?.('.popup');
+                const html = opener?.isConnected ? await getHtml(opener.dataset.url) : null;
+                if (html !== null && opener.isConnected) {
+                    setPopupContent(opener, html);
+                }
             } else if (popup && answer.html) {
                 setPopupContent(popup, answer.html);
             } else if (!answer.ok) {
