@@ -115,6 +115,15 @@ public sealed class CdRipTests : IDisposable
     }
 
     [Fact]
+    public void RippedFilesStayAtTheRipsPatternInAFolderThatOrganizes()
+    {
+        TracksSourceFolder folder = _app.Get<ILibraryService>().Library!.TracksSourceFolders[0];
+        (folder.FilePathSavePattern, folder.OrganizeWhenTrackDataAvailable) = ("{Title}", true);
+        Rip("Flac");
+        Assert.True(File.Exists(Path.Combine(_library, "Band", "Record", "02 Two.flac")));
+    }
+
+    [Fact]
     public void StopLeavesTheTracksNotYetRippedAsStopped()
     {
         Post("run", new() { ["Format"] = "Mp3", ["Mp3Bitrate"] = "320" });

@@ -210,7 +210,7 @@ public class CdRipService(ILibraryService libraryService, IStatusService statusS
                         string cover = Path.Combine(Path.GetDirectoryName(target)!, coverFileName);
                         if (draft.Cover is { Length: > 0 } && coverFileName.Length > 0 && !File.Exists(cover))
                             await File.WriteAllBytesAsync(cover, draft.Cover, CancellationToken.None);
-                        libraryService.AddOrRefreshTrack(new FileInfo(target));
+                        libraryService.AddOrRefreshTrack(new FileInfo(target), false);
                         ripped++;
                         SetTrack(track.Number, CdRipTrackState.Done, 100);
                     }

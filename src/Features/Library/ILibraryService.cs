@@ -215,7 +215,8 @@ public interface ILibraryService
     // path into the track (persisted).
     bool RenameAndMoveTrackByFilePathSavePattern(Track track);
     // Adds the scanner's read of the file, or refreshes it when already present; never reorders the list.
-    Track AddOrRefreshTrack(FileInfo file);
+    // A new track is moved by its folder's pattern (when the folder asks for that) unless organize is false.
+    Track AddOrRefreshTrack(FileInfo file, bool organize = true);
     // Removes the tracks from the library and every list, recording their source file paths; alsoFromDisk also deletes the files. Returns the tracks that were removed.
     List<Track> DeleteTracks(IEnumerable<Track> tracks, bool alsoFromDisk);
 

@@ -233,7 +233,7 @@ public partial class LibraryService : ILibraryService
     /// <summary>
     /// Reads the file's tags into its library track, adding the track when the library has none for it.
     /// </summary>
-    public Track AddOrRefreshTrack(FileInfo file)
+    public Track AddOrRefreshTrack(FileInfo file, bool organize = true)
     {
         Library library = Library ?? throw new InvalidOperationException("No library is open.");
         string? coverFileName = MediaFolderWatcher.FindSourceFolder(library.TracksSourceFolders, file.FullName)?.AlbumCoverFileName;
@@ -255,7 +255,10 @@ public partial class LibraryService : ILibraryService
             {
                 library.Tracks.Add(track);
             }
-            OrganizeNewTrack(track);
+            if (organize)
+            {
+                OrganizeNewTrack(track);
+            }
             QueueCoverFetch(track);
         }
         Save();
