@@ -179,7 +179,8 @@ public class CdRipService(ILibraryService libraryService, IStatusService statusS
 
     /// <summary>
     /// Rips track by track into the library folder at the paths its pattern gives: files already
-    /// there are left unless overwriting is asked; a stopped or failed track leaves no file.
+    /// there are left unless overwriting is asked; a stopped or failed track leaves no file, nor the
+    /// folders made for it.
     /// </summary>
     private async Task RunAsync(CdRipDraft draft, CdRipRequest request, List<CdTrack> tracks, string coverFileName, CancellationToken stop)
     {
@@ -201,6 +202,9 @@ public class CdRipService(ILibraryService libraryService, IStatusService statusS
                 else
                 {
                     SetTrack(track.Number, CdRipTrackState.Ripping, 0);
+                    string? made = null;
+                    for (string? folder = Path.GetDirectoryName(target); folder != null && !Directory.Exists(folder); folder = Path.GetDirectoryName(folder))
+                        made = folder;
                     try
                     {
                         Directory.CreateDirectory(Path.GetDirectoryName(target)!);
@@ -218,6 +222,8 @@ public class CdRipService(ILibraryService libraryService, IStatusService statusS
                     {
                         if (File.Exists(target))
                             File.Delete(target);
+                        if (made != null && Directory.Exists(made) && !Directory.EnumerateFiles(made, "*", SearchOption.AllDirectories).Any())
+                            Directory.Delete(made, true);
                         if (ex is OperationCanceledException)
                             break;
                         logger.LogWarning(ex, "Couldn't rip track {Number}", track.Number);
