@@ -10,7 +10,7 @@ public class CoverImageController(ILibraryService libraryService, IWebHostEnviro
 {
     public IActionResult Index(Guid id)
     {
-        Track? track = libraryService.Library?.Tracks.FirstOrDefault(known => known.ID == id)
+        Track? track = libraryService.GetLibraryTracks().FirstOrDefault(known => known.ID == id)
             ?? libraryService.PlayQueue.Tracks.FirstOrDefault(queued => queued.ID == id);
         byte[]? image = null;
         if (track != null)

@@ -272,7 +272,7 @@ public partial class SourcesController(ILibraryService libraryService, IUserSett
     private void CountCards(int total, Func<IEnumerable<Track>, IEnumerable<string>> keys)
     {
         statusService.LastViewCardCount = total;
-        statusService.LastLibraryCardCount = keys(libraryService.Library?.Tracks.ToList() ?? []).Distinct().Count();
+        statusService.LastLibraryCardCount = keys(libraryService.GetLibraryTracks()).Distinct().Count();
     }
 
     /// <summary>
@@ -284,8 +284,8 @@ public partial class SourcesController(ILibraryService libraryService, IUserSett
         {
             PlayQueue queue => queue.Tracks,
             ComputerViewSource computer => computer.Tracks,
-            PlayList playList => libraryService.Library?.Tracks.Where(track => playList.TrackIDs.Contains(track.ID)) ?? [],
-            _ => libraryService.Library?.Tracks ?? [],
+            PlayList playList => libraryService.GetLibraryTracks().Where(track => playList.TrackIDs.Contains(track.ID)),
+            _ => libraryService.GetLibraryTracks(),
         };
         ContentColumnFilterViewModel model = FilterEditor(filter, tracks, multiLanguageService);
         model.IsActive = libraryService.IsColumnFilterActive(view, filter.FieldType);

@@ -82,6 +82,27 @@ public class LibraryTests
     }
 
     [Fact]
+    public void TheViewsAnswerWhileASyncAddsTracks()
+    {
+        using var app = AppHost.Start();
+        string music = Path.Combine(app.ConfigHome, "Music");
+        string one = Media.Make(Path.Combine(music, "one.mp3"), "One");
+        for (int index = 0; index < 3000; index++)
+            File.Copy(one, Path.Combine(music, $"{index}.mp3"));
+        app.Client.PostAsync("/library/settings", CreateForm(music)).Result.EnsureSuccessStatusCode();
+        var library = app.Get<ILibraryService>();
+        var clock = System.Diagnostics.Stopwatch.StartNew();
+        Parallel.For(0, 8, _ =>
+        {
+            while (library.Library?.Tracks.Count < 3001 && clock.Elapsed < TimeSpan.FromSeconds(60))
+            {
+                app.GetString("/sources/library");
+                app.GetString("/sources/genres");
+            }
+        });
+    }
+
+    [Fact]
     public void ThePopupShowsTheErrorsOfAFolderAndAPattern()
     {
         using var app = AppHost.Start();

@@ -191,6 +191,8 @@ public interface ILibraryService
     /// Nullable: read it after checking HasLibrary, or through ?.
     /// </summary>
     Library? Library { get; }
+    // The library's tracks as they are now, copied under the lock a sync adds them under; none without a library.
+    List<Track> GetLibraryTracks();
     bool HasLibrary { get; }
     bool TakeStartupWelcome();
     string? CurrentPath { get; }

@@ -89,7 +89,7 @@ public partial class LibraryService
     /// </summary>
     private List<Track> BaseTracks(ViewSource viewSource)
     {
-        List<Track> library = Library?.Tracks.ToList() ?? [];
+        List<Track> library = GetLibraryTracks();
         switch (viewSource)
         {
             case PlayQueue queue:
@@ -203,7 +203,7 @@ public partial class LibraryService
     }
 
     private IEnumerable<Track> AlbumTracks(string? artist, bool unknownArtist, string? album, bool unknownAlbum, bool anyArtist) =>
-        (Library?.Tracks.ToList() ?? []).Where(track => (anyArtist || SameName(ArtistOf(track), artist, unknownArtist)) && SameName(track.Album.Trim(), album?.Trim(), unknownAlbum));
+        GetLibraryTracks().Where(track => (anyArtist || SameName(ArtistOf(track), artist, unknownArtist)) && SameName(track.Album.Trim(), album?.Trim(), unknownAlbum));
 
     public List<GenreCard> GetGenreCards(ViewSource viewSource, int skip, int take, out int total)
     {

@@ -89,6 +89,13 @@ public partial class LibraryService : ILibraryService
     public bool ConsumeComputerDrivesChanged() => Interlocked.Exchange(ref _computerDrivesChanged, 0) == 1;
     public bool IsReadingShownOpticalDrive() => _readingShownOpticalDrive;
     public Library? Library { get; private set; }
+    public List<Track> GetLibraryTracks()
+    {
+        lock (_libraryGate)
+        {
+            return Library?.Tracks.ToList() ?? [];
+        }
+    }
     public bool HasLibrary => Library != null;
     public string? CurrentPath { get; private set; }
     public IReadOnlyList<string> RecentLibraryPaths => _userSettingsService.UserSettings.RecentLibraryPaths;
