@@ -147,7 +147,7 @@ Write(multiLanguageService.GetValue("librarySettings/browse"));
 #line (11,75)-(11,130) 3 "D:\Coding\LocalSound\src\UI\Views\Library\FolderCard.cshtml"
 // PathErrorKey is a translation key, not display text; the shown message is looked up in the
 // current language.
-Write(multiLanguageService.GetValue(Model.Folder.PathErrorKey));
+Write(multiLanguageService.GetValue(Model.Folder.PathErrorKey, Model.Folder.AbsoluteFolderPath));
 
 #line default
 #line hidden

@@ -109,7 +109,7 @@ public class LibraryTests
         string missing = Path.Combine(app.ConfigHome, "nowhere");
         string page = app.Client.PostAsync("/library/settings", CreateForm(missing)).Result.Content.ReadAsStringAsync().Result;
         Assert.Contains("librarySettingsForm__fieldError", page);
-        Assert.Contains(WebUtility.HtmlEncode(app.Get<Features.MultiLanguage.IMultiLanguageService>().GetValue("librarySettings/pathNotFound")), page);
+        Assert.Contains(WebUtility.HtmlEncode(app.Get<Features.MultiLanguage.IMultiLanguageService>().GetValue("librarySettings/pathNotFound", missing)), page);
 
         page = app.Client.PostAsync("/library/settings", CreateForm(app.ConfigHome, "{Artist}/{Band}/{Title}")).Result.Content.ReadAsStringAsync().Result;
         Assert.Contains("{Band}", page);
