@@ -107,7 +107,7 @@ public class PlayListController(ILibraryService libraryService, IUserSettingsSer
             Exact = rule.Exact ?? "",
             From = rule.From ?? "",
             To = rule.To ?? "",
-            Selected = rule.Selected ?? [],
+            Selected = rule.Selected?.Select(value => value ?? "").ToList() ?? [],
         }).ToList();
         if (string.Equals(form.Button, "addRule", StringComparison.OrdinalIgnoreCase))
         {

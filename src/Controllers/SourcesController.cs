@@ -178,7 +178,8 @@ public partial class SourcesController(ILibraryService libraryService, IUserSett
             Exact = form.Exact ?? "",
             From = form.From ?? "",
             To = form.To ?? "",
-            Selected = form.Selected ?? [],
+            // The Unknown choice posts an empty value, which binds as null.
+            Selected = form.Selected?.Select(value => value ?? "").ToList() ?? [],
         };
         if (string.Equals(form.Button, "clear", StringComparison.OrdinalIgnoreCase))
         {
@@ -318,7 +319,7 @@ public partial class SourcesController(ILibraryService libraryService, IUserSett
         if (kind == ContentFilterKind.MultiSelect)
         {
             model.Options = tracks.ToList()
-                .SelectMany(track => ContentColumnFilter.TextsOf(track, filter.FieldType)).Concat(filter.Selected)
+                .SelectMany(track => ContentColumnFilter.TextsOf(track, filter.FieldType).DefaultIfEmpty("")).Concat(filter.Selected)
                 .Distinct(StringComparer.CurrentCultureIgnoreCase).Order(StringComparer.CurrentCultureIgnoreCase)
                 .Select(value => new ContentFilterOptionViewModel
                 {
