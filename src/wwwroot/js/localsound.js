@@ -1019,6 +1019,14 @@
             event.preventDefault();
             return;
         }
+        // Ctrl+A selects the shown table's tracks; in a paged one, those on the other pages too.
+        const table = areaElement(Area.Content)?.querySelector('tbody[data-contextnav]');
+        if ((event.ctrlKey || event.metaKey) && event.key.toLowerCase() === 'a' && table && !event.target.closest?.('input, textarea, select, .popups')) {
+            table.querySelectorAll(':scope > tr[data-trackid]').forEach(row => row.classList.add('selected'));
+            table.classList.toggle('allSelected', table === areaElement(Area.TrackRows));
+            event.preventDefault();
+            return;
+        }
         if (event.key !== 'Escape') {
             return;
         }
@@ -1126,6 +1134,7 @@
     /** Selects a row: alone, added to the others (toggle), or with the range from the last one. */
     function selectRow(row, add, range) {
         const body = row.parentElement;
+        body.classList.remove('allSelected');
         const rows = [...body.querySelectorAll(':scope > tr[data-trackid]')];
         const anchor = body.querySelector(':scope > tr.selectAnchor');
         if (range && anchor) {
@@ -1144,7 +1153,7 @@
     function rowsQuery(url, body) {
         const selected = [...body.querySelectorAll(':scope > tr.selected[data-trackid]')];
         return url + (url.includes('?') ? '&' : '?') + 'ids=' + selected.map(row => row.dataset.trackid).join('')
-            + '&indexes=' + selected.map(row => row.dataset.index).join(',');
+            + '&indexes=' + selected.map(row => row.dataset.index).join(',') + (body.classList.contains('allSelected') ? '&all=true' : '');
     }
 
     // ---- what the views call ----
