@@ -82,6 +82,23 @@ public class LibraryTests
     }
 
     [Fact]
+    public void ACoverFilePutInAfterTheTracksWereReadIsServedAfterARestart()
+    {
+        string configHome, music;
+        Guid id;
+        using (var app = AppHost.Start())
+        {
+            configHome = app.ConfigHome;
+            music = MusicFolder(app);
+            id = CreateLibrary(app, music).Library!.Tracks.Single(track => track.Title == "One").ID;
+        }
+
+        File.WriteAllBytes(Path.Combine(music, "A", "folder.jpg"), [0xFF, 0xD8, 0xFF, 0xE0, 1, 2, 3]);
+        using var again = AppHost.Start(configHome);
+        Media.WaitFor(() => again.Client.GetAsync($"/coverimage?id={id}").Result.Content.Headers.ContentType?.MediaType == "image/jpeg");
+    }
+
+    [Fact]
     public void TheViewsAnswerWhileASyncAddsTracks()
     {
         using var app = AppHost.Start();

@@ -146,7 +146,7 @@ public class BackgroundJobsService(IServiceProvider serviceProvider, IStatusServ
 
     /// <summary>
     /// Reads every file of the source folders that is new or, unless full, changed since it was
-    /// read, and drops the tracks whose file is gone.
+    /// read or given a cover file since, and drops the tracks whose file is gone.
     /// </summary>
     private void SyncLibrary(bool full, CancellationToken cancellationToken)
     {
@@ -170,7 +170,9 @@ public class BackgroundJobsService(IServiceProvider serviceProvider, IStatusServ
                 cancellationToken.ThrowIfCancellationRequested();
                 FileInfo file = files[index];
                 present.Add(file.FullName);
-                if (full || !known.TryGetValue(file.FullName, out Track? track) || track.FileModificationDateTime != file.LastWriteTime)
+                if (full || !known.TryGetValue(file.FullName, out Track? track) || track.FileModificationDateTime != file.LastWriteTime
+                    || track.CoverImageFileName.Length == 0 && MediaFolderWatcher.FindSourceFolder(library.TracksSourceFolders, file.FullName)?.AlbumCoverFileName is { Length: > 0 } cover
+                        && File.Exists(Path.Combine(track.AbsolutePath, cover)))
                 {
                     libraryService.AddOrRefreshTrack(file);
                 }
