@@ -110,8 +110,9 @@ namespace LorsaLio.LocalSound
             // live server and exits before the rest of this method runs.
             var startsWindow = UsePhotinoWindow(args);
             // In windowless mode the first argument is the "nophotino" flag, so it is not
-            // forwarded as a file.
-            var forwardedArgs = startsWindow ? args : args.Skip(1).ToArray();
+            // forwarded as a file. The running instance has a working folder of its own, so a
+            // relative path goes as a full one.
+            var forwardedArgs = (startsWindow ? args : args.Skip(1)).Select(arg => Path.Combine(Environment.CurrentDirectory, arg)).ToArray();
             if (!SingleInstance.TryAcquire())
             {
                 // Another instance holds the lock. Startup continues only if the handover ends

@@ -272,7 +272,10 @@ public class PlayerTests
 
         using var program = RunningProgram.Start(folder, null, first);
         Media.WaitFor(() => program.Playing() == "First");
-        using (Process secondLaunch = Process.Start(RunningProgram.Launch(folder, null, second, third))!)
+        // From the files' folder, naming one by a path relative to it.
+        ProcessStartInfo launch = RunningProgram.Launch(folder, null, Path.GetFileName(second), third);
+        launch.WorkingDirectory = folder;
+        using (Process secondLaunch = Process.Start(launch)!)
         {
             Assert.True(secondLaunch.WaitForExit(30_000));
             Assert.Equal(0, secondLaunch.ExitCode);
