@@ -177,7 +177,8 @@ public partial class SourcesController(ILibraryService libraryService, IUserSett
             Exact = form.Exact ?? "",
             From = form.From ?? "",
             To = form.To ?? "",
-            Selected = form.Selected ?? [],
+            // The Unknown choice posts an empty value, which binds as null.
+            Selected = form.Selected?.Select(value => value ?? "").ToList() ?? [],
         };
         if (string.Equals(form.Button, "clear", StringComparison.OrdinalIgnoreCase))
         {
@@ -277,7 +278,7 @@ public partial class SourcesController(ILibraryService libraryService, IUserSett
     private void CountCards(int total, Func<IEnumerable<Track>, IEnumerable<string>> keys)
     {
         statusService.LastViewCardCount = total;
-        statusService.LastLibraryCardCount = keys(libraryService.Library?.Tracks.ToList() ?? []).Distinct().Count();
+        statusService.LastLibraryCardCount = keys(libraryService.GetLibraryTracks()).Distinct().Count();
     }
 
     /// <summary>
@@ -289,8 +290,8 @@ public partial class SourcesController(ILibraryService libraryService, IUserSett
         {
             PlayQueue queue => queue.Tracks,
             ComputerViewSource computer => computer.Tracks,
-            PlayList playList => libraryService.Library?.Tracks.Where(track => playList.TrackIDs.Contains(track.ID)) ?? [],
-            _ => libraryService.Library?.Tracks ?? [],
+            PlayList playList => libraryService.GetLibraryTracks().Where(track => playList.TrackIDs.Contains(track.ID)),
+            _ => libraryService.GetLibraryTracks(),
         };
         ContentColumnFilterViewModel model = FilterEditor(filter, tracks, multiLanguageService);
         model.IsActive = libraryService.IsColumnFilterActive(view, filter.FieldType);
@@ -323,7 +324,7 @@ public partial class SourcesController(ILibraryService libraryService, IUserSett
         if (kind == ContentFilterKind.MultiSelect)
         {
             model.Options = tracks.ToList()
-                .SelectMany(track => ContentColumnFilter.TextsOf(track, filter.FieldType)).Concat(filter.Selected)
+                .SelectMany(track => ContentColumnFilter.TextsOf(track, filter.FieldType).DefaultIfEmpty("")).Concat(filter.Selected)
                 .Distinct(StringComparer.CurrentCultureIgnoreCase).Order(StringComparer.CurrentCultureIgnoreCase)
                 .Select(value => new ContentFilterOptionViewModel
                 {

@@ -82,13 +82,51 @@ public class LibraryTests
     }
 
     [Fact]
+    public void ACoverFilePutInAfterTheTracksWereReadIsServedAfterARestart()
+    {
+        string configHome, music;
+        Guid id;
+        using (var app = AppHost.Start())
+        {
+            configHome = app.ConfigHome;
+            music = MusicFolder(app);
+            id = CreateLibrary(app, music).Library!.Tracks.Single(track => track.Title == "One").ID;
+        }
+
+        File.WriteAllBytes(Path.Combine(music, "A", "folder.jpg"), [0xFF, 0xD8, 0xFF, 0xE0, 1, 2, 3]);
+        using var again = AppHost.Start(configHome);
+        Media.WaitFor(() => again.Client.GetAsync($"/coverimage?id={id}").Result.Content.Headers.ContentType?.MediaType == "image/jpeg");
+    }
+
+    [Fact]
+    public void TheViewsAnswerWhileASyncAddsTracks()
+    {
+        using var app = AppHost.Start();
+        string music = Path.Combine(app.ConfigHome, "Music");
+        string one = Media.Make(Path.Combine(music, "one.mp3"), "One");
+        for (int index = 0; index < 3000; index++)
+            File.Copy(one, Path.Combine(music, $"{index}.mp3"));
+        app.Client.PostAsync("/library/settings", CreateForm(music)).Result.EnsureSuccessStatusCode();
+        var library = app.Get<ILibraryService>();
+        var clock = System.Diagnostics.Stopwatch.StartNew();
+        Parallel.For(0, 8, _ =>
+        {
+            while (library.Library?.Tracks.Count < 3001 && clock.Elapsed < TimeSpan.FromSeconds(60))
+            {
+                app.GetString("/sources/library");
+                app.GetString("/sources/genres");
+            }
+        });
+    }
+
+    [Fact]
     public void ThePopupShowsTheErrorsOfAFolderAndAPattern()
     {
         using var app = AppHost.Start();
         string missing = Path.Combine(app.ConfigHome, "nowhere");
         string page = app.Client.PostAsync("/library/settings", CreateForm(missing)).Result.Content.ReadAsStringAsync().Result;
         Assert.Contains("librarySettingsForm__fieldError", page);
-        Assert.Contains(WebUtility.HtmlEncode(app.Get<Features.MultiLanguage.IMultiLanguageService>().GetValue("librarySettings/pathNotFound")), page);
+        Assert.Contains(WebUtility.HtmlEncode(app.Get<Features.MultiLanguage.IMultiLanguageService>().GetValue("librarySettings/pathNotFound", missing)), page);
 
         page = app.Client.PostAsync("/library/settings", CreateForm(app.ConfigHome, "{Artist}/{Band}/{Title}")).Result.Content.ReadAsStringAsync().Result;
         Assert.Contains("{Band}", page);

@@ -89,6 +89,13 @@ public partial class LibraryService : ILibraryService
     public bool ConsumeComputerDrivesChanged() => Interlocked.Exchange(ref _computerDrivesChanged, 0) == 1;
     public bool IsReadingShownOpticalDrive() => _readingShownOpticalDrive;
     public Library? Library { get; private set; }
+    public List<Track> GetLibraryTracks()
+    {
+        lock (_libraryGate)
+        {
+            return Library?.Tracks.ToList() ?? [];
+        }
+    }
     public bool HasLibrary => Library != null;
     public string? CurrentPath { get; private set; }
     public IReadOnlyList<string> RecentLibraryPaths => _userSettingsService.UserSettings.RecentLibraryPaths;
@@ -233,7 +240,7 @@ public partial class LibraryService : ILibraryService
     /// <summary>
     /// Reads the file's tags into its library track, adding the track when the library has none for it.
     /// </summary>
-    public Track AddOrRefreshTrack(FileInfo file)
+    public Track AddOrRefreshTrack(FileInfo file, bool organize = true)
     {
         Library library = Library ?? throw new InvalidOperationException("No library is open.");
         string? coverFileName = MediaFolderWatcher.FindSourceFolder(library.TracksSourceFolders, file.FullName)?.AlbumCoverFileName;
@@ -255,7 +262,10 @@ public partial class LibraryService : ILibraryService
             {
                 library.Tracks.Add(track);
             }
-            OrganizeNewTrack(track);
+            if (organize)
+            {
+                OrganizeNewTrack(track);
+            }
             QueueCoverFetch(track);
         }
         Save();
