@@ -206,8 +206,10 @@ namespace LorsaLio.LocalSound
                     webBuilder.ConfigureKestrel(options =>
                     {
                         // Kestrel is told not to close idle connections or slow responses to the
-                        // local window.
-                        options.Limits.KeepAliveTimeout = Timeout.InfiniteTimeSpan;
+                        // local window. Not Timeout.InfiniteTimeSpan: Kestrel keeps it as
+                        // TimeSpan.MaxValue, whose deadline overflows and closes the connection
+                        // at the next heartbeat.
+                        options.Limits.KeepAliveTimeout = TimeSpan.FromDays(365);
                         options.Limits.MinResponseDataRate = null;
                     });
                 });

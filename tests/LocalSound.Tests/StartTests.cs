@@ -1,5 +1,6 @@
 using System.Diagnostics;
 using System.Net;
+using System.Net.Sockets;
 using System.Text.Json;
 using LorsaLio.LocalSound.Features.Misc;
 using LorsaLio.LocalSound.Features.Status;
@@ -75,6 +76,21 @@ public class StartTests
         long id = message.GetProperty("messageId").GetInt64();
         using JsonDocument dismissed = JsonDocument.Parse(app.Client.PostAsync($"/status/dismiss?id={id}", null).Result.Content.ReadAsStringAsync().Result);
         Assert.Equal("", dismissed.RootElement.GetProperty("status").GetProperty("caption").GetString());
+    }
+
+    [Fact]
+    public void AnIdleKeepAliveConnectionStaysOpen()
+    {
+        using var app = AppHost.Start();
+        using var connection = new TcpClient("127.0.0.1", Program.Port);
+        var reader = new StreamReader(connection.GetStream());
+        for (int request = 0; request < 2; request++)
+        {
+            Thread.Sleep(request * 3000);
+            connection.GetStream().Write("HEAD /img/empty.png HTTP/1.1\r\nHost: 127.0.0.1\r\n\r\n"u8);
+            Assert.Equal("HTTP/1.1 200 OK", reader.ReadLine());
+            while (reader.ReadLine() is { Length: > 0 }) { }
+        }
     }
 
     private static int CountOf(string text, string part) => text.Split(part).Length - 1;
