@@ -49,7 +49,7 @@ public class StatusController(IStatusService statusService, IAppWindow appWindow
         timeout.CancelAfter(wait);
         try
         {
-            await statusService.WaitForChangeAsync(timeout.Token);
+            await statusService.WaitForChangeAsync(timeout.Token, sinceStatusTaken: true);
         }
         catch (OperationCanceledException) when (!HttpContext.RequestAborted.IsCancellationRequested)
         {

@@ -62,6 +62,7 @@ public class StartTests
     public void StatusEventsReturnEarlyWithAnAddedMessage()
     {
         using var app = AppHost.Start();
+        app.GetString("/status/events");
         var clock = Stopwatch.StartNew();
         Task<string> events = app.Client.GetStringAsync("/status/events");
         Thread.Sleep(500);
@@ -76,6 +77,26 @@ public class StartTests
         long id = message.GetProperty("messageId").GetInt64();
         using JsonDocument dismissed = JsonDocument.Parse(app.Client.PostAsync($"/status/dismiss?id={id}", null).Result.Content.ReadAsStringAsync().Result);
         Assert.Equal("", dismissed.RootElement.GetProperty("status").GetProperty("caption").GetString());
+    }
+
+    [Fact]
+    public void AChangeBetweenTwoPollsAnswersTheNextAtOnce()
+    {
+        using var app = AppHost.Start();
+        app.GetString("/status/events");
+        app.Get<IStatusService>().NotifyChanged();
+        var clock = Stopwatch.StartNew();
+        app.GetString("/status/events");
+        Assert.True(clock.Elapsed < TimeSpan.FromSeconds(5));
+    }
+
+    [Fact]
+    public void AStartWithoutALibraryAsksOnceForTheNewLibraryPopup()
+    {
+        using var app = AppHost.Start();
+        string popup = JsonDocument.Parse(app.GetString("/status/events")).RootElement.GetProperty("openPopup").GetString()!;
+        Assert.Contains("name=\"Intent\" value=\"create\"", app.GetString("/popup?id=" + popup));
+        Assert.Equal("", JsonDocument.Parse(app.GetString("/status/wake")).RootElement.GetProperty("openPopup").GetString());
     }
 
     [Fact]

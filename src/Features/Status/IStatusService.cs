@@ -103,9 +103,10 @@ public interface IStatusService
     void NotifyChanged();
 
     /// <summary>
-    /// Asynchronously waits indefinately until... something is changed.
+    /// Asynchronously waits indefinately until... something is changed. With sinceStatusTaken (the
+    /// page's poll) it is done at once when something changed since a status was last taken.
     /// </summary>
-    Task WaitForChangeAsync(CancellationToken cancellationToken);
+    Task WaitForChangeAsync(CancellationToken cancellationToken, bool sinceStatusTaken = false);
 
     /// <summary>
     /// Gathers messages, progress and lock state into one model for the client to draw.

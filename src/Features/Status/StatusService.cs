@@ -1,3 +1,4 @@
+using LorsaLio.LocalSound.Controllers;
 using LorsaLio.LocalSound.Features.CdRip;
 using LorsaLio.LocalSound.Features.Distribution;
 using LorsaLio.LocalSound.Features.Library;
@@ -42,6 +43,8 @@ public class StatusService(IServiceProvider serviceProvider) : IStatusService
     private StatusViewModel_Lock? _lock;
     private long _lastMessageId;
     private TaskCompletionSource _changed = new(TaskCreationOptions.RunContinuationsAsynchronously);
+    // Whether anything changed since the page last had the status; at start it has had none.
+    private volatile bool _changedSinceTaken = true;
 
     public int LastViewTrackCount { get; set; }
 
@@ -160,12 +163,17 @@ public class StatusService(IServiceProvider serviceProvider) : IStatusService
 
     public void NotifyChanged()
     {
+        _changedSinceTaken = true;
         Interlocked.Exchange(ref _changed, new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously)).TrySetResult();
     }
 
-    public Task WaitForChangeAsync(CancellationToken cancellationToken)
+    /// <summary>
+    /// The handle is read before the flag, so that a change between two polls is not lost.
+    /// </summary>
+    public Task WaitForChangeAsync(CancellationToken cancellationToken, bool sinceStatusTaken = false)
     {
-        return Volatile.Read(ref _changed).Task.WaitAsync(cancellationToken);
+        Task changed = Volatile.Read(ref _changed).Task;
+        return sinceStatusTaken && _changedSinceTaken ? Task.CompletedTask : changed.WaitAsync(cancellationToken);
     }
 
     /// <summary>
@@ -173,6 +181,7 @@ public class StatusService(IServiceProvider serviceProvider) : IStatusService
     /// </summary>
     public StatusViewModel GetStatusViewModel()
     {
+        _changedSinceTaken = false;
         var libraryService = serviceProvider.GetRequiredService<ILibraryService>();
         // The card views count cards, the others tracks.
         bool cards = libraryService.CurrentViewSource?.Type is ViewSourceType.Artists or ViewSourceType.Albums or ViewSourceType.Genres;
@@ -199,6 +208,7 @@ public class StatusService(IServiceProvider serviceProvider) : IStatusService
             UsbExport = serviceProvider.GetRequiredService<IUsbExportService>().GetStatus(),
             HasLibrary = libraryService.HasLibrary,
             PendingNotice = serviceProvider.GetRequiredService<NoticeService>().HasPendingNotice,
+            OpenPopup = libraryService.TakeStartupWelcome() ? LibraryController.PopupID : "",
         };
 
         lock (_gate)
