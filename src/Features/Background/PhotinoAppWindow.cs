@@ -723,7 +723,7 @@ namespace LorsaLio.LocalSound.Features.Background
             // Appending 33 to the foreground gives an #RRGGBBAA ring at about 20% opacity (0x33 is
             // 51 of 255) when the foreground is a six-digit hex colour. The page polls every 250
             // ms, and location.replace keeps the splash out of the history.
-            return "<!DOCTYPE html><html><head><meta charset=\"utf-8\"/><style>"
+            return "<!DOCTYPE html><html><head><meta charset=\"utf-8\"/><link rel=\"icon\" href=\"/img/empty.png\"/><style>"
                 + "html,body{margin:0;width:100%;height:100%;background:" + background + ";color:" + foreground
                 + ";display:flex;align-items:center;justify-content:center;font-family:system-ui,sans-serif}"
                 + ".loaderWrapper{text-align:center}"
