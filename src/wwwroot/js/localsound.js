@@ -245,7 +245,7 @@
         }
     }
 
-    /** Shows the current message, with its progress and cancel. */
+    /** Shows the current message, with its progress and cancel; the same message moving is updated in place. */
     function applyMessage(status) {
         const key = JSON.stringify([status.type, status.caption, status.messageId, status.progressPercent, status.progressCancelUrl]);
         if (key === shownMessage) {
@@ -256,12 +256,23 @@
         if (!messages) {
             return;
         }
-        messages.querySelector('.message--status')?.remove();
+        const shown = messages.querySelector('.message--status');
+        const kind = JSON.stringify([status.type, status.messageId, status.progressPercent >= 0, status.progressCancelUrl]);
+        if (shown?.dataset.kind === kind) {
+            shown.querySelector('.message__caption').textContent = status.caption || '';
+            const progress = shown.querySelector('.message__progress');
+            if (progress) {
+                progress.value = status.progressPercent;
+            }
+            return;
+        }
+        shown?.remove();
         if (!status.caption && !(status.progressPercent >= 0)) {
             return;
         }
         const message = document.createElement('div');
         message.className = 'message message--status message--' + (status.type || 'Information').toLowerCase();
+        message.dataset.kind = kind;
         message.setAttribute('role', status.type === 'Error' ? 'alert' : 'status');
         const caption = document.createElement('span');
         caption.className = 'message__caption';
@@ -367,18 +378,20 @@
         overlay.dataset.cancelUrl = cancelUrl || '';
     }
 
-    /** Long-polls /status/events for ever, applying each answer. */
+    /** Long-polls /status/events for ever, applying each answer; after a failed poll it posts /status/wake first. */
     async function pollStatus() {
-        for (;;) {
+        for (let failed = false; ;) {
             try {
-                const answer = await send('/status/events', 'GET');
+                const answer = await send(failed ? '/status/wake' : '/status/events', failed ? 'POST' : 'GET');
                 if (answer.ok && answer.json) {
                     applyStatus(answer.json);
+                    failed = false;
                     continue;
                 }
             } catch {
                 // The server is away or restarting: try again shortly.
             }
+            failed = true;
             await new Promise(resolve => setTimeout(resolve, 3000));
         }
     }
@@ -1227,6 +1240,12 @@
             }
         }
         pollStatus();
+        // Back from hidden (or a sleep), the page asks for what it may have missed.
+        document.addEventListener('visibilitychange', () => {
+            if (document.visibilityState === 'visible') {
+                post('/status/wake');
+            }
+        });
     }
 
     if (document.readyState === 'loading') {
