@@ -46,11 +46,12 @@ public class StatusService(IServiceProvider serviceProvider) : IStatusService
     // Whether anything changed since the page last had the status; at start it has had none.
     private volatile bool _changedSinceTaken = true;
 
-    public int LastViewTrackCount { get; set; }
+    // The page's status line shows the counts, so a new count is a change.
+    public int LastViewTrackCount { get; set { field = value; NotifyChanged(); } }
 
-    public int LastViewCardCount { get; set; }
+    public int LastViewCardCount { get; set { field = value; NotifyChanged(); } }
 
-    public int LastLibraryCardCount { get; set; }
+    public int LastLibraryCardCount { get; set { field = value; NotifyChanged(); } }
 
     public bool HasTransientStatus
     {

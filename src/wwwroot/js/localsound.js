@@ -149,6 +149,7 @@
         if (status.player) {
             applyPlayer(status.player, status.library, areas.includes(Area.Player));
         }
+        applyCounts(status.library);
         if (status.status) {
             applyMessage(status.status);
             applyTracks(status.status);
@@ -242,6 +243,15 @@
         if (slider && percent != null) {
             slider.value = percent;
             slider.style.setProperty('--value', percent + '%');
+        }
+    }
+
+    /** The status line: how many tracks (cards on the card views) the view shows of the library's. */
+    function applyCounts(library) {
+        const line = document.querySelector('.statusLine');
+        if (line && library) {
+            line.textContent = (line.dataset[library.countKind] || '').replace('{0}', library.viewCount.toLocaleString())
+                .replace('{1}', library.libraryCount.toLocaleString());
         }
     }
 
