@@ -375,7 +375,7 @@ public static partial class Bass
             // A live stream ends when its download does.
             return;
         }
-        double remaining = (double)(channel.Length - channel.Position) / channel.BytesPerSecond;
+        double remaining = (double)(channel.Length - channel.PositionNow()) / channel.BytesPerSecond;
         channel.EndTimer = new Timer(_ => Ended(handle, channel), null, TimeSpan.FromSeconds(Math.Max(0, remaining)), Timeout.InfiniteTimeSpan);
     }
 
