@@ -392,7 +392,8 @@ public partial class LibraryService
 
     public TrackSelection KeepAllTracksInView()
     {
-        List<Track> tracks = CurrentViewSource == null ? [] : GetFilteredAndSortedTracks(CurrentViewSource);
+        // The albums' view shows the open album's page.
+        List<Track> tracks = CurrentViewSource == null ? [] : CurrentViewSource is AlbumsViewSource ? GetOpenAlbumTracks() : GetFilteredAndSortedTracks(CurrentViewSource);
         return KeepSelection(tracks.Select(track => track.ID).ToList(), Enumerable.Range(0, tracks.Count).ToList());
     }
 
