@@ -63,8 +63,7 @@ public partial class LibraryService
             return;
         }
 
-        // The albums' view plays the open album's page.
-        List<Track> tracks = source is AlbumsViewSource ? GetOpenAlbumTracks() : GetFilteredAndSortedTracks(source);
+        List<Track> tracks = ShownTracks(source);
         int start = viewIndex is int index && index >= 0 && index < tracks.Count && (firstTrackID == null || tracks[index].ID == firstTrackID)
             ? index
             : Math.Max(0, tracks.FindIndex(track => track.ID == firstTrackID));

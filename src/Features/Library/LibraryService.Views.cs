@@ -392,10 +392,14 @@ public partial class LibraryService
 
     public TrackSelection KeepAllTracksInView()
     {
-        // The albums' view shows the open album's page.
-        List<Track> tracks = CurrentViewSource == null ? [] : CurrentViewSource is AlbumsViewSource ? GetOpenAlbumTracks() : GetFilteredAndSortedTracks(CurrentViewSource);
+        List<Track> tracks = CurrentViewSource == null ? [] : ShownTracks(CurrentViewSource);
         return KeepSelection(tracks.Select(track => track.ID).ToList(), Enumerable.Range(0, tracks.Count).ToList());
     }
+
+    /// <summary>
+    /// The tracks of a view's table, every page of it: the albums' view shows the open album's page.
+    /// </summary>
+    private List<Track> ShownTracks(ViewSource source) => source is AlbumsViewSource ? GetOpenAlbumTracks() : GetFilteredAndSortedTracks(source);
 
     public TrackSelection GetSelection(int number)
     {
