@@ -28,7 +28,7 @@ public class ComputerTests
         Directory.CreateDirectory(folder);
         var library = app.Get<ILibraryService>();
         library.CreateNew(Path.Combine(app.ConfigHome, "test.library.json"),
-            [new TracksSourceFolder { AbsoluteFolderPath = folder, IncludeExtensionWildCardList = "*.mp3, *.flac, *.wav", FilePathSavePattern = pattern }]);
+            [new TracksSourceFolder { AbsoluteFolderPath = folder, IncludeExtensionWildCardList = "*.mp3, *.flac, *.wav", FilePathSavePattern = pattern, OrganizeWhenTrackDataAvailable = true }]);
         return library;
     }
 
@@ -88,7 +88,8 @@ public class ComputerTests
     {
         using var app = AppHost.Start();
         string source = Source(app), target = Path.Combine(app.ConfigHome, "Library");
-        ILibraryService library = Library(app, target, Pattern);
+        // The import's own pattern, not the folder's, places the copies.
+        ILibraryService library = Library(app, target, "{Title}");
         var import = app.Get<IUsbImportService>();
 
         string popup = app.GetString($"/usbimport?path={Escaped(source)}&popupId=usbImport");

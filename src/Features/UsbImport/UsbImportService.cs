@@ -140,7 +140,7 @@ public class UsbImportService(ILibraryService libraryService, IStatusService sta
                     {
                         Directory.CreateDirectory(Path.GetDirectoryName(target)!);
                         File.Copy(file.FullName, target, true);
-                        libraryService.AddOrRefreshTrack(new FileInfo(target));
+                        libraryService.AddOrRefreshTrack(new FileInfo(target), false);
                         counted = format => format.Imported++;
                     }
                 }
