@@ -98,8 +98,10 @@ public partial class LibraryService
         }
         if (CurrentViewSource is PlayList shown && shown.ID == id)
         {
+            // The page shows the library at its own address, now and after a reload.
             CurrentViewSource = LibraryViewSource;
-            _statusService.RefreshArea(Area.Content);
+            RememberCurrentView();
+            _statusService.RefreshArea(Area.Body);
         }
         _userSettingsService.UserSettings.ContentViewFilters.Remove(ViewSourceType.PlayList + ":" + id);
         PlayListsChanged();
