@@ -299,6 +299,11 @@ public partial class LibraryService : ILibraryService
             RemoveFromPlayQueue(removed);
             Save();
         }
+        // The rows leave the shown table in place; the status line counts the table as it now is.
+        if (CurrentViewSource is { Type: not (ViewSourceType.Genres or ViewSourceType.Artists or ViewSourceType.Albums) } shown)
+        {
+            _statusService.LastViewTrackCount = GetFilteredAndSortedTracks(shown).Count;
+        }
         return removed;
     }
 
