@@ -122,7 +122,7 @@ public class EditTracksController(ILibraryService libraryService, IStatusService
 
     private List<Track> LibraryTracks(IReadOnlyList<Guid> ids)
     {
-        var tracks = libraryService.Library?.Tracks.ToList() ?? [];
+        var tracks = libraryService.GetLibraryTracks();
         return ids.Distinct().Select(id => tracks.FirstOrDefault(track => track.ID == id)).OfType<Track>().ToList();
     }
 

@@ -215,12 +215,12 @@ public class MusicBrainzController(ILibraryService libraryService, IMusicBrainzS
         return model;
     }
 
-    private Track? Find(Guid id) => libraryService.Library?.Tracks.FirstOrDefault(track => track.ID == id);
+    private Track? Find(Guid id) => libraryService.GetLibraryTracks().FirstOrDefault(track => track.ID == id);
 
     /// <summary>
     /// The library's tracks of that album by that album artist.
     /// </summary>
-    private List<Track> AlbumTracks(string album, string artist) => libraryService.Library?.Tracks.ToList()
+    private List<Track> AlbumTracks(string album, string artist) => libraryService.GetLibraryTracks()
         .Where(track => string.Equals(track.Album, album, StringComparison.CurrentCultureIgnoreCase)
-            && string.Equals(ReleaseQuery.AlbumArtistOf(track), artist, StringComparison.CurrentCultureIgnoreCase)).ToList() ?? [];
+            && string.Equals(ReleaseQuery.AlbumArtistOf(track), artist, StringComparison.CurrentCultureIgnoreCase)).ToList();
 }

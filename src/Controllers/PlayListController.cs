@@ -299,7 +299,7 @@ public class PlayListController(ILibraryService libraryService, IUserSettingsSer
     /// </summary>
     private ContentColumnFilterViewModel RuleViewModel(ContentColumnFilter rule, int index)
     {
-        ContentColumnFilterViewModel model = SourcesController.FilterEditor(rule, libraryService.Library?.Tracks ?? [], multiLanguageService);
+        ContentColumnFilterViewModel model = SourcesController.FilterEditor(rule, libraryService.GetLibraryTracks(), multiLanguageService);
         model.InputNamePrefix = $"Rules[{index}].";
         model.InputIdPrefix = $"rule{index}";
         model.HideTextLabel = true;

@@ -115,6 +115,7 @@ public class LibraryTests
             {
                 app.GetString("/sources/library");
                 app.GetString("/sources/genres");
+                app.GetString("/playlist/dynamic");
             }
         });
     }

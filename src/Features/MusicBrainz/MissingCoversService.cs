@@ -80,7 +80,7 @@ public class MissingCoversService(ILibraryService libraryService, IMusicBrainzSe
     {
         var library = libraryService.Library;
         var plan = new MissingCoversPlan();
-        foreach (var folder in (library?.Tracks.ToList() ?? []).GroupBy(track => track.AbsolutePath, LibraryService.FolderPathComparer))
+        foreach (var folder in libraryService.GetLibraryTracks().GroupBy(track => track.AbsolutePath, LibraryService.FolderPathComparer))
         {
             Track first = folder.First();
             if (first.Album.Length > 0 && folder.All(track => track.CoverImageFileName.Length == 0 && !track.HasEmbeddedPictures
@@ -110,7 +110,7 @@ public class MissingCoversService(ILibraryService libraryService, IMusicBrainzSe
             {
                 MissingCoverAlbum album = plan.Albums[index];
                 CoverSearchResult result = await musicBrainzService.FindCoverAsync(album.ReleaseId, album.Album, album.Artist, cancellationToken);
-                Track? track = libraryService.Library?.Tracks.FirstOrDefault(known => known.ID == album.TrackId);
+                Track? track = libraryService.GetLibraryTracks().FirstOrDefault(known => known.ID == album.TrackId);
                 album.Outcome = result.Outcome != CoverSearchOutcome.Found || track == null ? result.Outcome
                     : libraryService.WriteFolderCover(track, result.Image, false) is CoverWriteResult.Saved or CoverWriteResult.HasCover ? CoverSearchOutcome.Found
                     : CoverSearchOutcome.Unclear;

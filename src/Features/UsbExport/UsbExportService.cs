@@ -52,7 +52,7 @@ public class UsbExportService(ILibraryService libraryService, IStatusService sta
         List<PlayList> playLists = libraryService.Library?.PlayLists.ToList() ?? [];
         List<PlayList> chosen = options.PlayListsOnly ? playLists.Where(playList => options.PlayListIDs.Contains(playList.ID)).ToList() : playLists;
         IEnumerable<(Track Track, PlayList? PlayList)> sources = !options.PlayListsOnly
-            ? (libraryService.Library?.Tracks.ToList() ?? []).Select(track => (track, (PlayList?)null))
+            ? libraryService.GetLibraryTracks().Select(track => (track, (PlayList?)null))
             : chosen.SelectMany(playList => libraryService.TryGetPlayListExportTracks(playList.ID, out IReadOnlyList<Track> tracks, out _) ? tracks.Select(track => (track, (PlayList?)playList)) : []);
 
         var files = new Dictionary<string, UsbExportPlanFile>(LibraryService.FolderPathComparer);
