@@ -89,25 +89,29 @@ public class EditTracksViewModel
 			CoverImageFileName = variousPlaceholder;
 		if (Title.Equals(track.Title) == false)
 			Title = variousPlaceholder;
+		Performers ??= new string[0];
+		var performers = track.Performers ?? new string[0];
 		for (int n = 0; n < Performers.Count(); n++)
 		{
-			if (track.Performers.Count() - 1 < n)
+			if (performers.Length - 1 < n)
 				Performers[n] = variousPlaceholder;
-			else if (Performers[n].Equals(track.Performers[n]) == false)
+			else if (Performers[n].Equals(performers[n]) == false)
 				Performers[n] = variousPlaceholder;
 		}
 		// Entries the track has beyond the current length are appended as placeholders, so the
 		// list ends as long as the longest one seen.
-		for (int n = Performers.Count(); n < track.Performers.Count(); n++)
+		for (int n = Performers.Count(); n < performers.Length; n++)
 			Performers = Performers.Append(variousPlaceholder).ToArray();
+		AlbumArtists ??= new string[0];
+		var albumArtists = track.AlbumArtists ?? new string[0];
 		for (int n = 0; n < AlbumArtists.Count(); n++)
 		{
-			if (track.AlbumArtists.Count() - 1 < n)
+			if (albumArtists.Length - 1 < n)
 				AlbumArtists[n] = variousPlaceholder;
-			else if (AlbumArtists[n].Equals(track.AlbumArtists[n]) == false)
+			else if (AlbumArtists[n].Equals(albumArtists[n]) == false)
 				AlbumArtists[n] = variousPlaceholder;
 		}
-		for (int n = AlbumArtists.Count(); n < track.AlbumArtists.Count(); n++)
+		for (int n = AlbumArtists.Count(); n < albumArtists.Length; n++)
 			AlbumArtists = AlbumArtists.Append(variousPlaceholder).ToArray();
 		if (Album.Equals(track.Album) == false)
 			Album = variousPlaceholder;
@@ -135,14 +139,16 @@ public class EditTracksViewModel
 			LengthFormated = variousPlaceholder;
 		if (FileSizeFormatted.Equals(track.FileSizeFormatted) == false)
 			FileSizeFormatted = variousPlaceholder;
+		Genres ??= new string[0];
+		var genres = track.Genres ?? new string[0];
 		for (int n = 0; n < Genres.Count(); n++)
 		{
-			if (track.Genres.Count() - 1 < n)
+			if (genres.Length - 1 < n)
 				Genres[n] = variousPlaceholder;
-			else if (Genres[n].Equals(track.Genres[n]) == false)
+			else if (Genres[n].Equals(genres[n]) == false)
 				Genres[n] = variousPlaceholder;
 		}
-		for (int n = Genres.Count(); n < track.Genres.Count(); n++)
+		for (int n = Genres.Count(); n < genres.Length; n++)
 			Genres = Genres.Append(variousPlaceholder).ToArray();
 		if (Rating != track.Rating)
 			Rating = -1;
