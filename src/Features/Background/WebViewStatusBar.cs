@@ -450,7 +450,7 @@ namespace LorsaLio.LocalSound.Features.Background
             {
                 throw new InvalidOperationException("Photino.Native.dll is not a 64-bit image.");
             }
-            int importRva = Marshal.ReadInt32(nt, 24 + 112);
+            int importRva = Marshal.ReadInt32(nt, 24 + 120);
             if (importRva == 0)
             {
                 throw new InvalidOperationException("Photino.Native.dll has no imports.");
