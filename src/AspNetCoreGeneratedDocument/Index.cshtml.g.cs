@@ -54,7 +54,7 @@ namespace AspNetCoreGeneratedDocument
 #line 2 "C:\Users\garvivan\Documents\Projects\LocalSound\src\Views\Player\Index.cshtml"
 
     string positionFormat = "m\\:ss";
-    if(playerService.LengthSeconds > 3600)
+    if(playerService.LengthSeconds >= 3600)
     {
         positionFormat = "h\\:mm\\:ss";
     }

@@ -178,7 +178,7 @@ public sealed class NowPlaying
             album = track.Album;
             if (length > 0)                                          // "1:23 / 3:45", with an hour only when there is one.
             {
-                string format = length > 3600 ? @"h\:mm\:ss" : @"m\:ss";
+                string format = length >= 3600 ? @"h\:mm\:ss" : @"m\:ss";
                 // Both halves use the same format so they line up; position 83 with length 225
                 // gives "1:23 / 3:45", while position 83 with length 4000 gives "0:01:23 /
                 // 1:06:40".

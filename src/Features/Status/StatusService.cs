@@ -291,10 +291,10 @@ public class StatusService(IServiceProvider serviceProvider) : IStatusService
     }
 
     /// <summary>
-    /// "m:ss", or "h:mm:ss" for a track over an hour, as the player view writes them.
+    /// "m:ss", or "h:mm:ss" for a track of an hour or more, as the player view writes them.
     /// </summary>
     public static string FormatSeconds(float seconds, float lengthSeconds)
     {
-        return TimeSpan.FromSeconds(Math.Max(0, seconds)).ToString(lengthSeconds > 3600 ? @"h\:mm\:ss" : @"m\:ss");
+        return TimeSpan.FromSeconds(Math.Max(0, seconds)).ToString(lengthSeconds >= 3600 ? @"h\:mm\:ss" : @"m\:ss");
     }
 }

@@ -726,7 +726,7 @@
         const hours = Math.floor(seconds / 3600);
         const minutes = Math.floor(seconds / 60) % 60;
         const rest = String(seconds % 60).padStart(2, '0');
-        return hours > 0 || (lastStatus?.player?.lengthSeconds ?? 0) > 3600
+        return hours > 0 || (lastStatus?.player?.lengthSeconds ?? 0) >= 3600
             ? hours + ':' + String(minutes).padStart(2, '0') + ':' + rest
             : minutes + ':' + rest;
     }
