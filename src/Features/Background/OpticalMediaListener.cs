@@ -322,14 +322,16 @@ public class OpticalMediaListener : IHostedService
     private void ListenLinux()
     {
         const int NetlinkGroupKernel = 1;
+        const int NetlinkGroupUdev = 2;
         int socketNumber = socket(AfNetlink, SockRaw, NetlinkKobjectUevent);
         if (socketNumber < 0)
         {
             _logger.LogWarning("Could not open the udev socket: {Error}", Marshal.GetLastWin32Error());
             return;
         }
-        // Group 1 is the kernel uevent group. Pid 0 lets the kernel choose the port.
-        var address = new SockAddrNetlink { Family = AfNetlink, Groups = (uint)NetlinkGroupKernel };
+        // Group 1 is the kernel uevent group; group 2 carries udev's copy of each event, which adds
+        // properties such as ID_CDROM. Pid 0 lets the kernel choose the port.
+        var address = new SockAddrNetlink { Family = AfNetlink, Groups = (uint)(NetlinkGroupKernel | NetlinkGroupUdev) };
         if (bind(socketNumber, ref address, Marshal.SizeOf<SockAddrNetlink>()) < 0)
         {
             _logger.LogWarning("Could not bind the udev socket: {Error}", Marshal.GetLastWin32Error());
