@@ -44,7 +44,8 @@ internal static class TaskbarThumbnailRenderer
                 return bitmap;
             }
 
-            FontFamily family = SystemFonts.MessageBoxFont?.FontFamily ?? FontFamily.GenericSansSerif;
+            using Font? messageBoxFont = SystemFonts.MessageBoxFont;
+            FontFamily family = messageBoxFont?.FontFamily ?? FontFamily.GenericSansSerif;
             // Font sizes are in pixels and scale with the height, with floors of 9 and 8. A height
             // of 100 gives 13 px and 10.5 px.
             float titleSize = Math.Max(9f, height * 0.13f);
