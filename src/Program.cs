@@ -46,8 +46,7 @@ namespace LorsaLio.LocalSound
             {
                 if (_port == -1)
                 {
-                    var rng = new Random();
-                    _port = GetAvailablePort(rng.Next(10000, 20000));
+                    _port = GetAvailablePort(new Random().Next(10000, 20000));
                 }
                 return _port;
             }
@@ -256,20 +255,16 @@ namespace LorsaLio.LocalSound
         public static string GetFullVersion() {
             var entryAssembly = Assembly.GetEntryAssembly();
             var name = entryAssembly?.GetName();
-            var version = name?.Version?.ToString() ?? "";
-
-            return version;
+            return name?.Version?.ToString() ?? "";
         }
 
         public static string GetAppTitle() {
             var entryAssembly = Assembly.GetEntryAssembly();
             var name = entryAssembly?.GetName();
             var version = name?.Version;
-            var majorVersion = version==null?"": $"{version.ToString(3)}";
+            var shortVersion = version==null?"": $"{version.ToString(3)}";
 
-            var appTitle = $"LocalSound V {majorVersion}";
-
-            return appTitle;
+            return $"LocalSound V {shortVersion}";
         }
 
     }

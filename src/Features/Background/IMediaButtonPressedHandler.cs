@@ -3,7 +3,7 @@ using System.Runtime.InteropServices;
 
 namespace LorsaLio.LocalSound.Features.Background;
 
-// The TypedEventHandler<MediaControls, MediaButtonPressedEventArgs> delegate, without the generated interface.
+// The TypedEventHandler<SystemMediaTransportControls, SystemMediaTransportControlsButtonPressedEventArgs> delegate, without the generated interface.
 [ComImport]
 [InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
 [Guid("0557e996-7b23-5bae-aa81-ea0d671143a4")]

@@ -3,7 +3,7 @@ using System.Runtime.InteropServices;
 
 namespace LorsaLio.LocalSound.Features.Background;
 
-// The TypedEventHandler<MediaControls, PlaybackPositionChangeRequestedEventArgs> delegate, without the generated interface.
+// The TypedEventHandler<SystemMediaTransportControls, PlaybackPositionChangeRequestedEventArgs> delegate, without the generated interface.
 [ComImport]
 [InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
 [Guid("44e34f15-bdc0-50a7-ace4-39e91fb753f1")]

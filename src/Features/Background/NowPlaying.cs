@@ -198,7 +198,7 @@ public sealed class NowPlaying
             TimeText = timeText,                                             // The audible position panel; empty when nothing local is loaded.
             PositionSeconds = (int)position,                                 // The local position, so the native window can anchor its own seek slider.
             LengthSeconds = (int)length,
-            TrackId = hasTrack ? track.ID : (Guid?)null,
+            TrackId = hasTrack ? track.ID : null,
             CoverKey = hasTrack ? track.ID + "|" + track.HasEmbeddedPictures + "|" + track.CoverImageFileName : null,
             RadioLogoUrl = radioLogoUrl,                                      // null when no logo could be found.
             ThemeCode = _themesService.CurrentTheme?.Code,
@@ -222,8 +222,8 @@ public sealed class NowPlaying
             // These are the same conditions BuildState uses for HasTrack, so the slider and the
             // state agree on when there is something to seek.
             if (!_started || _playerService.IsRadio || _libraryService.CurrentPlayQueueTrack == null) return 0;
-            float length = _playerService.PositionSeconds;
-            return float.IsNaN(length) || length < 0 ? 0 : length;
+            float position = _playerService.PositionSeconds;
+            return float.IsNaN(position) || position < 0 ? 0 : position;
         }
     }
 
@@ -361,8 +361,8 @@ public sealed class NowPlaying
         {
             // With FillArea the smaller side becomes 256 and the other overflows, so a 1000x500
             // picture becomes 512x256 before the crop below cuts the centred 256x256.
-            image.Thumbnail(new MagickGeometry((uint)CoverSize, (uint)CoverSize) { FillArea = true });      // Fill the square from the smallest side ...
-            image.Crop(new MagickGeometry((uint)CoverSize, (uint)CoverSize), Gravity.Center);               // ... then trim the overflow so the art is always square.
+            image.Thumbnail(new MagickGeometry(CoverSize, CoverSize) { FillArea = true });      // Fill the square from the smallest side ...
+            image.Crop(new MagickGeometry(CoverSize, CoverSize), Gravity.Center);               // ... then trim the overflow so the art is always square.
             image.ResetPage();                                          // After cropping the virtual page no longer matches the pixels; clear it so the PNG reports the real size.
             return image.ToByteArray(MagickFormat.Png);
         }

@@ -22,7 +22,7 @@ public class OpticalMediaListener : IHostedService
     private const int PollIntervalMs = 250;
     private const int EIntr = 4;
     private readonly ILogger<OpticalMediaListener> _logger;
-    private readonly ILibraryService _library;
+    private readonly ILibraryService _libraryService;
     /// <summary>
     /// Native code keeps the callback pointer for as long as the window class exists. Holding the
     /// delegate in a field stops the garbage collector from freeing it while messages can still
@@ -33,10 +33,10 @@ public class OpticalMediaListener : IHostedService
     private int _stopping;
     private int _wave;
     private nint _window;
-    public OpticalMediaListener(ILogger<OpticalMediaListener> logger, ILibraryService library)
+    public OpticalMediaListener(ILogger<OpticalMediaListener> logger, ILibraryService libraryService)
     {
         _logger = logger;
-        _library = library;
+        _libraryService = libraryService;
         _windowProc = WindowProc;
     }
     [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
@@ -331,7 +331,7 @@ public class OpticalMediaListener : IHostedService
         }
         // Group 1 is the kernel uevent group; group 2 carries udev's copy of each event, which adds
         // properties such as ID_CDROM. Pid 0 lets the kernel choose the port.
-        var address = new SockAddrNetlink { Family = AfNetlink, Groups = (uint)(NetlinkGroupKernel | NetlinkGroupUdev) };
+        var address = new SockAddrNetlink { Family = AfNetlink, Groups = NetlinkGroupKernel | NetlinkGroupUdev };
         if (bind(socketNumber, ref address, Marshal.SizeOf<SockAddrNetlink>()) < 0)
         {
             _logger.LogWarning("Could not bind the udev socket: {Error}", Marshal.GetLastWin32Error());
@@ -437,7 +437,7 @@ public class OpticalMediaListener : IHostedService
                 {
                     return;
                 }
-                _library.RefreshComputerDrives(rescanOptical);
+                _libraryService.RefreshComputerDrives(rescanOptical);
                 // The second refresh, 1200 ms later, covers drives whose details are not ready at
                 // the first one.
                 await Task.Delay(LabelRetryMs);
@@ -445,7 +445,7 @@ public class OpticalMediaListener : IHostedService
                 {
                     return;
                 }
-                _library.RefreshComputerDrives(rescanOptical);
+                _libraryService.RefreshComputerDrives(rescanOptical);
             }
             catch (Exception exception)
             {

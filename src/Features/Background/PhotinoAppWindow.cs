@@ -87,7 +87,7 @@ namespace LorsaLio.LocalSound.Features.Background
             bool miniPlayer = userSettings.MiniPlayer;
             // Maximized and minimized states are restored only for the normal window; the mini
             // player always opens restored.
-            _windowMaximized = !miniPlayer && userSettings.WindowState == WindowState.Maxmimized;
+            _windowMaximized = !miniPlayer && userSettings.WindowState == WindowState.Maximized;
             _windowMinimized = !miniPlayer && userSettings.WindowState == WindowState.Minimized;
             PhotinoWindow photinoWindow;
             try
@@ -409,7 +409,7 @@ namespace LorsaLio.LocalSound.Features.Background
                 _photinoWindow.SetMaximized(false);
             _photinoWindow.SetSize(userSettings.WindowSize);
             _photinoWindow.SetLocation(new Point(userSettings.WindowLeft, userSettings.WindowTop));
-            if (userSettings.WindowState == WindowState.Maxmimized)
+            if (userSettings.WindowState == WindowState.Maximized)
                 _photinoWindow.SetMaximized(true);
         }
 
@@ -488,7 +488,7 @@ namespace LorsaLio.LocalSound.Features.Background
             // A maximized or minimized state keeps the last restored size and position, so
             // restoring later lands there.
             if (_photinoWindow!.Maximized)
-                userSettings.WindowState = WindowState.Maxmimized;
+                userSettings.WindowState = WindowState.Maximized;
             else if (_photinoWindow.Minimized)
                 userSettings.WindowState = WindowState.Minimized;
             else
@@ -597,7 +597,7 @@ namespace LorsaLio.LocalSound.Features.Background
                 // Until this flips, SetMiniPlayer and SetMiniPlayerPinned only store settings and
                 // never touch the window.
                 Volatile.Write(ref _contentReady, 1);
-                StartTaskbarThumbnail();
+                StartDesktopPlayerControlsWithWindow();
                 _serviceProvider.GetRequiredService<AppUpdateService>().Begin();
             }
             catch (OperationCanceledException)
@@ -628,7 +628,7 @@ namespace LorsaLio.LocalSound.Features.Background
             }
         }
 
-        private void StartTaskbarThumbnail()
+        private void StartDesktopPlayerControlsWithWindow()
         {
             StartDesktopPlayerControls(hasWindow: true);
         }
@@ -683,7 +683,7 @@ namespace LorsaLio.LocalSound.Features.Background
             // Each attempt gives up after 2 s, so a listener that never answers can't stall the
             // loop. Attempts are 250 ms apart.
             using var client = new HttpClient { Timeout = TimeSpan.FromSeconds(2) };
-            client.DefaultRequestHeaders.TryAddWithoutValidation("Cookie", $"loopback={_loopbackSession.CookieValue}");
+            client.DefaultRequestHeaders.TryAddWithoutValidation("Cookie", $"{LoopbackSession.CookieName}={_loopbackSession.CookieValue}");
             while (!_hostApplicationLifetime.ApplicationStopping.IsCancellationRequested)
             {
                 try
@@ -753,7 +753,7 @@ namespace LorsaLio.LocalSound.Features.Background
                     //On Linux the dialog is driven here on the UI thread rather than by Photino.
                     string? gtkResult = null;
                     // The result is captured in the closure and read once Invoke returns.
-                    _photinoWindow.Invoke(() => gtkResult = GtkSaveFileDialog.ShowOpen(title, folder, filters));
+                    _photinoWindow.Invoke(() => gtkResult = GtkFileChooser.ShowOpen(title, folder, filters));
                     return gtkResult;
                 }
                 string[] paths = _photinoWindow.ShowOpenFile(title, folder, false, filters);
@@ -778,7 +778,7 @@ namespace LorsaLio.LocalSound.Features.Background
                 if (RuntimeInformation.IsOSPlatform(OSPlatform.Linux))
                 {
                     string? gtkResult = null;
-                    _photinoWindow.Invoke(() => gtkResult = GtkSaveFileDialog.Show(title, folder, fileName, filters));
+                    _photinoWindow.Invoke(() => gtkResult = GtkFileChooser.ShowSave(title, folder, fileName, filters));
                     return gtkResult;
                 }
                 return _photinoWindow.ShowSaveFile(title, folder, filters);
@@ -800,7 +800,7 @@ namespace LorsaLio.LocalSound.Features.Background
                 if (RuntimeInformation.IsOSPlatform(OSPlatform.Linux))
                 {
                     string? gtkResult = null;
-                    _photinoWindow.Invoke(() => gtkResult = GtkSaveFileDialog.ShowFolder(title, folder));
+                    _photinoWindow.Invoke(() => gtkResult = GtkFileChooser.ShowFolder(title, folder));
                     return gtkResult;
                 }
                 string[] paths = _photinoWindow.ShowOpenFolder(title, folder, false);
@@ -836,8 +836,7 @@ namespace LorsaLio.LocalSound.Features.Background
             {
                 // The result stays Cancel unless ShowMessage returns.
                 var result = PhotinoDialogResult.Cancel;
-                Action show = () => result = _photinoWindow.ShowMessage(title, message, buttons, icon);
-                InvokeOnUi(show);
+                InvokeOnUi(() => result = _photinoWindow.ShowMessage(title, message, buttons, icon));
                 return result;
             }
             catch (Exception ex)

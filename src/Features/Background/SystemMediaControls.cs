@@ -75,7 +75,7 @@ internal sealed class SystemMediaControls : IDisposable
     private void Create(IntPtr windowHandle)
     {
         var interop = SystemMediaNativeMethods.GetActivationFactory<SystemMediaNativeMethods.ISystemMediaTransportControlsInterop>(
-            "Windows.Media.SystemMediaTransportControls",
+            SystemMediaNativeMethods.SystemMediaTransportControlsClass,
             SystemMediaNativeMethods.SystemMediaTransportControlsInteropId);
         IntPtr  controlsPtr;
         try
@@ -103,7 +103,7 @@ internal sealed class SystemMediaControls : IDisposable
         try
         {
             _streamReferences = SystemMediaNativeMethods.GetActivationFactory<SystemMediaNativeMethods.IRandomAccessStreamReferenceStatics>(
-                "Windows.Storage.Streams.RandomAccessStreamReference",
+                SystemMediaNativeMethods.RandomAccessStreamReferenceClass,
                 SystemMediaNativeMethods.RandomAccessStreamReferenceStaticsId);
         }
         catch (Exception ex)
@@ -143,7 +143,7 @@ internal sealed class SystemMediaControls : IDisposable
 
         try
         {
-            var timelinePtr = SystemMediaNativeMethods.ActivateInstance("Windows.Media.SystemMediaTransportControlsTimelineProperties");
+            var timelinePtr = SystemMediaNativeMethods.ActivateInstance(SystemMediaNativeMethods.TimelinePropertiesClass);
             _timeline = SystemMediaNativeMethods.TakeObject<SystemMediaNativeMethods.ISystemMediaTransportControlsTimelineProperties>(timelinePtr);
 
             _positionHandler = new MediaPositionChangeRequestedHandler(this);
@@ -280,7 +280,7 @@ internal sealed class SystemMediaControls : IDisposable
 
         try
         {
-            var streamPtr = SystemMediaNativeMethods.ActivateInstance("Windows.Storage.Streams.InMemoryRandomAccessStream");
+            var streamPtr = SystemMediaNativeMethods.ActivateInstance(SystemMediaNativeMethods.InMemoryRandomAccessStreamClass);
             try
             {
                 var streamId = SystemMediaNativeMethods.StreamId;
@@ -306,14 +306,14 @@ internal sealed class SystemMediaControls : IDisposable
                 SystemMediaNativeMethods.Check(Marshal.QueryInterface(streamPtr, in randomAccessId, out var randomAccessStreamPtr));
                 try
                 {
-                    var placed = (SystemMediaNativeMethods.IRandomAccessStream)Marshal.GetObjectForIUnknown(randomAccessStreamPtr);
+                    var randomAccessStream = (SystemMediaNativeMethods.IRandomAccessStream)Marshal.GetObjectForIUnknown(randomAccessStreamPtr);
                     try
                     {
-                        SystemMediaNativeMethods.Check(placed.Seek(0));
+                        SystemMediaNativeMethods.Check(randomAccessStream.Seek(0));
                     }
                     finally
                     {
-                        Marshal.ReleaseComObject(placed);
+                        Marshal.ReleaseComObject(randomAccessStream);
                     }
 
                     SystemMediaNativeMethods.Check(_streamReferences.CreateFromStream(randomAccessStreamPtr, out var thumbnailPtr));
@@ -346,10 +346,10 @@ internal sealed class SystemMediaControls : IDisposable
         // no known length - a radio station, the stream is still opening - means nothing to seek, so the
         // slider is given nothing to go on
         Int64 length = state.Ready && state.HasTrack ? state.LengthSeconds : 0;
-        // The cast drops the fraction, so 61.9 s shows as 61, and the timeline key changes at most
+        // The position comes floored, so 61.9 s shows as 61, and the timeline key changes at most
         // once per whole second. The position is clamped so it never runs past the end, and with
         // no known length it is 0.
-        Int64 position = length > 0 ? Math.Min((Int64)state.PositionSeconds, length) : 0;
+        Int64 position = length > 0 ? Math.Min(state.PositionSeconds, length) : 0;
 
         // The position is part of the key, so while playing the timeline is pushed again each time
         // the whole second changes, and not on every call.

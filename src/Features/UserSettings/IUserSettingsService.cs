@@ -64,7 +64,7 @@ public interface IUserSettingsService
 public enum WindowState
 {
     Restored,
-    Maxmimized,
+    Maximized,
     Minimized
 }
 

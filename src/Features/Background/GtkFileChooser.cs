@@ -7,7 +7,7 @@ namespace LorsaLio.LocalSound.Features.Background;
 /// GTK 3 file chooser dialogs on Linux. Each runs on the GTK thread and returns the chosen path,
 /// or null when the dialog is left.
 /// </summary>
-public static class GtkSaveFileDialog
+public static class GtkFileChooser
 {
     private const int ActionOpen = 0;
     private const int ActionSave = 1;
@@ -17,7 +17,7 @@ public static class GtkSaveFileDialog
         Run(title, ActionOpen, folder, null, filters);
 
     /// <summary>Proposes <paramref name="fileName"/> and asks before overwriting an existing file.</summary>
-    public static string? Show(string title, string folder, string fileName, (string Name, string[] Extensions)[]? filters) =>
+    public static string? ShowSave(string title, string folder, string fileName, (string Name, string[] Extensions)[]? filters) =>
         Run(title, ActionSave, folder, fileName, filters);
 
     public static string? ShowFolder(string title, string folder) =>
