@@ -549,7 +549,7 @@ Write(Model.Folder.PatternError);
             __tagHelperExecutionContext.AddTagHelperAttribute(__tagHelperAttribute_0);
             // The help partial gets only the pattern input's id, which it needs to refer to that
             // input; it sees nothing else of the folder.
-            __Microsoft_AspNetCore_Mvc_TagHelpers_PartialTagHelper.Model = (object)new global::LorsaLio.LocalSound.ViewModels.PathPatternHelpViewModel
+            __Microsoft_AspNetCore_Mvc_TagHelpers_PartialTagHelper.Model = new global::LorsaLio.LocalSound.ViewModels.PathPatternHelpViewModel
             {
                 InputId = "input--pattern-" + Model.FieldId
             };

@@ -59,8 +59,8 @@ namespace AspNetCoreGeneratedDocument
         positionFormat = "h\\:mm\\:ss";
     }
 
-    string positionSeconds = TimeSpan.FromSeconds(playerService.PositionSeconds).ToString(positionFormat);
-    string lengthSeconds = TimeSpan.FromSeconds(playerService.LengthSeconds).ToString(positionFormat);
+    string positionText = TimeSpan.FromSeconds(playerService.PositionSeconds).ToString(positionFormat);
+    string lengthText = TimeSpan.FromSeconds(playerService.LengthSeconds).ToString(positionFormat);
 
     var ratingViewModel = new RatingViewModel()
     {
@@ -78,7 +78,7 @@ namespace AspNetCoreGeneratedDocument
     {
         radioMetaCombined = string.IsNullOrEmpty(radioMetaCombined) ? radioNowPlayingRaw : radioMetaCombined + " — " + radioNowPlayingRaw;
     }
-    var radioNowPlayingSearchUrl = string.IsNullOrEmpty(radioNowPlayingRaw) ? (string)null : "https://www.youtube.com/results?search_query=" + Uri.EscapeDataString(radioNowPlayingRaw);
+    var radioNowPlayingSearchUrl = string.IsNullOrEmpty(radioNowPlayingRaw) ? null : "https://www.youtube.com/results?search_query=" + Uri.EscapeDataString(radioNowPlayingRaw);
     string trackCaption = playerService.IsRadio ? radioMetaCombined : libraryService.CurrentPlayQueueTrack?.Caption;
     string imageUrl = playerService.IsRadio ? (playerService.RadioFaviconUrl ?? "/img/empty.png") :
         (libraryService.CurrentPlayQueueTrack != null ? "/coverimage?id=" + libraryService.CurrentPlayQueueTrack.ID : "/img/empty.png");
@@ -308,7 +308,7 @@ WriteAttributeValue("", 4236, trackCaption, 4236, 8, false);
             WriteLiteral(">\n            <span class=\"playerTrack__positionSeconds\">");
 #nullable restore
 #line 68 "C:\Users\garvivan\Documents\Projects\LocalSound\src\Views\Player\Index.cshtml"
-                                                Write(playerService.IsRadio ? "" : positionSeconds);
+                                                Write(playerService.IsRadio ? "" : positionText);
 
 #line default
 #line hidden
@@ -491,7 +491,7 @@ __Microsoft_AspNetCore_Mvc_TagHelpers_PartialTagHelper.Model = ratingViewModel;
             WriteLiteral("\n            <span class=\"playerTrack__lengthSeconds\">");
 #nullable restore
 #line 93 "C:\Users\garvivan\Documents\Projects\LocalSound\src\Views\Player\Index.cshtml"
-                                               Write(playerService.IsRadio ? multiLanguageService.GetValue("player/live") : lengthSeconds);
+                                               Write(playerService.IsRadio ? multiLanguageService.GetValue("player/live") : lengthText);
 
 #line default
 #line hidden

@@ -629,9 +629,8 @@ namespace LorsaLio.LocalSound.Features.Library
 
 			try
 			{
-				BackgroundJobsService jobs = _serviceProvider.GetService<BackgroundJobsService>();
 				// Without a jobs service the batch is dropped.
-				jobs?.AddJob(new BackgroundJob(BackgroundJobType.AddNewMediaFiles, batch));
+				_serviceProvider.GetService<BackgroundJobsService>()?.AddJob(new BackgroundJob(BackgroundJobType.AddNewMediaFiles, batch));
 			}
 			catch (Exception ex)
 			{
