@@ -17,7 +17,7 @@ public static partial class MusicBrainz
     public static void Map(WebApplication app)
     {
         RouteGroupBuilder service = app.MapGroup("/ws/2").AddEndpointFilter(async (context, next) =>
-            string.IsNullOrWhiteSpace(context.HttpContext.Request.Headers.UserAgent) ? Results.StatusCode(403) : await next(context));
+            string.IsNullOrWhiteSpace(context.HttpContext.Request.Headers.UserAgent) ? Results.StatusCode(StatusCodes.Status403Forbidden) : await next(context));
 
         service.MapGet("/release", (string? query, int? limit) =>
         {
@@ -54,7 +54,7 @@ public static partial class MusicBrainz
             int[] numbers = (toc ?? "").Split([' ', '+'], StringSplitOptions.RemoveEmptyEntries).Select(part => int.TryParse(part, out int number) ? number : -1).ToArray();
             if (numbers.Length < 4 || numbers.Any(number => number < 0))
             {
-                return toc == null ? NotFound() : Results.Json(new { error = "Invalid toc." }, statusCode: 400);
+                return toc == null ? NotFound() : Results.Json(new { error = "Invalid toc." }, statusCode: StatusCodes.Status400BadRequest);
             }
             int[] offsets = numbers[3..];
             double[] seconds = offsets.Select((offset, index) => ((index + 1 < offsets.Length ? offsets[index + 1] : numbers[2]) - offset) / 75.0).ToArray();
@@ -120,5 +120,5 @@ public static partial class MusicBrainz
 
     private static IResult Json(JsonNode node) => Results.Text(node.ToJsonString(), "application/json");
 
-    private static IResult NotFound() => Results.Json(new { error = "Not Found" }, statusCode: 404);
+    private static IResult NotFound() => Results.Json(new { error = "Not Found" }, statusCode: StatusCodes.Status404NotFound);
 }

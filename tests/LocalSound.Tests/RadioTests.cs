@@ -66,7 +66,7 @@ public class RadioTests
         using var app = AppHost.Start();
         Post(app, "/sources/radiosearch", ("Search", "radio"));
         string page = Page(app);
-        Assert.Equal(20, Names(page, "directory").Count);
+        Assert.Equal(Features.Radio.RadioService.DirectoryPageSize, Names(page, "directory").Count);
         Assert.Equal("Lorsalio Jazz Radio", Names(page, "directory")[0]);
         Assert.Contains("24 MP3 stations", page);
         Post(app, "/sources/radiomore");

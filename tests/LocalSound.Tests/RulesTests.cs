@@ -7,7 +7,7 @@ using Microsoft.Extensions.Logging.Abstractions;
 namespace LorsaLio.LocalSound.Tests;
 
 /// <summary>
-/// The first commit's rules that need no host.
+/// Rules that need no host.
 /// </summary>
 public class RulesTests
 {
@@ -74,7 +74,7 @@ public class RulesTests
 
         settings = new UserSettings { RecentLibraryLimit = 50, RecentLibraryPaths = Enumerable.Range(0, 25).Select(i => i.ToString()).ToList() };
         Assert.True(settings.TrimRecentLibraries());
-        Assert.Equal(20, settings.RecentLibraryPaths.Count);
+        Assert.Equal(UserSettings.RecentLibraryLimitMaximum, settings.RecentLibraryPaths.Count);
         Assert.False(settings.TrimRecentLibraries());
 
         settings = new UserSettings { RecentLibraryPaths = null! };

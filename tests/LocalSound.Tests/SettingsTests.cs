@@ -24,7 +24,7 @@ public class SettingsTests
         Post(app, "/settings", new()
         {
             ["Button"] = button,
-            ["LibrarySyncModeAtStartup"] = "2",
+            ["LibrarySyncModeAtStartup"] = ((int)LibrarySyncMode.Full).ToString(),
             ["RecentLibraryLimit"] = limit,
             ["RegionalFormat"] = regionalFormat,
             ["WatchMediaFolders"] = watch ? "true" : "false",

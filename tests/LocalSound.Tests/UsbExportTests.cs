@@ -122,7 +122,7 @@ public class UsbExportTests
 
             string other = again.GetString("/usbexport?path=" + Uri.EscapeDataString(Stick(again, "Other")));
             Assert.Contains($"value=\"{UsbExportSettings.DefaultPattern}\"", other);
-            Assert.Contains("<option value=\"192\" selected=\"selected\">", other);
+            Assert.Contains($"<option value=\"{UsbExportSettings.DefaultMp3Bitrate}\" selected=\"selected\">", other);
         }
     }
 }
