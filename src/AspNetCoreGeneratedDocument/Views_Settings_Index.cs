@@ -196,10 +196,10 @@ namespace AspNetCoreGeneratedDocument
                 WriteAttributeValue("", 3216, Model.RecentLibraryLimit, 3216, 25, false);
                 EndWriteAttribute();
                 BeginWriteAttribute("min", " min=\"", 3242, "\"", 3287, 1);
-                WriteAttributeValue("", 3248, global::LorsaLio.LocalSound.Features.UserSettings.UserSettings.RecentLibraryLimitMinimum, 3248, 39, false);
+                WriteAttributeValue("", 3248, LorsaLio.LocalSound.Features.UserSettings.UserSettings.RecentLibraryLimitMinimum, 3248, 39, false);
                 EndWriteAttribute();
                 BeginWriteAttribute("max", " max=\"", 3288, "\"", 3333, 1);
-                WriteAttributeValue("", 3294, global::LorsaLio.LocalSound.Features.UserSettings.UserSettings.RecentLibraryLimitMaximum, 3294, 39, false);
+                WriteAttributeValue("", 3294, LorsaLio.LocalSound.Features.UserSettings.UserSettings.RecentLibraryLimitMaximum, 3294, 39, false);
                 EndWriteAttribute();
                 WriteLiteral(" step=\"1\" inputmode=\"numeric\" autocomplete=\"off\" />\n                </div>\n                <div class=\"labelInputWrapper\">\n                    <label");
                 BeginWriteAttribute("for", " for=\"", 3483, "\"", 3520, 2);
